@@ -1,0 +1,46 @@
+using GalaSoft.MvvmLight.Threading;
+using log4net;
+using System;
+using System.Windows;
+using System.Diagnostics;
+using Sdmt.Classes;
+
+namespace Sdmt
+{
+    public partial class App : Application
+    {
+        private static readonly ILog log = LogManager.GetLogger(typeof(App));
+
+        static App()
+        {
+            // Runs before any App instance, capturing the UI-thread dispatcher.
+            DispatcherHelper.Initialize();
+        }
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            // Must run before the first log call so the header reaches the configured appenders.
+            log4net.Config.XmlConfigurator.Configure();
+            log.Info("        =============  Started Logging  =============        ");
+            Log.UpdateHeader();
+            base.OnStartup(e);
+
+            Exit += App_Exit;
+        }
+
+        private void App_Exit(object sender, ExitEventArgs e)
+        {
+            Process[] Proc = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
+            if (Proc.Length != 0)
+            {
+                try
+                {
+                    // Ends the first same-named process found, which may not be this one; any
+                    // failure is swallowed.
+                    Proc[0].Kill();
+                }
+                catch (Exception) { }
+            }
+         }
+    }
+}

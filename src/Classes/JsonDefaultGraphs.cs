@@ -1,0 +1,125 @@
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace Sdmt.Classes
+{
+    /// <summary>
+    /// Keeps the list of saved graph names in DefaultGraphs.json under AppData\Sdmt. Index 0 holds
+    /// the selected name and the rest are the available graphs.
+    /// </summary>
+    public class JsonDefaultGraphs
+    {
+        private string JsonPath;
+
+        private List<string> GraphsName { get; set; }
+
+        private string AppFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+        private string JsonFile = "DefaultGraphs.json";
+
+        public JsonDefaultGraphs()
+        {
+            try
+            {
+                JsonPath = Path.Combine(AppFolder, "Sdmt", "DefaultGraphs.json");
+                GraphsName = new List<string>();
+                // A missing file is created as ["Default","Default"], meaning "Default" is
+                // selected and listed. Errors are only logged, and GraphsName then stays an empty
+                // list.
+                if (File.Exists(JsonPath))
+                {
+                    string json = File.ReadAllText(JsonPath);
+                    GraphsName = JsonConvert.DeserializeObject<List<string>>(json);
+                }
+                else
+                {
+                    GraphsName = new List<string>() { "Default", "Default" };
+                    var newJson = JsonConvert.SerializeObject(GraphsName);
+                    File.WriteAllText(JsonPath, newJson);
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Wl("JsonDefaultGraphs()", e, show: false);
+            }
+        }
+
+        internal string GetSelectedGraph()
+        {
+            try
+            {
+                // An empty list throws here and falls back to "Default".
+                return GraphsName[0];
+            }
+            catch (Exception e)
+            {
+                Log.Wl("JsonDefaultGraphs.GetSelectedGraph()", e, show: false);
+                return "Default";
+            }
+        }
+
+        internal void SetSelectedGraph(string graphName)
+        {
+            try
+            {
+                GraphsName[0] = graphName;
+                Save();
+            }
+            catch (Exception e)
+            {
+                Log.Wl("JsonDefaultGraphs.SetSelectedGraph()", e, show: false);
+            }
+        }
+
+        internal void Save(bool add = false)
+        {
+            try
+            {
+                // The file is re-read before it is deleted, so with add true the selected name
+                // kept on disk is put back at index 0.
+                var json = new JsonDefaultGraphs();
+
+                if (File.Exists(JsonPath))
+                {
+                    File.Delete(JsonPath);
+                }
+
+                if (add)
+                {
+                    GraphsName.Insert(0, json.GraphsName[0]);
+                }
+
+                var newJsonDefault = JsonConvert.SerializeObject(GraphsName, Formatting.Indented);
+                File.WriteAllText(JsonPath, newJsonDefault);
+            }
+            catch (Exception e)
+            {
+                Log.Wl("JsonDefaultGraphs.Save()", e, show: false);
+            }
+        }
+
+        public void Add(string graphName)
+        {
+            GraphsName.Add(graphName);
+        }
+
+        public List<string> GetGraphs()
+        {
+            // Removes the selected-name slot and mutates the stored list, so a second call drops a
+            // real graph name.
+            GraphsName.RemoveAt(0);
+            return GraphsName;
+        }
+
+        internal void Remove(string sel)
+        {
+            // Drops the selection slot, removes the graph, then makes "Default" the selection and
+            // saves it.
+            GraphsName.RemoveAt(0);
+            GraphsName.Remove(sel);
+            GraphsName.Insert(0, "Default");
+            SetSelectedGraph(GraphsName[0]);
+        }
+    }
+}
