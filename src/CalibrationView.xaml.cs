@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using Sdmt.Extensions;
 using Sdmt.Helpers;
 using Sdmt.BusinessObjects;
 using Telerik.Windows;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Sdmt.ViewModel;
-using Sdmt.Utilities;
 using Sdmt.Model;
 
 namespace Sdmt

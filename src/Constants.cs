@@ -157,6 +157,12 @@ namespace Sdmt
 
         public const string CurrentPageViewModel = "CurrentPageViewModel";
 
+        public const string WaveP = "P";
+
+        public const string WaveS = "S";
+
+        public const string PiFileName = "PI.dat";
+
         public const double DefaultZw = 3.0;
 
         public const double DefaultGammaTop = 17.0;

@@ -1,5 +1,4 @@
 using Sdmt.BusinessObjects;
-using Sdmt.Extensions;
 using Sdmt.Model;
 using Sdmt.ViewModel;
 using System;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Sdmt.Extensions;
 using Sdmt.Model;
 using Sdmt.ViewModel;
 using GalaSoft.MvvmLight.Messaging;

@@ -6,7 +6,6 @@ using Sdmt.Model;
 using Sdmt.ViewModel;
 using Sdmt.BusinessObjects;
 using Sdmt.Classes;
-using Sdmt.Interfaces;
 
 namespace Sdmt
 {

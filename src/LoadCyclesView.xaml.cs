@@ -1,4 +1,3 @@
-using SdmtCommon;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using System.Reflection;
-using System.Deployment;
 using Newtonsoft.Json;
 using Sdmt.Model;
 using Sdmt.BusinessObjects;

@@ -1,5 +1,4 @@
 using System.Windows;
-using Sdmt.Utilities;
 using Sdmt.View;
 
 namespace Sdmt

@@ -25,6 +25,7 @@ using Telerik.Windows.Documents.Flow.Model.Editing;
 using Telerik.Windows.Documents.Flow.Model.Fields;
 using Telerik.Windows.Documents.Flow.Model.Styles;
 using Telerik.Windows.Documents.Media;
+using Configuration = Sdmt.Model.Configuration;
 
 namespace Sdmt
 {

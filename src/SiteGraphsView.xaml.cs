@@ -14,7 +14,6 @@ using System.Windows.Shapes;
 using GalaSoft.MvvmLight.Messaging;
 using Sdmt.BusinessObjects;
 using Sdmt.Classes;
-using Sdmt.ExtensionMethods;
 using Sdmt.Model;
 using Sdmt.ViewModel;
 using Telerik.Charting;

@@ -1,560 +1,199 @@
-using Sdmt.BusinessObjects;
-using Sdmt.Classes;
-using Sdmt.Model;
-using Sdmt.Properties;
-using Sdmt.ViewModel;
-using Telerik.Charting;
-using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.ChartView;
-using Telerik.Windows.Controls.Legend;
 using GalaSoft.MvvmLight.Messaging;
+using Sdmt.Classes;
+using Sdmt.Properties;
 using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.ComponentModel;
-using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media;
-using Sdmt.BusinessObjects.Management;
-using Sdmt.Dao.Model;
+using Telerik.Windows.Controls.ChartView;
 
 namespace Sdmt
 {
-    public partial class VsPiAcquireView : UserControl
+    /// <summary>
+    /// Interaction logic for VpAcquireView.xaml
+    /// </summary>
+    public partial class VpAcquireView : UserControl
     {
-        VsPiAcquireViewModel ViewModel => DataContext as VsPiAcquireViewModel;
-        private bool firstUpDown = true;
-        private bool firstLeftRight = true;
+        private ViewModel.VpAcquireViewModel ViewModel => DataContext as ViewModel.VpAcquireViewModel;
 
-        public VsPiAcquireView()
+        public VpAcquireView()
         {
-            // The wait cursor set here stays until the Loaded handler clears it.
+            // The wait cursor stays on from construction until Loaded clears it.
             Mouse.OverrideCursor = Cursors.Wait;
-            InitializeComponent();
-            // This reads UpSensGraph into a discard; the only effect is the property access.
-            var _1 = UpSensGraph;
-            OnChange();
-            if (ViewModel != null)
-            {
-                var _ = ViewModel.VpAcquire;
-                // A slider value of 0 is stored as a delay of 1, the same way the slider handler
-                // shows 1 in the text box.
-                ViewModel.Delay = (int)(this.slTimeShift.Value == 0 ? 1 : slTimeShift.Value);
-            }
 
-            this.Loaded += VsPiAcquireView_Loaded;
+            InitializeComponent();
+
+            Loaded += VpAcquireView_Loaded;
+            DataContextChanged += VpAcquireView_DataContextChanged;
         }
 
-        private void VsPiAcquireView_Loaded(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// Settings are taken from the view model being replaced (OldValue), which happens when the
+        /// view is left. If no shared InterfaceValuesTIVp exists, a new instance is filled instead.
+        /// </summary>
+        private void VpAcquireView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is ViewModel.VpAcquireViewModel viewModel)
+            {
+                try
+                {
+                    InterfaceValuesTI interfaceValuesTI = Sdmt.ViewModel.MainViewModel.InterfaceValuesTIVp ?? new InterfaceValuesTI();
+                    {
+                        interfaceValuesTI.Zref = viewModel.ZRef;
+                        interfaceValuesTI.OffsetTip = viewModel.ZTip;
+
+                        interfaceValuesTI.IsAutoGain = viewModel.AutoGain;
+                        interfaceValuesTI.ComboGainValue = viewModel.Gain;
+                        interfaceValuesTI.ComboTsampleValue = viewModel.TSample;
+                        interfaceValuesTI.NumSamples = viewModel.NumSamples;
+                        interfaceValuesTI.HammerDistance = viewModel.HammerDist;
+
+                        interfaceValuesTI.ComboTriggerValue = viewModel.Trigger;
+                        interfaceValuesTI.Sensitivity = viewModel.Sensitivity;
+                        interfaceValuesTI.TimeShift = viewModel.Delay;
+                        interfaceValuesTI.Notes = viewModel.Notes;
+
+                        interfaceValuesTI.ShowGrid = viewModel.ShowGrid;
+                        interfaceValuesTI.GraphBackground = viewModel.GraphBackground; 
+                        interfaceValuesTI.ShowWindow = viewModel.ShowWindow;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // The exception is logged and not rethrown, so the data context change still
+                    // completes.
+                    Log.Wl("VpAcquireView_DataContextChanged: ", ex, true, true);
+                }
+            }
+        }
+
+        private void VpAcquireView_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Every MessageSeismogram refreshes the sensor depths.
+            Messenger.Default.Register<MessageSeismogram>(this, action => UpdateTip());
             Mouse.OverrideCursor = null;
         }
 
-
-        private void GridContextMenu_Opening(object sender, Telerik.Windows.RadRoutedEventArgs e)
+        private void UpdateTip()
         {
-            RadContextMenu contextMenu = sender as RadContextMenu;
-            RadGridView gridView = contextMenu.GetClickedElement<RadGridView>();
-
-
-            ViewModel.ShowDiscardButton = "visibility";
+            ViewModel?.UpdateZSensors(true);
         }
 
-        private void GridLowerContextMenu_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        private void GraphBackground_Checked(object sender, RoutedEventArgs e)
         {
-            SelectDiscarded("l", e);
+            ViewModel.GraphBackgroundColor = "Gray";
         }
 
-        private void GridContextMenu_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        private void GraphBackground_Unchecked(object sender, RoutedEventArgs e)
         {
-            SelectDiscarded("u", e);
+            ViewModel.GraphBackgroundColor = "White";
         }
 
-        private void SelectDiscarded(string sensorType, MouseButtonEventArgs e)
+        private void ToggleInclination(object sender, EventArgs e)
         {
-            try
+            ViewModel.OpenInclination = !ViewModel.OpenInclination;
+            Utilities.SaveRegistryKey("VxOpenInclination", ViewModel.OpenInclination);
+        }
+
+        /// <summary>
+        /// This is true while a plain right-button drag is under way. The first sample of the drag
+        /// anchors both window edges.
+        /// </summary>
+        private bool DynamicRange = false;
+
+        private void TrackInfoUpdated(object sender, TrackBallInfoEventArgs e)
+        {
+            // Only the first data point's X value drives the window and the tooltip.
+            int i = 0;
+            double x_value = 0;
+            foreach (DataPointInfo dataPointInfo in e.Context.DataPointInfos)
             {
-                FrameworkElement source = e.OriginalSource as FrameworkElement;
-                if (source is TextBlock)
+                Telerik.Charting.ScatterDataPoint dataPointInfo2 = (Telerik.Charting.ScatterDataPoint)dataPointInfo.DataPoint;
+                if (i == 0)
                 {
-                    // The cast throws if the TextBlock's DataContext is not a PIZSeismSelected;
-                    // the catch below logs the error, so the menu items keep their previous state.
-                    var row = (PIZSeismSelected)source.DataContext;
-                    ViewModel.RowSelected = row;
-                    var selectedVar = Testi.Selected;
-                    // A row that is already selected shows only the Discard item, and any other
-                    // row shows only Select. Clicks that don't land on a TextBlock hide both
-                    // items.
-                    if (row.status == selectedVar)
-                    {
-                        if (sensorType == "u")
-                        {
-                            this.ItemSelect.Visibility = Visibility.Hidden;
-                            this.ItemDiscarded.Visibility = Visibility.Visible;
-                        }
-                        else
-                        {
-                            this.ItemLowerSelect.Visibility = Visibility.Hidden;
-                            this.ItemLowerDiscarded.Visibility = Visibility.Visible;
-                        }
-                    }
-                    else
-                    {
-                        if (sensorType == "u")
-                        {
-                            this.ItemSelect.Visibility = Visibility.Visible;
-                            this.ItemDiscarded.Visibility = Visibility.Hidden;
-                        }
-                        else
-                        {
-                            this.ItemLowerSelect.Visibility = Visibility.Visible;
-                            this.ItemLowerDiscarded.Visibility = Visibility.Hidden;
-                        }
-                    }
+                    x_value = dataPointInfo2.XValue;
+                    dataPointInfo.DisplayContent = $"{Testi.Tempo}: {dataPointInfo2.XValue:f2}";
+                }
+                i++;
+            }
+            // Entries from other series are removed, so the trackball shows a single time value.
+            if (e.Context.DataPointInfos.Count > 1)
+            {
+                e.Context.DataPointInfos.RemoveRange(1, e.Context.DataPointInfos.Count - 1);
+            }
 
-                    // Select is enabled only for rows that are selectable and whose trigger text
-                    // contains "External"; any other row can only be discarded.
-                    if (!row.selectable || !row.Trigger.Contains("External"))
+            if (ViewModel.ShowWindow)
+            {
+                // ManualWindow is true only while the edges are being changed here and is reset at
+                // the end.
+                ViewModel.ManualWindow = true;
+
+                if (Mouse.RightButton == MouseButtonState.Pressed)
+                {
+                    ViewModel.Windowing = 2;
+                    ViewModel.RephaseType = 0;
+
+                    // With Ctrl held, a point outside the window extends it and a point inside
+                    // moves the nearer edge. For a window of 10..20, x=12 sets min to 12 and x=17
+                    // sets max to 17. At equal distance (x=15) max moves.
+                    if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                     {
-                        if (sensorType == "u")
+                        if (x_value <= ViewModel.CutWindowMin)
                         {
-                            this.ItemSelect.IsEnabled = false;
+                            ViewModel.CutWindowMin = x_value;
+                        }
+                        else if (x_value >= ViewModel.CutWindowMax)
+                        {
+                            ViewModel.CutWindowMax = x_value;
+                        }
+                        else if (Math.Abs(x_value - (double) ViewModel.CutWindowMin) < Math.Abs((double)ViewModel.CutWindowMax - x_value))
+                        {
+                            ViewModel.CutWindowMin = x_value;
                         }
                         else
                         {
-                            this.ItemLowerSelect.IsEnabled = false;
+                            ViewModel.CutWindowMax = x_value;
                         }
+                    }
+                    else if (!DynamicRange)
+                    {
+                        // The first sample of a drag collapses the window to one point. Later
+                        // samples move max when they are right of min, otherwise min.
+                        ViewModel.CutWindowMin = ViewModel.CutWindowMax = x_value;
+                        DynamicRange = true;
                     }
                     else
                     {
-                        if (sensorType == "u")
+                        if (x_value > ViewModel.CutWindowMin)
                         {
-                            this.ItemSelect.IsEnabled = true;
+                            ViewModel.CutWindowMax = x_value;
                         }
                         else
                         {
-                            this.ItemLowerSelect.IsEnabled = true;
+                            ViewModel.CutWindowMin = x_value;
                         }
                     }
                 }
                 else
                 {
-                    if (sensorType == "u")
+                    // Releasing the right button ends the drag, so the next drag starts a new
+                    // window.
+                    DynamicRange = false;
+
+                    // Left Shift moves the start and Right Shift moves the end, each only when the
+                    // window stays min < max.
+                    if (Keyboard.IsKeyDown(Key.LeftShift) && x_value < ViewModel.CutWindowMax)
                     {
-                        this.ItemSelect.Visibility = Visibility.Hidden;
-                        this.ItemDiscarded.Visibility = Visibility.Hidden;
+                        ViewModel.CutWindowMin = x_value;
                     }
-                    else
+                    if (Keyboard.IsKeyDown(Key.RightShift) && x_value > ViewModel.CutWindowMin)
                     {
-                        this.ItemLowerSelect.Visibility = Visibility.Hidden;
-                        this.ItemLowerDiscarded.Visibility = Visibility.Hidden;
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                Log.WriteLog("**", "VpAcquireView.xaml.cs", "Errore click destro su tabella - " + ex.ToString());
-            }
-        }
-
-        private void GridContextMenu_ItemClick(object sender, Telerik.Windows.RadRoutedEventArgs e)
-        {
-            RadMenuItem item = (RadMenuItem)e.Source;
-            ViewModel.ToggleStatusSeism();
-        }
-
-        private void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            if (e.Source is TabControl)
-            {
-                TabControl tabControl = sender as TabControl;
-                if (tabControl != null)
-                {
-                    TabItem ti = tabControl.SelectedItem as TabItem;
-                    if (ti != null)
-                    {
-                        ViewModel.TabSelected = ti.Name;
-                        if (ti.Name == "upper")
-                        {
-                            ViewModel.SelectRowChanged("u");
-                        }
-                        else if (ti.Name == "lower")
-                        {
-                            ViewModel.SelectRowChanged("l");
-                        }
-                        else
-                        {
-                            // For any tab other than upper or lower, both flags are reset so the
-                            // next provider-created events redraw both charts, and the previous
-                            // plot items are restored as a copy.
-                            ViewModel.firstUpper = true;
-                            ViewModel.firstLower = true;
-                            ViewModel.PlotZref("u");
-                            ViewModel.PlotZref("l");
-
-                            if (ViewModel.LastPlotItems != null)
-                            {
-                                ViewModel.PlotItems = new ObservableCollection<ObservableCollection<SensorSample>>(ViewModel.LastPlotItems);
-                            }
-                        }
-                    }
-                }
-            }
-        }
-
-        private void RadGridView_SelectionChanged(object sender, SelectionChangeEventArgs e)
-        {
-            RadGridView temp = sender as RadGridView;
-            RadCartesianChart graph;
-            PIZSeismSelected row;
-            var colorSelected = System.Windows.Media.Brushes.Blue;
-            if (temp.Name == "UpperGrid")
-            {
-                row = (PIZSeismSelected)ViewModel.ZSensorUpGroupSel;
-                graph = this.Grafo;
-            }
-            else
-            {
-                row = (PIZSeismSelected)ViewModel.ZSensorLowGroupSel;
-                graph = this.Grafo2;
-                colorSelected = System.Windows.Media.Brushes.Red;
-            }
-
-            // Highlighting is applied only when the chosen row is Selected. The matching series is
-            // drawn thicker and above the others through ZIndex 5000 versus 4000.
-            if (row.status == "Selected")
-            {
-                var totalSeriesInGraph = graph.Series.Count;
-                for (var numSeries = 0; numSeries < totalSeriesInGraph; numSeries++)
-                {
-                    // This cast assumes every series in the chart is bound to a Serie, so a series
-                    // with any other DataContext throws here.
-                    var serie = (Serie)((FrameworkElement)graph.Series[numSeries]).DataContext;
-                    if (serie.Id == row.SeismNumber)
-                    {
-                        Style style = new Style(typeof(ScatterSplineSeries));
-                        style.Setters.Add(new Setter { Property = ScatterSplineSeries.StrokeProperty, Value = colorSelected });
-                        style.Setters.Add(new Setter { Property = ScatterSplineSeries.StrokeThicknessProperty, Value = 1.0 });
-                        ((FrameworkElement)graph.Series[numSeries]).Style = style;
-                        ((ChartElementPresenter)graph.Series[numSeries]).ZIndex = 5000;
-                    }
-                    else
-                    {
-                        Style style = new Style(typeof(ScatterSplineSeries));
-                        style.Setters.Add(new Setter { Property = ScatterSplineSeries.StrokeProperty, Value = colorSelected });
-                        style.Setters.Add(new Setter { Property = ScatterSplineSeries.StrokeThicknessProperty, Value = 0.3 });
-                        ((FrameworkElement)graph.Series[numSeries]).Style = style;
-                        ((ChartElementPresenter)graph.Series[numSeries]).ZIndex = 4000;
+                        ViewModel.CutWindowMax = x_value;
                     }
                 }
 
+                ViewModel.ManualWindow = false;
             }
-        }
-
-        private void OnChange()
-        {
-            Messenger.Default.Register<MarginClass>(this, action =>
-            {
-                AggiornaAsseX(action);
-            });
-        }
-
-        private void AggiornaAsseX(MarginClass item)
-        {
-        }
-
-        private void LowerProviderCreated(object sender, ChartSeriesCreatedEventArgs e)
-        {
-            PlotSerie(2);
-        }
-
-        private void UpperProviderCreated(object sender, ChartSeriesCreatedEventArgs e)
-        {
-            PlotSerie(1);
-        }
-        private void PlotSerie(int sensore)
-        {
-            var temp = sensore == 1 ? this.UpSensGraph.SeriesProvider : this.LowSensGraph.SeriesProvider;
-            // If there is no source or it is empty, nothing is plotted. The first series' Id is
-            // then used to look up the recording that supplies the trigger delay.
-            if (temp.Source == null || ((ObservableCollection<Serie>)temp.Source).Count == 0)
-                return;
-
-            var idZref = ((ObservableCollection<Serie>)temp.Source)[0].Id;
-            // The firstUpper and firstLower flags let each chart rebuild only once per flag reset.
-            // Later provider-created events return early until the tab handler sets both flags
-            // back to true.
-            if (sensore == 1 && ViewModel.firstUpper == true)
-                ViewModel.firstUpper = false;
-            else if (sensore == 1 && ViewModel.firstUpper == false)
-                return;
-            else if (sensore == 2 && ViewModel.firstLower == true)
-                ViewModel.firstLower = false;
-            else if (sensore == 2 && ViewModel.firstLower == false)
-                return;
-
-            var itemsSource = (ObservableCollection<Serie>)temp.Source;
-
-            // ResetChart empties the source so only the acquisition series stays. Only the lower
-            // sensor clears the flag, so the upper chart must be built first, or the upper chart
-            // would still be drawn from the full source.
-            if (ViewModel.ResetChart)
-            {
-                itemsSource = new ObservableCollection<Serie>();
-                if (sensore == 2)
-                {
-                    ViewModel.ResetChart = false;
-                }
-            }
-            if (sensore == 1)
-            {
-                // The loop walks backwards because Clear changes the collection. After the series
-                // named AquireSensorUp is found, the chart holds only that one series, and the
-                // remaining iterations see a one-item collection.
-                for (int i = this.UpSensGraph.Series.Count - 1; i >= 0; i--)
-                {
-                    if (((FrameworkElement)UpSensGraph.Series[i]).Name == "AquireSensorUp")
-                    {
-                        var seriesAquire = UpSensGraph.Series[i];
-                        this.UpSensGraph.Series.Clear();
-                        this.UpSensGraph.Series.Add(seriesAquire);
-                    }
-                }
-            }
-            else
-            {
-                for (int i = this.LowSensGraph.Series.Count - 1; i >= 0; i--)
-                {
-                    if (((FrameworkElement)LowSensGraph.Series[i]).Name == "AquireSensorLow")
-                    {
-                        var seriesAquire = LowSensGraph.Series[i];
-                        this.LowSensGraph.Series.Clear();
-                        this.LowSensGraph.Series.Add(seriesAquire);
-                    }
-                }
-            }
-
-            int zindex = 0;
-            List<PseudoIntervalProcessing> listPiVs = null;
-
-            listPiVs = PseudoInterval.GetPIElabVs(ViewModel.MainViewModel);
-
-            if (sensore == 1)
-            {
-                this.UpperLegend.Items = new LegendItemCollection();
-            }
-            else
-            {
-                this.LowerLegend.Items = new LegendItemCollection();
-            }
-
-            List<double> yvaluesMax = new List<double>();
-            List<double> yvaluesMin = new List<double>();
-            List<double> yvalues = new List<double>();
-
-            var seism = BusinessObjects.ReportDataSource.LoadVxAcquire("S").FirstOrDefault(x => x.ID == idZref);
-            int eTrigger = 0;
-            int t0 = 50;
-            int BaseBit = 1700;
-            if (seism != null)
-            {
-                if (seism.TriggerType == 1)
-                {
-                    eTrigger = seism.ExternalTrigger.Delay;
-                }
-            }
-
-            // Worked example: t0 50 times BaseBit 1700 gives 85000, divided by 1000 gives 85; with
-            // an external trigger delay of 10 the axis maximum becomes 95. The integer division
-            // truncates, so the product must stay a multiple of 1000 to keep the exact value.
-            var timewindow = (t0 * BaseBit / 1000) + eTrigger;
-            this.horizontalAxisAcquire.Maximum = timewindow;
-            this.horizontalAxisAcquireLower.Maximum = timewindow;
-
-            foreach (var serie in itemsSource)
-            {
-                ScatterSplineSeries newSeries = new ScatterSplineSeries();
-                var itemsCount = serie.Items.Count;
-                bool isSelectedForAverage = false;
-
-                for (int i = 0; i < itemsCount; i++)
-                {
-                    var point = new ScatterDataPoint();
-                    // Every point is shifted right by the external trigger delay, so the curves
-                    // line up with the axis maximum computed above; eTrigger stays 0 unless the
-                    // recording's TriggerType is 1.
-                    point.XValue = serie.Items[i].Time + eTrigger;
-                    point.YValue = serie.Items[i].S.Value;
-
-                    newSeries.DataPoints.Add(point);
-                    // yvalues is declared outside the loop and never cleared, so each series' max
-                    // and min cover every point added so far, not just this series' points.
-                    yvalues.Add((double)serie.Items[i].S.Value);
-                }
-
-                yvaluesMax.Add(yvalues.Max());
-                yvaluesMin.Add(yvalues.Min());
-
-                if (listPiVs != null)
-                {
-                    bool find = false;
-                    List<Zdata> zdatalist = new List<Zdata>();
-                    // The processing list is indexed by position: entry 0 holds the upper sensor's
-                    // data and entry 1 the lower sensor's. A list with only one entry would throw
-                    // on the lower sensor.
-                    if (sensore == 1 && listPiVs.Count > 0)
-                    {
-                        zdatalist = listPiVs[0].ListZData;
-                    }
-                    else if (sensore == 2 && listPiVs.Count > 0)
-                    {
-                        zdatalist = listPiVs[1].ListZData;
-                    }
-
-                    // The search stops at the first SeismFile whose IdFile matches the series Id.
-                    // A series with no match keeps isSelectedForAverage false and is never added
-                    // to the chart.
-                    foreach (Zdata count in zdatalist)
-                    {
-                        foreach (SeismFile sfCount in count.SeismList)
-                        {
-                            if (serie.Id == sfCount.IdFile)
-                            {
-                                find = true;
-                                isSelectedForAverage = sfCount.Select;
-                                break;
-                            }
-                        }
-                        if (find)
-                        {
-                            break;
-                        }
-                    }
-
-
-                    if (isSelectedForAverage)
-                    {
-                        Style style = new Style(typeof(ScatterSplineSeries));
-                        if (sensore == 1)
-                        {
-                            style.Setters.Add(new Setter { Property = ScatterSplineSeries.StrokeProperty, Value = System.Windows.Media.Brushes.Blue });
-                            style.Setters.Add(new Setter { Property = ScatterSplineSeries.OpacityProperty, Value = 0.3 });
-                        }
-                        else
-                        {
-                            style.Setters.Add(new Setter { Property = ScatterSplineSeries.StrokeProperty, Value = System.Windows.Media.Brushes.Red });
-                            style.Setters.Add(new Setter { Property = ScatterSplineSeries.OpacityProperty, Value = 0.3 });
-                        }
-
-                        style.Setters.Add(new Setter { Property = ScatterSplineSeries.StrokeThicknessProperty, Value = 1.0 });
-                        newSeries.Style = style;
-                        newSeries.ZIndex = zindex;
-                    }
-
-                    if (isSelectedForAverage)
-                    {
-                        if (sensore == 1)
-                        {
-                            this.UpSensGraph.Series.Add(newSeries);
-                        }
-                        else
-                        {
-                            this.LowSensGraph.Series.Add(newSeries);
-                        }
-                    }
-                }
-
-                // zindex counts every series in the source, including ones that are skipped, so
-                // the drawing order follows each series' position in the source.
-                zindex++;
-            }
-        }
-
-        private void VpPiAcquireView_Loaded(object sender, RoutedEventArgs e)
-        {
-            Window.GetWindow(this).Closing += window_Closing;
-        }
-
-        void window_Closing(object sender, CancelEventArgs e)
-        {
-        }
-
-        /// <summary>
-        /// Matches any character other than digits, a dot or a minus. The check runs per typed
-        /// chunk, so text like "1-.-" can still be entered; the Enter handler then ignores it when
-        /// TryParse fails.
-        /// </summary>
-        private static readonly Regex _regex = new Regex("[^0-9.-]+"); //regex that matches disallowed text
-        private void TextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
-        {
-            e.Handled = !IsTextAllowed(e.Text);
-        }
-
-        private static bool IsTextAllowed(string text)
-        {
-            return !_regex.IsMatch(text);
-        }
-
-        private void TextBox_KeyUp(object sender, KeyEventArgs e)
-        {
-            if (e.Key != Key.Return)
-            {
-                return;
-            }
-            TextBox tempTextBox = (TextBox)sender;
-            e.Handled = true;
-            double value;
-            // Text that doesn't parse is ignored silently, but Enter is still marked handled.
-            if (!double.TryParse(tempTextBox.Text, out value))
-            {
-                return;
-            }
-            ViewModel.Step(value);
-        }
-
-        private void Slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
-        {
-            var temp = slTimeShift.Value;
-            this.tbDelay.Text = temp.ToString();
-            if (ViewModel != null)
-            {
-                // The delay is set before any clamping, so a value of 0 reaches the view model as
-                // 0 even though the box shows 1, and a value above 500 is passed through before
-                // the slider is pulled back.
-                ViewModel.Delay = (int)temp;
-            }
-            if (temp == 0)
-            {
-                this.tbDelay.Text = "1";
-            }
-            if (temp > 500)
-            {
-                slTimeShift.Value = 500;
-                this.tbDelay.Text = "500";
-            }
-
-            // The slider switches between two ranges: 1 to 150 in steps of 1, and 140 to 500 in
-            // steps of 10. The ranges overlap between 140 and 150, which lets the slider move back
-            // down from the coarse range.
-            if (temp > 149)
-            {
-                slTimeShift.Maximum = 500;
-                slTimeShift.Minimum = 140;
-                slTimeShift.TickFrequency = 10;
-            }
-            else
-            {
-                slTimeShift.Maximum = 150;
-                slTimeShift.Minimum = 1;
-                slTimeShift.TickFrequency = 1;
-            }
-        }
-
-        private void slTimeShift_KeyUp(object sender, KeyEventArgs e)
-        {
         }
     }
 }

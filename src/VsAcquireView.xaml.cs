@@ -1,8 +1,6 @@
-using BindingTS;
 using Microsoft.Win32;
 using Sdmt.BusinessObjects;
 using Sdmt.Classes;
-using Sdmt.Dialogs;
 using Sdmt.Helpers;
 using Sdmt.Properties;
 using Sdmt.ViewModel;

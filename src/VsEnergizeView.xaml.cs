@@ -1,4 +1,3 @@
-using Sdmt.Messages;
 using GalaSoft.MvvmLight.Messaging;
 using System.Windows;
 using System.Windows.Input;

@@ -1,6 +1,3 @@
-using Sdmt.Classes.LogService;
-using Sdmt.Classes.ProgressService;
-using Sdmt.Data.Models;
 using System;
 using System.Diagnostics;
 using System.IO;

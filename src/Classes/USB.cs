@@ -7,7 +7,6 @@ using System.Text;
 using System.Windows;
 using Newtonsoft.Json;
 using Sdmt.Classes;
-using Sdmt.Resources;
 
 namespace Sdmt.Classes
 {

@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
 using Newtonsoft.Json;
-using Sdmt.Resources;
 using Sdmt.ViewModel;
 
 namespace Sdmt.Classes

@@ -13,6 +13,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Controls;
 using Telerik.Windows.Controls;
+using PlotStyle = Sdmt.Classes.PlotStyle;
 
 namespace Sdmt.Model
 {

@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight;
-using Sdmt.BusinessObjects.ReportDataSource;
 using System;
 using System.Linq;
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace Torrozo
+namespace Sdmt
 {
     /// <summary>
     /// Licence terms of one module: type, trial start, trial length and expiry.

@@ -1,16 +1,16 @@
 using Aladdin.HASP;
 using System;
-using Torrozo.ViewModel;
+using Sdmt.ViewModel;
 using System.Reflection;
 using log4net;
 using Microsoft.Win32;
-using Torrozo.Classes;
+using Sdmt.Classes;
 using Newtonsoft.Json;
 using System.Xml.Linq;
 using System.Linq;
 using Encoding = System.Text.Encoding;
 
-namespace Torrozo
+namespace Sdmt
 {
     public class Ldk
     {

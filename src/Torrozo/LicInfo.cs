@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Torrozo.Classes;
+using Sdmt.Classes;
 
-namespace Torrozo
+namespace Sdmt
 {
     /// <summary>
     /// Result of a licence check. Hasp and Features always start non-null, so callers can read them

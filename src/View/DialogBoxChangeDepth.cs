@@ -1,7 +1,6 @@
 using Sdmt.BusinessObjects;
 using Sdmt.Classes;
 using Sdmt.Helpers;
-using Sdmt.Logger;
 using Sdmt.Properties;
 using System;
 using System.Globalization;

@@ -4,7 +4,6 @@ using Sdmt.BusinessObjects;
 using Sdmt.Classes;
 using Sdmt.Model;
 using Sdmt.MessengerClass;
-using Sdmt.UserManagement;
 using Sdmt.View.Charts;
 using Sdmt.ViewModel;
 using System;

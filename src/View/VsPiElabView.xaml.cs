@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight.Messaging;
 using Sdmt.BusinessObjects;
 using Sdmt.Classes;
-using Sdmt.Correlazioni;
 using Sdmt.ViewModel;
 using System;
 using System.Collections.Generic;

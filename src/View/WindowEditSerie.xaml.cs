@@ -8,6 +8,8 @@ using Sdmt.Classes;
 using Sdmt.Model;
 using log4net;
 using Newtonsoft.Json;
+using Configuration = Sdmt.Model.Configuration;
+using Tab = Sdmt.Model.Tab;
 
 namespace Sdmt.View
 {

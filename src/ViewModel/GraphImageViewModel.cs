@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Sdmt.Control.Util;
 using Sdmt.Model;
 using System.Collections.Generic;
 using System.Net.Http;

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using Sdmt.Model;
 using GalaSoft.MvvmLight.CommandWpf;
 using Sdmt.Properties;
-using static Sdmt.Classes.Utility;
 using Sdmt.Classes;
 using Sdmt.BusinessObjects;
 using System.Windows.Controls;

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.CommandWpf;
 using Sdmt.Model;
-using Sdmt.Utility;
 using Sdmt.View.Charts;
 using System.Collections.Generic;
 using System.Windows;

@@ -11,8 +11,6 @@ using System.Linq;
 using Telerik.Windows.Controls;
 using GalaSoft.MvvmLight.Messaging;
 using System.IO;
-using Sdmt.View.Controls;
-using Sdmt.Metodi.Graphs;
 
 namespace Sdmt.ViewModel
 {

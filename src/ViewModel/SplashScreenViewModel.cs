@@ -19,7 +19,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Xml.Linq;
 using WPFCustomMessageBox;
-using static Ldk;
+using static Sdmt.Ldk;
 
 namespace Sdmt.ViewModel
 {

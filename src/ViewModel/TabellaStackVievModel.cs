@@ -1,4 +1,3 @@
-using Sdmt.Utility;
 using System.Collections.Generic;
 
 namespace Sdmt.ViewModel

@@ -16,6 +16,7 @@ namespace Sdmt.ViewModel
     using Newtonsoft.Json.Linq;
     using Sdmt.View;
     using Sdmt.View.Charts;
+    using PlotStyle = Sdmt.Classes.PlotStyle;
 
     /// <summary>
     /// Edits one test: the name, plot style, GPS position, and import choices that are applied when

@@ -1,5 +1,3 @@
-using Sdmt.Crosscut;
-using Sdmt.Extensions;
 using Sdmt.Model;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Data;

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
-using Sdmt.Dal;
 using Sdmt.Model;
 
 namespace Sdmt.ViewModel

@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using Telerik.Windows.Controls;
 using Sdmt.Model;
 using Sdmt.View.Charts;
-using Sdmt.Program;
 using GalaSoft.MvvmLight.CommandWpf;
 
 namespace Sdmt.ViewModel

@@ -1,18 +1,11 @@
-using Sdmt.Models;
-using Sdmt.Utility;
 using System.Windows;
 using Microsoft.Win32;
-using Sdmt.Views;
 using Telerik.Windows.Controls.ChartView;
-using Telerik.Windows.Media;
 using System.Security.Cryptography.X509Certificates;
-using Sdmt.Code;
 using Microsoft.SqlServer.Server;
 using Telerik.Charting;
 using System.Xml.Schema;
 using System.Windows.Controls;
-using Telerik.Windows.Shapes;
-using Sdmt.Models.shapefile;
 using Telerik.Windows.Controls;
 
 namespace Sdmt.ViewModel

@@ -1,5 +1,3 @@
-using Sdmt.Models;
-using Sdmt.Utility;
 using System.Windows;
 using Microsoft.Win32;
 

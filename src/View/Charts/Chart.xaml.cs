@@ -5,11 +5,8 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Sdmt.Classes;
-using Sdmt.View.DMT;
 using Sdmt.ViewModel;
 using Sdmt.ViewModel.Chart;
-using Sdmt.Resources;
-using Sdmt.ViewModel.Messages;
 
 using Telerik.Charting;
 using Telerik.Windows;

@@ -1,12 +1,8 @@
 using log4net;
 using Sdmt.BusinessObjects;
 using Sdmt.Classes;
-using Sdmt.ExtensionMethods;
 using Sdmt.Model;
 using Sdmt.Model.Chart;
-using Sdmt.Utils;
-using Sdmt.View.Dialog;
-using Sdmt.View.Tarature;
 using Sdmt.ViewModel;
 using Sdmt.ViewModel.Chart;
 using System;

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Sdmt.Classes;
-using Sdmt.ExtensionMethods;
 using Sdmt.Model;
 using Sdmt.Model.Chart;
 using Sdmt.ViewModel;

@@ -12,11 +12,8 @@ using Telerik.Windows.Controls.ChartView;
 
 namespace Sdmt.View.Charts
 {
-    public class Series
+    public partial class Series
     {
-        private GraphsViewModel GraphsViewModel;
-        private double Zabs;
-
         /// <summary>
         /// Builds the chart points of interval velocity against depth for wave type onda ("P" or
         /// otherwise the Vs data). It returns null when the test has no pseudo-interval data. With

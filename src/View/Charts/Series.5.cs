@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight.Messaging;
 using Sdmt.BusinessObjects;
 using Sdmt.ViewModel;
 using Sdmt.Classes;
-using Sdmt.Utility.MVVM;
 using System;
 using System.Windows.Media;
 using System.Collections.Generic;
