@@ -12,7 +12,6 @@ using Telerik.Windows.Controls.GridView;
 using Sdmt.Model;
 using Sdmt.ViewModel;
 using Telerik.Windows.Controls.ChartView;
-using Telerik.Windows.Controls.Gauge;
 
 namespace Sdmt
 {

@@ -31,6 +31,17 @@ namespace Sdmt
         public string Content { get; set; }
     }
 
+    public class RefreshGridMessage
+    {
+        public string Content { get; set; }
+        public double? Depth { get; set; }
+    }
+
+    public class PortStatusMessage
+    {
+        public string Content { get; set; }
+    }
+
     /// <summary>
     /// Base for view models that can ask their view to close; the view subscribes to ClosingRequest
     /// and does the actual closing.

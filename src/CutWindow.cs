@@ -15,13 +15,47 @@ namespace Sdmt
     }
 
     /// <summary>
-    /// Only 0 and 3 are defined; other stored values do not map to a name.
+    /// The pseudo interval's right blows are the externally triggered seismograms.
+    /// </summary>
+    internal enum TypeTrigger
+    {
+        DESTRO = TriggerOption.External
+    }
+
+    /// <summary>
+    /// Which seismograms take a new sensor distance: the chosen one, those at its depth, or all.
+    /// </summary>
+    internal enum SensorDistanceOption
+    {
+        OnlyThis,
+        OnlyCurrentDepth,
+        AllSeismogram
+    }
+
+    /// <summary>
+    /// Automatic rephasing cross-correlates the two traces; None keeps no delay.
     /// </summary>
     internal enum RephaseTypes
     {
         Automatic = 0,
+        None = 1,
         Manual = 3
     };
+
+    /// <summary>
+    /// The seismogram filters, by the codes of Constants.FilterTypeOptions; codes 0 and 1 are
+    /// run as the order-1 low pass and 6 is no filter.
+    /// </summary>
+    internal enum FilterTypes
+    {
+        Unused0,
+        Unused1,
+        DefaultVs,
+        LowPassOrder2,
+        BesselOrder4,
+        ButterworthOrder4,
+        Unused6
+    }
 
     public enum MessageBoxType
     {

@@ -7,6 +7,7 @@ using Sdmt.Helpers;
 using Sdmt.ViewModel;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;
+using Telerik.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Text.RegularExpressions;
@@ -23,7 +24,7 @@ namespace Sdmt
         /// Static, so one Binding instance serves every minor grid line; its path resolves against
         /// each annotation's own DataContext.
         /// </summary>
-        private static Binding gridVisibilityBind = new Binding("DissipationOptions.DrawTimeGrid") { Converter = new BoolToVisibilityConverter() };
+        private static Binding gridVisibilityBind = new Binding("DissipationOptions.DrawTimeGrid") { Converter = new BooleanToVisibilityConverter() };
 
         DissElabViewModel ViewModel => DataContext as DissElabViewModel;
 

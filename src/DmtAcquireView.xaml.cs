@@ -18,6 +18,7 @@ namespace Sdmt
     using Telerik.Windows;
     using System.Windows;
     using System.Windows.Input;
+    using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 
     /// <summary>
     /// Interaction logic for DmtAcquireView.xaml

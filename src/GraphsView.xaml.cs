@@ -20,10 +20,9 @@ using Telerik.Charting;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;
 using Telerik.Windows.Media.Imaging;
+using System.Windows.Media.Imaging;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
-using Telerik.Windows.Controls.FileDialogs;
-using Telerik.Windows.Documents.Spreadsheet.Utilities;
 using ExtensionMethods;
 using static ExtensionMethods.MyExtensions;
 using System.Windows.Input;
@@ -794,7 +793,7 @@ namespace Sdmt
                     // Visibility bound to ScrollBarVisible. CreateAxes puts it into the resources
                     // of every zoomable chart.
                     ScrollBarBinding = new Binding();
-                    ScrollBarBinding.Converter = new BoolToVisibilityConverter();
+                    ScrollBarBinding.Converter = new BooleanToVisibilityConverter();
                     ScrollBarBinding.Source = ViewModel;
                     ScrollBarBinding.Path = new PropertyPath("ScrollBarVisible");
                     ScrollBarStyle = new Style(typeof(PanZoomBar), this.FindResource(typeof(PanZoomBar)) as Style);
@@ -1218,7 +1217,7 @@ namespace Sdmt
                                         ObservableCollection<PIGraphVx> l2 = CreateVxPiSeries(boxDef.PlotFields[p], testname, "P");
                                         if (l2 != null && l2.Count() > 0)
                                         {
-                                            int maxdepth = ViewModel.MaxDepth;
+                                            int maxdepth = (int)ViewModel.MaxDepth;
                                             l2.Remove(l2[l2.Count - 1]);
                                             series.YValueBinding = new GenericDataPointBinding<PIGraphVx, double>() { ValueSelector = e => e.Z };
                                             seriesSpecular.YValueBinding = new GenericDataPointBinding<PIGraphVx, double>() { ValueSelector = e => e.Zabs };
@@ -1515,7 +1514,7 @@ namespace Sdmt
                             // the relative chart shows while ShowZabs is false.
                             newChart.Visibility = ViewModel.ShowZabs ? Visibility.Collapsed : Visibility.Visible;
                             Binding binding = new Binding();
-                            binding.Converter = new BoolToVisibilityConverter();
+                            binding.Converter = new BooleanToVisibilityConverter();
                             binding.Source = ViewModel;
                             binding.Path = new PropertyPath("ShowZabs");
                             binding.ConverterParameter = "true";
@@ -1527,7 +1526,7 @@ namespace Sdmt
                                 // ShowZabs is true and the two charts are never visible together.
                                 chartSpecular.Visibility = ViewModel.ShowZabs ? Visibility.Visible : Visibility.Collapsed;
                                 binding = new Binding();
-                                binding.Converter = new BoolToVisibilityConverter();
+                                binding.Converter = new BooleanToVisibilityConverter();
                                 binding.Source = ViewModel;
                                 binding.Path = new PropertyPath("ShowZabs");
                                 BindingOperations.SetBinding(chartSpecular, FrameworkElement.VisibilityProperty, binding);
@@ -1550,7 +1549,7 @@ namespace Sdmt
                             // ShowZabs decides which of them is visible.
                             newChart.Visibility = ViewModel.ShowZabs ? Visibility.Collapsed : Visibility.Visible;
                             Binding binding = new Binding();
-                            binding.Converter = new BoolToVisibilityConverter();
+                            binding.Converter = new BooleanToVisibilityConverter();
                             binding.Source = ViewModel;
                             binding.Path = new PropertyPath("ShowZabs");
                             binding.ConverterParameter = "true";
@@ -1564,7 +1563,7 @@ namespace Sdmt
                                 chartSpecular.Margin = new Thickness { Bottom = 10d };
                                 chartSpecular.Visibility = ViewModel.ShowZabs ? Visibility.Visible : Visibility.Collapsed;
                                 binding = new Binding();
-                                binding.Converter = new BoolToVisibilityConverter();
+                                binding.Converter = new BooleanToVisibilityConverter();
                                 binding.Source = ViewModel;
                                 binding.Path = new PropertyPath("ShowZabs");
                                 BindingOperations.SetBinding(chartSpecular, FrameworkElement.VisibilityProperty, binding);

@@ -6,7 +6,6 @@ using System.Windows.Media;
 using Telerik.Windows.Controls;
 using Sdmt.ViewModel;
 using Telerik.Windows.Controls.ChartView;
-using Telerik.Windows.Controls.NavigationView;
 using Sdmt.Model;
 
 namespace Sdmt

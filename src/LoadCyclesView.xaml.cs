@@ -8,9 +8,7 @@ using Telerik.Charting;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;
 using Telerik.Windows.Controls.GridView;
-using Telerik.Windows.Controls.Navigation;
-using Telerik.Windows.Input;
-using static Utilities;
+using static Sdmt.Utilities;
 
 namespace Sdmt
 {

@@ -22,7 +22,6 @@ using Telerik.Windows.Controls.ChartView;
 using Telerik.Windows.Documents.Flow.FormatProviders.Docx;
 using Telerik.Windows.Documents.Flow.Model;
 using Telerik.Windows.Documents.Flow.Model.Editing;
-using Telerik.Windows.Documents.Flow.Model.Fields;
 using Telerik.Windows.Documents.Flow.Model.Styles;
 using Telerik.Windows.Documents.Media;
 using Configuration = Sdmt.Model.Configuration;

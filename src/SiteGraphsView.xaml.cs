@@ -14,6 +14,7 @@ using System.Windows.Shapes;
 using GalaSoft.MvvmLight.Messaging;
 using Sdmt.BusinessObjects;
 using Sdmt.Classes;
+using ExtensionMethods;
 using Sdmt.Model;
 using Sdmt.ViewModel;
 using Telerik.Charting;
@@ -652,7 +653,7 @@ namespace Sdmt
             {
                 this.ViewModel.ScrollBarVisible = false;
                 ScrollBarBinding = new Binding();
-                ScrollBarBinding.Converter = new BoolToVisibilityConverter();
+                ScrollBarBinding.Converter = new BooleanToVisibilityConverter();
                 ScrollBarBinding.Source = this.ViewModel;
                 ScrollBarBinding.Path = new PropertyPath("ScrollBarVisible");
                 // The PanZoomBar style is rebuilt on each load and bound to ScrollBarVisible, so
@@ -809,7 +810,7 @@ namespace Sdmt
                 // The legend binds to HideLegend with parameter "true", so it is collapsed while
                 // the flag is set.
                 Binding legendPanelVisibility = new();
-                legendPanelVisibility.Converter = new BoolToVisibilityConverter();
+                legendPanelVisibility.Converter = new BooleanToVisibilityConverter();
                 legendPanelVisibility.Source = ViewModel;
                 legendPanelVisibility.Path = new PropertyPath("HideLegend");
                 legendPanelVisibility.ConverterParameter = "true";
@@ -943,7 +944,7 @@ namespace Sdmt
                                     ScatterSeries plotSeries = new ScatterSplineSeries();
                                     ScatterSeries plotSeriesAbs = new ScatterSplineSeries();
 
-                                    if (ReportDataSource.CurrentOptions.GraphicOptions.SeriesType == (int)SiteGraphSeriesType.Line)
+                                    if (ReportDataSource.CurrentOptions.GraphicOptions.SeriesType == (int)LineType.Line)
                                     {
                                         plotSeries = new ScatterLineSeries();
                                         plotSeriesAbs = new ScatterLineSeries();
@@ -1335,7 +1336,7 @@ namespace Sdmt
                             chart.Visibility = ViewModel.ShowZabs ? Visibility.Collapsed : Visibility.Visible;
 
                             Binding visConverter = new();
-                            visConverter.Converter = new BoolToVisibilityConverter();
+                            visConverter.Converter = new BooleanToVisibilityConverter();
                             visConverter.Source = ViewModel;
                             visConverter.Path = new PropertyPath("ShowZabs");
                             visConverter.ConverterParameter = "true";
@@ -1352,7 +1353,7 @@ namespace Sdmt
                                 absoluteChart.Visibility = ViewModel.ShowZabs ? Visibility.Visible : Visibility.Collapsed;
 
                                 Binding absVisConverter = new();
-                                absVisConverter.Converter = new BoolToVisibilityConverter();
+                                absVisConverter.Converter = new BooleanToVisibilityConverter();
                                 absVisConverter.Source = ViewModel;
                                 absVisConverter.Path = new PropertyPath("ShowZabs");
                                 BindingOperations.SetBinding(absoluteChart, UIElement.VisibilityProperty, absVisConverter);
@@ -1823,7 +1824,7 @@ namespace Sdmt
                     {
                         verticalAxis.Maximum = (double)box.VAxis.MaxVal;
                     }
-                    else if (box.GraphType == (int)GraphType.Box || box.GraphType == (int)GraphType.Scatter)
+                    else if (box.GraphType == (int)GraphType.GraphZ || box.GraphType == (int)GraphType.SoilBehaviour)
                     {
                         verticalAxis.Minimum = 0;
                         verticalAxis.Maximum = ViewModel.MaxDepth;
@@ -1908,7 +1909,7 @@ namespace Sdmt
 
                 horAxis.ActualRangeChanged += CenterWatermark;
                 chart.HorizontalAxis = horAxis;
-                if (box.GraphType == (int)GraphType.GammaCut)
+                if (box.GraphType == (int)GraphType.Chart)
                 {
                     chart.HorizontalAxis.ShowLabels = true;
                     chart.HorizontalAxis.MajorTickOffset = 1;
@@ -2027,7 +2028,7 @@ namespace Sdmt
                     {
                         boxCount++;
                         // A GammaCut box counts twice because it takes two columns.
-                        if (box.GraphType == (int)GraphType.GammaCut)
+                        if (box.GraphType == (int)GraphType.Chart)
                             boxCount++;
                     }
                 }
@@ -2149,7 +2150,7 @@ namespace Sdmt
                         // ZoomApplied makes the saved zoom apply only once per chart, so later
                         // Loaded events do not undo a zoom the user has since changed. Only Box
                         // and Scatter charts carry a stored zoom.
-                        if (!((ChartTag)c.Tag).ZoomApplied && (((ChartTag)c.Tag).GraphType == (int)GraphType.Box || ((ChartTag)c.Tag).GraphType == (int)GraphType.Scatter))
+                        if (!((ChartTag)c.Tag).ZoomApplied && (((ChartTag)c.Tag).GraphType == (int)GraphType.GraphZ || ((ChartTag)c.Tag).GraphType == (int)GraphType.SoilBehaviour))
                         {
                             NumericalAxis axis = (NumericalAxis)c.VerticalAxis;
                             if (((ChartTag)c.Tag).AbsAxis)
@@ -2219,7 +2220,7 @@ namespace Sdmt
             {
                 // && binds tighter than ||, so a Scatter chart passes this test without its Tag
                 // type being checked.
-                if ((c.Tag.GetType() == typeof(ChartTag)) && ((ChartTag)c.Tag).GraphType == (int)GraphType.Box || ((ChartTag)c.Tag).GraphType == (int)GraphType.Scatter)
+                if ((c.Tag.GetType() == typeof(ChartTag)) && ((ChartTag)c.Tag).GraphType == (int)GraphType.GraphZ || ((ChartTag)c.Tag).GraphType == (int)GraphType.SoilBehaviour)
                 {
                     c.InvalidateVisual();
                     c.UpdateLayout();

@@ -18,7 +18,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.FileDialogs;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
 using WPFCustomMessageBox;

@@ -40,8 +40,8 @@ namespace Sdmt
             _isRunning = false;
             if (_thread != null && _thread.IsAlive)
             {
-                _thread.Abort();
-                // Waits at most one second for the aborted thread to end, then returns regardless.
+                // Thread.Abort is not supported on .NET; the loop ends after its current pass.
+                // Waits at most one second for it, then returns regardless.
                 _thread.Join(new TimeSpan(0, 0, 1));
             }
         }

@@ -276,8 +276,8 @@ namespace Sdmt
                     ViewModel.ManualWindow = true;
                     if (Mouse.RightButton == MouseButtonState.Pressed)
                     {
-                        ViewModel.Windowing = CutWindow.Manual;
-                        ViewModel.RephaseType = Rephase.Trigger;
+                        ViewModel.Windowing = (int)CutWindowTypes.Manual;
+                        ViewModel.RephaseType = (int)RephaseTypes.Automatic;
                         // Ctrl + right drag moves the nearer edge: with a window of 10..30, x=15
                         // moves the minimum to 15 and x=25 moves the maximum to 25; points outside
                         // the window widen it.

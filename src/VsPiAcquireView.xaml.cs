@@ -6,7 +6,6 @@ using Sdmt.ViewModel;
 using Telerik.Charting;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;
-using Telerik.Windows.Controls.Legend;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Collections.Generic;
@@ -23,7 +22,7 @@ namespace Sdmt
 {
     public partial class VsPiAcquireView : UserControl
     {
-        VsPiAcquireViewModel ViewModel => DataContext as VsPiAcquireViewModel;
+        VsPiAcquireViewModel2 ViewModel => DataContext as VsPiAcquireViewModel2;
         private bool firstUpDown = true;
         private bool firstLeftRight = true;
 

@@ -15,7 +15,7 @@ using Telerik.Charting;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;
 using Telerik.Windows.Media.Imaging;
-using Label = Telerik.Windows.Controls.Label;
+using Label = System.Windows.Controls.Label;
 
 namespace Sdmt
 {
@@ -189,7 +189,7 @@ namespace Sdmt
     /// row. The left margin of 112 clears the 100 px label column plus the 10 px row border margin
     /// and its line.
     /// </summary>
-    public void AddScale(int row, string position, double maxX, bool isReport)
+    public void AddScale(int row, string position, double maxX, bool isReport = true)
     {
       DockPanel panel = new DockPanel
       {

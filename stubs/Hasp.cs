@@ -26,6 +26,8 @@ namespace Aladdin.HASP
 
     public class HaspFile
     {
+        public int FilePos { get; set; }
+
         public HaspStatus Read(byte[] buffer, int offset, int length) => HaspStatus.ContainerNotFound;
     }
 
@@ -39,6 +41,7 @@ namespace Aladdin.HASP
         public HaspStatus Login(string vendorCode) => HaspStatus.ContainerNotFound;
         public HaspStatus Login(string vendorCode, string scope) => HaspStatus.ContainerNotFound;
         public bool IsValid() => false;
+        public bool IsLoggedIn() => false;
         public HaspStatus Logout() => HaspStatus.ContainerNotFound;
         public HaspFile GetFile(HaspFileId fileId) => new HaspFile();
 

@@ -1002,7 +1002,7 @@ namespace Sdmt.BusinessObjects
             return retVal;
         }
 
-        public static List<SeismicData> LoadVxAcquire(string strWave, bool headerOnly, Test currentTest = null)
+        public static List<SeismicData> LoadVxAcquire(string strWave, bool headerOnly = false, Test currentTest = null)
         {
             if (currentTest == null)
             {
@@ -1045,7 +1045,7 @@ namespace Sdmt.BusinessObjects
             return retVal;
         }
 
-        public static List<SeismicData> LoadVxAcquire(string path, string strWave, bool headerOnly)
+        public static List<SeismicData> LoadVxAcquire(string path, string strWave, bool headerOnly = false)
         {
             return _dataService.LoadSismogrammi(path, strWave, headerOnly);
         }
@@ -1088,7 +1088,7 @@ namespace Sdmt.BusinessObjects
             return retVal;
         }
 
-        public static SeismicData LoadSismogramma(string testFolder, int filenumber, string wavetype, bool headerOnly)
+        public static SeismicData LoadSismogramma(string testFolder, int filenumber, string wavetype, bool headerOnly = false)
         {
             // This overload builds the path from SiteFolder, while the others use the directory of
             // SiteFullPath.

@@ -28,10 +28,10 @@ namespace Sdmt.Classes
         /// <summary>
         /// scrive la riga nel file di log
         /// </summary>
-        /// <param name="Row"></param>
+        /// <param name="Id"></param>
         /// <param name="ClassName"></param>
-        /// <param name="Text"></param>
-        public static void WriteLog(string Row = "", string ClassName = "", string Text = "")
+        /// <param name="Message"></param>
+        public static void WriteLog(string Id = "", string ClassName = "", string Message = "")
         {
             // Ottenere il percorso della cartella "AppData"
             string appDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Sdmt");
@@ -56,7 +56,7 @@ namespace Sdmt.Classes
                 using (StreamWriter sw = new StreamWriter(fileName, true))
                 {
                     // Inserire la data e l'ora corrente
-                    sw.WriteLine($"{DateTime.Now} {Row} {ClassName} {Text}");
+                    sw.WriteLine($"{DateTime.Now} {Id} {ClassName} {Message}");
                 }
             }
             catch (Exception) { }
@@ -69,20 +69,33 @@ namespace Sdmt.Classes
         /// <param name="ex"></param>
         /// <param name="hasSeparator"></param>
         /// <param name="isWarning"></param>
-        public static void Wl(string msg, Exception ex, bool isWarning = false, bool hasSeparator = true)
+        /// <param name="writeLog">writes the message even when verbose logging is off</param>
+        /// <param name="ShowMessageBox">also shows the message in a message box; show and showMessage do the same</param>
+        /// <param name="showToast">also shows the message through the main window</param>
+        public static void Wl(string msg, Exception ex = null, bool isWarning = false, bool hasSeparator = true,
+            bool show = false, bool showMessage = false, bool ShowMessageBox = false, bool showToast = false, bool writeLog = false)
         {
             // The timestamp is added here and W adds another, so entries written through Wl carry
             // two timestamps.
             msg = $"{DateTime.Now}: {msg}";
             // An exception is always written; plain messages are written only when verbose logging
-            // is enabled.
+            // is enabled or the caller asks for it.
             if (ex != null)
             {
                 W($"{msg} \n{ex.Message}\n{ex.StackTrace}");
             }
-            else if (Sdmt.ViewModel.MainViewModel.VerboseLog)
+            else if (writeLog || Sdmt.ViewModel.MainViewModel.VerboseLog)
             {
                 W(msg);
+            }
+            string text = ex == null ? msg : $"{msg}\n{ex.Message}";
+            if (show || showMessage || ShowMessageBox)
+            {
+                MessageBox.Show(text, Properties.Testi.Error, MessageBoxButton.OK, isWarning ? MessageBoxImage.Warning : MessageBoxImage.Error);
+            }
+            if (showToast)
+            {
+                GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new ShowMessageBoxMessage { Content = text, Header = Properties.Testi.Error, Icon = MessageBoxImage.Warning });
             }
         }
 

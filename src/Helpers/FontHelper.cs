@@ -15,6 +15,8 @@ using Sdmt.ViewModel;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
 using Sdmt.Classes;
+using Sdmt.View.Charts;
+using Configuration = Sdmt.Model.Configuration;
 
 namespace Sdmt.Helpers
 {

@@ -1,4 +1,5 @@
 using GalaSoft.MvvmLight;
+using static Sdmt.BusinessObjects.ReportDataSource;
 using System;
 using System.Linq;
 
@@ -1039,7 +1040,7 @@ namespace Sdmt.Model
         /// </summary>
         public void ElabSample(Dmt elabDmt, double? dmtDeltaA, double? dmtDeltaB)
         {
-            Test currenTest = DashboardDataSource.CurrentTest;
+            Test currenTest = CurrentTest;
             new Gamma(currenTest.Gamma, elabDmt.GammaTop);
             Hydro h = new Hydro(currenTest.U, currenTest.Zw);
 

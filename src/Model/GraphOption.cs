@@ -126,7 +126,7 @@ namespace Sdmt.Model
         /// Creates any missing test, page or box entry before storing, so a later GetBoxOption with
         /// the same ids finds it. Passing nulls clears the saved range.
         /// </summary>
-        public void SetBoxOptionsZoomRange(string testId, string pageId, string boxId, double? zoomRangeStart, double? zoomRangeEnd)
+        public void SetBoxOptionsZoomRange(string testId, string pageId, string boxId, double? zoomRangeStart = null, double? zoomRangeEnd = null)
         {
             GraphTestOption test = TestOptions.FirstOrDefault(x => x.TestId == testId);
             if (test == null)
@@ -191,7 +191,7 @@ namespace Sdmt.Model
         /// <summary>
         /// Same get-or-create path as the box setters, one level shallower.
         /// </summary>
-        public void SetPageOptionsZoomRange(string testId, string pageId, double? zoomRangeStart, double? zoomRangeEnd)
+        public void SetPageOptionsZoomRange(string testId, string pageId, double? zoomRangeStart = null, double? zoomRangeEnd = null)
         {
             GraphTestOption test = TestOptions.FirstOrDefault(x => x.TestId == testId);
             if (test == null)
@@ -213,7 +213,7 @@ namespace Sdmt.Model
             page.VerticalZoomRangeEnd = zoomRangeEnd;
         }
 
-        public void SetPageOptionsAbsZoomRange(string testId, string pageId, double? zoomRangeStart, double? zoomRangeEnd)
+        public void SetPageOptionsAbsZoomRange(string testId, string pageId, double? zoomRangeStart = null, double? zoomRangeEnd = null)
         {
             GraphTestOption test = TestOptions.FirstOrDefault(x => x.TestId == testId);
             if (test == null)

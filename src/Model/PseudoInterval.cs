@@ -1239,7 +1239,7 @@ namespace Sdmt.Model
         /// </summary>
         /// <param name="pi"></param>
         /// <param name="wave"></param>
-        private static void UpdatePI(List<PseudoIntervalProcessing> pi, string wave)
+        internal static void UpdatePI(List<PseudoIntervalProcessing> pi, string wave)
         {
             // Rewrites PI.dat and clears the chart cache. Unlike the other writers, write errors
             // are not caught here and reach the caller.

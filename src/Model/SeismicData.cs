@@ -546,7 +546,7 @@ namespace Sdmt.Model
                 },
                 Rephase = new RephaseTI
                 {
-                    Code = (int)RephaseTypes.XCorrelation,
+                    Code = (int)RephaseTypes.Automatic,
                     P1 = null
                 }
             };
@@ -566,7 +566,7 @@ namespace Sdmt.Model
                 },
                 Rephase = new RephaseTI
                 {
-                    Code = (int)RephaseTypes.XCorrelation,
+                    Code = (int)RephaseTypes.Automatic,
                     P1 = null
                 }
             };

@@ -472,7 +472,7 @@ namespace Sdmt.Model
             }
             // Ids cycle through the palette; with 8 entries, id 9 gets the same colour as id 1.
             // Ids of 0 or less would give a negative index.
-            return ((SolidColorBrush)Resources.TestColor.Palette[(idTest - 1) % Resources.TestColor.Palette.Length]).Color;
+            return ((SolidColorBrush)TestColor.Palette[(idTest - 1) % TestColor.Palette.Length]).Color;
         }
 
         #region - Xml Serialization -

@@ -14,6 +14,7 @@ namespace Sdmt.View {
     using System.Windows.Media;
     using System.Windows.Shapes;
     using Telerik.Windows.Controls;
+    using Plot = Sdmt.Model.Plot;
 
     /// <summary>
     /// Logica di interazione per EditConfiguration.xaml
@@ -102,7 +103,7 @@ namespace Sdmt.View {
         /// Plot style chosen in the style dialog. It is applied to the configuration on save and
         /// reset to null afterwards; null means the stored style is kept.
         /// </summary>
-        private PlotStyle PlotStyle;
+        private Classes.PlotStyle PlotStyle;
         /// <summary>
         /// Set by every edit and cleared only by a completed SaveAll.
         /// </summary>
@@ -1982,9 +1983,9 @@ namespace Sdmt.View {
         if (result == true)
             {
             // Questo codice viene eseguito solo se la finestra viene chiusa con OK
-            Sdmt.Model.DroppedText dummy = editSerie.Plot;
+            DroppedText dummy = editSerie.Plot;
             // Only the style fields are copied from the dialog result.
-            PlotStyle = new PlotStyle() { DotSize = dummy.DotSize, LineThickness = dummy.LineThickness, PlotType = dummy.PlotType };
+            PlotStyle = new Classes.PlotStyle() { DotSize = dummy.DotSize, LineThickness = dummy.LineThickness, PlotType = dummy.PlotType };
             IsDirty = true;
             }
         }

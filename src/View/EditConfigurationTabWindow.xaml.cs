@@ -7,6 +7,7 @@ using System;
 using System.Windows;
 using System.Collections.Generic;
 using System.Windows.Media.Effects;
+using Configuration = Sdmt.Model.Configuration;
 
 namespace Sdmt.View
 {

@@ -94,7 +94,7 @@ namespace Sdmt.View
             ConfigurationName = configurationName;
             // Configuration and EditorBoxModel must both be built before Init, because
             // TreeViewCreate and BoxCreate read the box models and the stored tab layout.
-            Configuration = Model.CustomTabDefault.GetConfiguration(ConfigurationName: ConfigurationName);
+            Configuration = Model.CustomTabDefault.GetConfiguration(null, ConfigurationName);
             EditorBoxModel = new Model.EditorBoxModel(ConfigurationName);
             TestCurrent = testCurrent;
 
@@ -1695,8 +1695,8 @@ namespace Sdmt.View
                 else if (MainViewModel.LastPage == "Overlay")
                     GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new RefreshPlots() { PlotType = "Overlay" });
                 string source = "Plots for \"" + TabTitle + "\" measurements have been successfully updated";
-                MessageBoxCustom msgbox = new MessageBoxCustom(Window.GetWindow(this), source, MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                msgbox.ShowDialog();
+                MessageBoxCustom msgboxSaved = new MessageBoxCustom(Window.GetWindow(this), source, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                msgboxSaved.ShowDialog();
             }
             catch (Exception ex)
             {

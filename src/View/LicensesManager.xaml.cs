@@ -15,7 +15,6 @@ using Sdmt.Classes;
 using Sdmt.ViewModel;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Map;
-using Telerik.Windows.Controls.TreeView;
 
 namespace Sdmt.View
 {

@@ -14,6 +14,7 @@ using Sdmt.Model;
 using Sdmt.ViewModel;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;
+using Telerik.Charting;
 using Brushes = System.Windows.Media.Brushes;
 using Cursors = System.Windows.Input.Cursors;
 

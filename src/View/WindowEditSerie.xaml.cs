@@ -63,7 +63,7 @@ namespace Sdmt.View
         /// <summary>
         /// Variável da Classe com as caracteristica de ploteio, usada para editar estilo dos plots ja feitos (Usada em WindowPlotSelect)
         /// </summary>
-        public PlotStyle PlotStyleClass = null;
+        public Classes.PlotStyle PlotStyleClass = null;
 
         public WindowEditSerie()
 		{
@@ -129,7 +129,7 @@ namespace Sdmt.View
         /// <param name="window">Parent</param>
         /// <param name="configurationCode">Configuration code</param>
         /// <param name="plotStyle">Plot Style</param>
-        public WindowEditSerie(Window window, string configurationCode, PlotStyle plotStyle)
+        public WindowEditSerie(Window window, string configurationCode, Classes.PlotStyle plotStyle)
         {
             this.InitializeComponent();
             this.PlotStyleClass = null;
@@ -170,7 +170,7 @@ namespace Sdmt.View
         /// Construtor 4
         /// </summary>
         /// <param name="plotStyle">Estilo do plot que será alterado</param>
-        public WindowEditSerie(PlotStyle plotStyle)
+        public WindowEditSerie(Classes.PlotStyle plotStyle)
         {
             this.InitializeComponent();
             // A non-null PlotStyleClass makes OnSave and OnUndo work on this object rather than on

@@ -15,7 +15,6 @@ using Telerik.Windows.Documents.Spreadsheet.Model;
 using Sdmt.Properties;
 using GalaSoft.MvvmLight.Command;
 using System.Windows.Controls;
-using Telerik.Windows.Documents.Spreadsheet.PropertyExpressions;
 using ViewModelBase = GalaSoft.MvvmLight.ViewModelBase;
 using System.Deployment.Application;
 
@@ -48,6 +47,12 @@ namespace Sdmt.ViewModel
         public override void Cleanup()
         {
             base.Cleanup();
+        }
+
+        public override string SaveData()
+        {
+            SaveElabDmt();
+            return null;
         }
 
         private int minColWidth = 40;

@@ -724,7 +724,7 @@ namespace Sdmt.ViewModel
 
                 DataServiceXML ds = new DataServiceXML();
                 string fileName = System.IO.Path.Combine(ReportDataSource.SiteFolder, GraphTest.Code, folderWave, $"{sismo[0]}.sdm");
-                Sismogramma s = ds.LoadSismogramma(fileName, true);
+                SeismicData s = ds.LoadSismogramma(fileName, true);
                 // Returns the second sensor's depth, so a seismogram with fewer than two sensors
                 // throws and returns 0.
                 return s.Sensors[1].ZSensor;

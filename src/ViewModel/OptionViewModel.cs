@@ -5,6 +5,7 @@ using System.Diagnostics;
 using Sdmt.Model;
 using GalaSoft.MvvmLight.CommandWpf;
 using Sdmt.Properties;
+using static Sdmt.Classes.Utility;
 using Sdmt.Classes;
 using Sdmt.BusinessObjects;
 using System.Windows.Controls;
@@ -673,7 +674,7 @@ namespace Sdmt.ViewModel
             // plot style save and the table and seismogram messages below still run.
             try
             {
-                applicationOptions.Version = Sdmt.Classes.Constants.OptionsVersion;
+                applicationOptions.Version = Constants.OptionsVersion;
                 // SelectedLanguage and SelectedDecimalSeparator must be set before saving,
                 // normally by InitSelectedLanguage. If either is null this line or the next
                 // throws, the catch logs it, and nothing is saved.

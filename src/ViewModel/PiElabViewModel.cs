@@ -198,7 +198,7 @@ namespace Sdmt.ViewModel
                 // With the filter enabled, the samples come already filtered from
                 // GetFilteredSismo. CreoListaCampioni sets the ListaCampioni property itself, so
                 // the local result is not needed.
-                VsPiAcquireViewModel vsPiAcquireViewModel = new VsPiAcquireViewModel();
+                VsPiAcquireViewModel2 vsPiAcquireViewModel = new VsPiAcquireViewModel2();
                 List<SeismicData> sismoFiltrati = vsPiAcquireViewModel.GetFilteredSismo(waveType, listPIElab);
 
                 var listaCampioni = CreoListaCampioni(sismoFiltrati, waveType);
@@ -206,7 +206,7 @@ namespace Sdmt.ViewModel
             else if (waveType == "u")
             {
                 //load Vs sis
-                VsAcquire = ReportDataSource.LoadVxAcquire("S", false, null);
+                VsAcquire = ReportDataSource.LoadVxAcquire("S", false);
                 // Without the filter, the raw acquisitions are recentred and then averaged per
                 // depth using the selection stored in the PI elab.
                 List<SeismicData> elabVs = ElabVs();
@@ -221,7 +221,7 @@ namespace Sdmt.ViewModel
 
             if (waveType == "l" && isEnabledL)
             {
-                VsPiAcquireViewModel vsPiAcquireViewModel = new VsPiAcquireViewModel();
+                VsPiAcquireViewModel2 vsPiAcquireViewModel = new VsPiAcquireViewModel2();
                 List<SeismicData> sismoFiltrati = vsPiAcquireViewModel.GetFilteredSismo(waveType, listPIElab);
 
                 var listaCampioni = CreoListaCampioni(sismoFiltrati, waveType);
@@ -229,7 +229,7 @@ namespace Sdmt.ViewModel
             else if (waveType == "l")
             {
                 //load Vs sis
-                VsAcquire = ReportDataSource.LoadVxAcquire("S", false, null);
+                VsAcquire = ReportDataSource.LoadVxAcquire("S", false);
                 List<SeismicData> elabVs = ElabVs();
                 SismoAverage(elabVs, waveType);
 

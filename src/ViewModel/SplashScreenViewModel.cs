@@ -383,7 +383,7 @@ namespace Sdmt.ViewModel
         }
         [DllImport("wininet.dll")]
         private extern static bool InternetGetConnectedState(out int description, int reservedValue);
-        private void ManualSetLicense()
+        internal void ManualSetLicense()
         {
             LicInfo selectedLic = Sdmt.Classes.UsbLicense.GetLicense();
             string idConsumer = (Options.getIdConsumer() != null) ? Options.getIdConsumer() : "";
@@ -689,7 +689,7 @@ namespace Sdmt.ViewModel
                     int vpDays, vsDays, dmtDays;
                     int[] days = new int[3] { 0, 0, 0 };
                     string noLicense = "Software";
-                    LicFeatureInfo license = usbLic.Features.FirstOrDefault(x => x.Id == (int)Modules.DmtV058);
+                    LicFeatureInfo license = usbLic.Features.FirstOrDefault(x => x.Id == (int)Modules.DMT);
                     if (license != null)
                     {
                         ReportDataSource.DmtLicense = license.Usable == true;
@@ -711,7 +711,7 @@ namespace Sdmt.ViewModel
                     else
                         days[0] = -1;
 
-                    license = usbLic.Features.FirstOrDefault(x => x.Id == (int)Modules.SwaveV0115);
+                    license = usbLic.Features.FirstOrDefault(x => x.Id == (int)Modules.S_Wave);
                     if (license != null)
                     {
                         ReportDataSource.VsLicense = license.Usable == true;
@@ -731,7 +731,7 @@ namespace Sdmt.ViewModel
                     }
                     else
                         days[1] = -1;
-                    license = usbLic.Features.FirstOrDefault(x => x.Id == (int)Modules.PwaveV0116);
+                    license = usbLic.Features.FirstOrDefault(x => x.Id == (int)Modules.P_Wave);
                     if (license != null)
                     {
                         ReportDataSource.VpLicense = license.Usable == true;

@@ -17,6 +17,7 @@ namespace Sdmt.ViewModel
     using Sdmt.View;
     using Sdmt.View.Charts;
     using PlotStyle = Sdmt.Classes.PlotStyle;
+    using Configuration = Sdmt.Model.Configuration;
 
     /// <summary>
     /// Edits one test: the name, plot style, GPS position, and import choices that are applied when

@@ -928,7 +928,7 @@ namespace Sdmt.ViewModel
 
                     // Plots and velocity are rebuilt only for triggers other than Blow; with a
                     // Blow trigger the plot collections and Vs keep their previous values.
-                    if (CurrSismogramma.TriggerType != (int)TriggerOption.Blow)
+                    if (CurrSismogramma.TriggerType != (int)TriggerOption.Immediate)
                     {
                         double s1Avg = CurrSismogramma.SismoSamples.Average(x => x.S1.Value); //mean S1
                         double s2Avg = CurrSismogramma.SismoSamples.Average(x => x.S2.Value); //mean S2
@@ -1299,7 +1299,7 @@ namespace Sdmt.ViewModel
 
                         switch (sism.TriggerType)
                         {
-                            case ((int)TriggerOption.Internal):
+                            case ((int)TriggerOption.Automatic):
                                 strike.TriggerType = ((TriggerOption)sism.TriggerType).ToString();
                                 break;
                             case ((int)TriggerOption.External):
@@ -1307,7 +1307,7 @@ namespace Sdmt.ViewModel
                                     ((TriggerOption)sism.TriggerType).ToString(),
                                     sism.ExternalTrigger.Delay);
                                 break;
-                            case ((int)TriggerOption.Blow):
+                            case ((int)TriggerOption.Immediate):
                                 strike.TriggerType = ((TriggerOption)sism.TriggerType).ToString();
                                 break;
                         }

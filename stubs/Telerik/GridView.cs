@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -12,6 +13,8 @@ using Telerik.Windows.Controls.GridView;
 
 namespace Telerik.Windows.Controls
 {
+    public enum SortingState { None, Ascending, Descending }
+
     public class GridViewColumn : FrameworkContentElement
     {
         public object Header { get; set; }
@@ -22,14 +25,19 @@ namespace Telerik.Windows.Controls
 
     public class GridViewBoundColumnBase : GridViewColumn
     {
-        public BindingBase DataMemberBinding { get; set; }
+        public Binding DataMemberBinding { get; set; }
         public string DataFormatString { get; set; }
         public DataTemplate CellEditTemplate { get; set; }
     }
 
     public class GridViewDataColumn : GridViewBoundColumnBase { }
 
-    public class GridViewColumnCollection : ObservableCollection<GridViewColumn> { }
+    public class GridViewColumnCollection : ObservableCollection<GridViewColumn>
+    {
+        /// <summary>The column with this unique name, which defaults to the bound property's name.</summary>
+        public GridViewColumn this[string uniqueName] => this.FirstOrDefault(c =>
+            (c.UniqueName ?? (c as GridViewBoundColumnBase)?.DataMemberBinding?.Path?.Path) == uniqueName);
+    }
 
     public static class RadGridViewCommands
     {
@@ -50,7 +58,7 @@ namespace Telerik.Windows.Controls
         public bool IsCurrent { get; set; }
     }
 
-    public class SelectionChangeEventArgs : EventArgs
+    public class SelectionChangeEventArgs : RoutedEventArgs
     {
         public IList<object> AddedItems { get; } = new List<object>();
         public IList<object> RemovedItems { get; } = new List<object>();
@@ -76,13 +84,25 @@ namespace Telerik.Windows.Controls.GridView
         public SelectionMode SelectionMode { get; set; }
         public GridViewRow ParentRow { get; set; }
         public IList<ICommand> PendingCommands { get; } = new List<ICommand>();
-        public ObservableCollection<object> SortDescriptors { get; } = new ObservableCollection<object>();
+        public ObservableCollection<Telerik.Windows.Data.ColumnSortDescriptor> SortDescriptors { get; } = new ObservableCollection<Telerik.Windows.Data.ColumnSortDescriptor>();
 
         public event EventHandler<EventArgs> DataLoaded;
         public new event EventHandler<SelectionChangeEventArgs> SelectionChanged;
         public event EventHandler<GridViewCellEditEndedEventArgs> CellEditEnded;
         public event EventHandler<GridViewAddingNewEventArgs> AddingNewDataItem;
         public event EventHandler<GridViewSortingEventArgs> Sorting;
+        public event EventHandler<GridViewRowDetailsEventArgs> LoadingRowDetails;
+        public event EventHandler<GridViewRowDetailsEventArgs> RowDetailsVisibilityChanged;
+        public DataTemplate RowDetailsTemplate { get; set; }
+
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            var args = new SelectionChangeEventArgs { RoutedEvent = e.RoutedEvent, Source = this };
+            foreach (object item in e.AddedItems) args.AddedItems.Add(item);
+            foreach (object item in e.RemovedItems) args.RemovedItems.Add(item);
+            SelectionChanged?.Invoke(this, args);
+        }
 
         public bool ExecutePendingCommand()
         {
@@ -90,7 +110,10 @@ namespace Telerik.Windows.Controls.GridView
             return true;
         }
 
+        public object CurrentItem { get; set; }
+
         public void ScrollIntoView(object dataItem) { }
+        public void ScrollIntoViewAsync(object dataItem, GridViewColumn column, Action<FrameworkElement> scrollFinishedCallback) { }
         public void Rebind() => Items.Refresh();
         public bool BeginEdit() => true;
         public bool CommitEdit() => true;
@@ -112,6 +135,7 @@ namespace Telerik.Windows.Controls.GridView
     public class GridViewCell : GridViewCellBase
     {
         public object Value { get; set; }
+        public GridViewRow ParentRow { get; set; }
     }
 
     public class GridViewHeaderCell : GridViewCellBase { }
@@ -146,11 +170,14 @@ namespace Telerik.Windows.Controls.GridView
     public class GridViewSortingEventArgs : EventArgs
     {
         public GridViewColumn Column { get; set; }
+        public SortingState OldSortingState { get; set; }
+        public SortingState NewSortingState { get; set; }
         public bool Cancel { get; set; }
     }
 
     public class GridViewRowDetailsEventArgs : EventArgs
     {
+        public Visibility Visibility { get; set; }
         public FrameworkElement DetailsElement { get; set; }
         public GridViewRow Row { get; set; }
     }
@@ -166,4 +193,13 @@ namespace Telerik.Windows.Controls.GridView
 namespace Telerik.Windows.Controls
 {
     public class RadGridView : GridViewDataControl { }
+
+    public static class DataItemCollectionExtensions
+    {
+        /// <summary>Adds a new item of the items' type to the grid's source, as the grid's own item collection does.</summary>
+        public static object AddNew(this ItemCollection items) => ((System.ComponentModel.IEditableCollectionView)items).AddNew();
+
+        /// <summary>Adds the given item to the grid's source.</summary>
+        public static object AddNewItem(this ItemCollection items, object item) => ((System.ComponentModel.IEditableCollectionViewAddNewItem)items).AddNewItem(item);
+    }
 }

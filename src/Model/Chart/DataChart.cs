@@ -850,7 +850,7 @@ namespace Sdmt.Model.Chart
         /// <param name="tab"></param>
         /// <param name="isOverlay"></param>
         /// <returns></returns>
-        internal static bool IsVerticalAxisDefault(string folderName, int tab, bool isOverlay)
+        internal static bool IsVerticalAxisDefault(string folderName, int tab, bool isOverlay = false)
         {
             try
             {

@@ -13,12 +13,12 @@ using System.Windows.Media.Imaging;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
-using Torrozo.BusinessObjects;
-using Torrozo.Classes;
-using Torrozo.Helpers;
+using Sdmt.BusinessObjects;
+using Sdmt.Classes;
+using Sdmt.Helpers;
 
 
-namespace Torrozo.View
+namespace Sdmt.View
 {
     /// <summary>
     /// Interaction logic for GPSControl.xaml
@@ -36,7 +36,7 @@ namespace Torrozo.View
         /// Shared by all instances. The 3 s timeout bounds each probe made by the polling timer.
         /// </summary>
         private static readonly HttpClient _httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(3) };//for the timer that checks internet connection
-        Torrozo.Model.Test Test = null;
+        Sdmt.Model.Test Test = null;
         string PathNoConnection;
         string PathNotSupported;
         /// <summary>
@@ -55,7 +55,7 @@ namespace Torrozo.View
         /// </summary>
         private bool IsConnected = false;
         private bool IsUnloaded = false;
-        public GPSControl(Torrozo.Model.Test test)
+        public GPSControl(Sdmt.Model.Test test)
         {
             try
             {
@@ -733,7 +733,7 @@ namespace Torrozo.View
         /// later as a web message and goes through WriteImage and AddTooltip. Otherwise any old
         /// map.png is deleted so no snapshot of an outdated position remains.
         /// </summary>
-        internal async void SaveScreenShot(Torrozo.Model.Test test)
+        internal async void SaveScreenShot(Sdmt.Model.Test test)
         {
             try
             {

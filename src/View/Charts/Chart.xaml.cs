@@ -12,7 +12,6 @@ using Telerik.Charting;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;
-using Telerik.Windows.Controls.Charting;
 
 namespace Sdmt.View.Charts
 {
@@ -65,7 +64,7 @@ namespace Sdmt.View.Charts
             {
                 // Any failure from InitializeComponent onward is logged, not rethrown, so a caller
                 // may receive a partly set-up control.
-                Log.W(messageId: 46, origin: "DMTIntermediateParameters.DMTIntermediateParameters", message: e.Message);
+                Log.W(46, "DMTIntermediateParameters.DMTIntermediateParameters", e.Message);
             }
         }
 

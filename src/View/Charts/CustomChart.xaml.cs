@@ -31,7 +31,7 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using Telerik.Windows.Controls.Charting;
+using Configuration = Sdmt.Model.Configuration;
 
 namespace Sdmt.View.Charts
 {
@@ -232,7 +232,7 @@ namespace Sdmt.View.Charts
                     // of the charts that follow is not shifted.
                     if (Par == "SBTProfileLegend" & hasPlotParam)
                     {
-                        WrapPanel legendPanel = Series.AddLegend(false);
+                        WrapPanel legendPanel = Box.AddLegend(false);
                         legendPanel.Orientation = Orientation.Horizontal;
                         legendPanel.HorizontalAlignment = HorizontalAlignment.Center;
                         this.ChartGrid.Children.Add(legendPanel);
@@ -2422,7 +2422,7 @@ namespace Sdmt.View.Charts
                 {
                     var plotStyle = CustomTabDefault.GetPlotStyle(t);
 
-                    PlotStyle overlayPlot = CustomTabDefault.GetJsonPlotStyle(t, param, TabTitle);
+                    Classes.PlotStyle overlayPlot = CustomTabDefault.GetJsonPlotStyle(t, param, TabTitle);
 
                     int dotSize = overlayPlot.DotSize > 0 ? overlayPlot.DotSize : plotStyle.DotSize;
                     int lineThickness = overlayPlot.LineThickness > 0 ? overlayPlot.LineThickness : plotStyle.LineThickness;
@@ -3127,7 +3127,7 @@ namespace Sdmt.View.Charts
                     {
                         ViewModel.ScrollVertBarVisibleSBTProfile.Add(false);
                     }
-                    visBinding = new Binding($"ScrollVertBarVisibleSBTProfile[{cont}]") { Source = ViewModel, Converter = new BoolToVisibilityConverter() };
+                    visBinding = new Binding($"ScrollVertBarVisibleSBTProfile[{cont}]") { Source = ViewModel, Converter = new BooleanToVisibilityConverter() };
                 }
                 else
                 {
@@ -3135,7 +3135,7 @@ namespace Sdmt.View.Charts
                     {
                         ViewModel.ScrollVertBarVisible.Add(false);
                     }
-                    visBinding = new Binding($"ScrollVertBarVisible[{cont}]") { Source = ViewModel, Converter = new BoolToVisibilityConverter() };
+                    visBinding = new Binding($"ScrollVertBarVisible[{cont}]") { Source = ViewModel, Converter = new BooleanToVisibilityConverter() };
                 }
                 // The new style is based on the theme's implicit PanZoomBar style so only
                 // Visibility is overridden and the bar keeps its look.
@@ -3182,7 +3182,7 @@ namespace Sdmt.View.Charts
                 {
                     ViewModel.ScrollHorBarVisible.Add(false);
                 }
-                Binding horBinding = new Binding() { Source = ViewModel, Path = new PropertyPath($"ScrollHorBarVisible[{cont}]"), Converter = new BoolToVisibilityConverter() };
+                Binding horBinding = new Binding() { Source = ViewModel, Path = new PropertyPath($"ScrollHorBarVisible[{cont}]"), Converter = new BooleanToVisibilityConverter() };
                 Style habStyle = new Style(typeof(PanZoomBar), (Style)FindResource(typeof(PanZoomBar)));
                 habStyle.Setters.Add(new Setter(VisibilityProperty, horBinding));
                 horizontalAxis.PanZoomBarStyle = habStyle;

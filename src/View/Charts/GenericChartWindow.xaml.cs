@@ -1,6 +1,7 @@
 using log4net;
 using Sdmt.BusinessObjects;
 using Sdmt.Classes;
+using ExtensionMethods;
 using Sdmt.Model;
 using Sdmt.Model.Chart;
 using Sdmt.ViewModel;
@@ -312,7 +313,7 @@ namespace Sdmt.View.Charts
             }
             if (Misura == "vp")
             {
-                ObservableCollection<ElabTIMainListItem> Pu = Series.GetPiItems(graphsViewModel, "P");
+                ObservableCollection<PIGraphVx> Pu = Series.GetPiItems(graphsViewModel, "P");
                 // For vp, each test adds two series, an upper one and a lower one. Both are built
                 // from the test folder and the saved abs setting, not from newAbs.
                 Chart1Series.MainSeries = Chart1Series.CreateVxPiSeries("VxUpper", test.FolderName, "P", abs, IsOverlay);

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Sdmt.Classes;
+using ExtensionMethods;
 using Sdmt.Model;
 using Sdmt.Model.Chart;
 using Sdmt.ViewModel;
@@ -467,11 +468,11 @@ namespace Sdmt.View.Charts
                 if (IsOverlay)
                 {
                     ChartMaterialIndex2.Annotations.Clear();
-                    Chart0Series.AddAnnotation(ChartMaterialIndex2, abs);
+                    Box.AddAnnotation(ChartMaterialIndex2, abs);
 
                     // Reference lines at material index 0.6 and 1.8 are drawn over the log axis,
                     // which spans 0.1 to 10.
-                    Chart0Series.AddVerticalLine(ChartMaterialIndex2, FirstLine, SecondLine);
+                    Box.AddVerticalLine(ChartMaterialIndex2, FirstLine, SecondLine);
                     Box.SetHorAxis(IsOverlay, GraphsViewModel.GraphTest.Code, ChartMaterialIndex2, 0.1, 10);
                     Box.SetVertAxis(ChartMaterialIndex2);
                     Box.AddSerieToPlot(ChartMaterialIndex2, serieList);
@@ -481,10 +482,10 @@ namespace Sdmt.View.Charts
                     var g = BusinessObjects.ReportDataSource.LoadGraphOptions();
                     var myShowZabs = false;
                     if (g.ShowZabs != null) myShowZabs = g.ShowZabs.Value;
-                    Chart1Series.SoilBehaviourStripes(ChartSBTProfile, myShowZabs);
-                    Chart1Series.AddAnnotation(ChartSBTProfile, myShowZabs);
+                    Box.SoilBehaviourStripes(ChartSBTProfile, myShowZabs, GraphsViewModel);
+                    Box.AddAnnotation(ChartSBTProfile, myShowZabs);
 
-                    Chart1Series.AddVerticalLine(ChartSBTProfile, FirstLine, SecondLine, true);
+                    Box.AddVerticalLine(ChartSBTProfile, FirstLine, SecondLine, true);
 
                     Box.AddWaterMark(ChartSBTProfile, myShowZabs, tests);
 
@@ -494,7 +495,7 @@ namespace Sdmt.View.Charts
                     if (ChartGrid.ChildrenOfType<WrapPanel>().FirstOrDefault() == null)
                     {
                         // aggiungo la legenda
-                        var wl = Series.AddLegend();
+                        var wl = Box.AddLegend();
                         wl.Height = 60;
                         ChartGrid.Children.Add(wl);
                         Grid.SetRow(wl, 1);
@@ -544,7 +545,7 @@ namespace Sdmt.View.Charts
                 Box.AddSerieToPlot(ChartFrictionAngle, serieList);
                 //kd
 
-                Chart5Series.AddVerticalLine(ChartHorizontalStressIndex2, 1.8, 2);
+                Box.AddVerticalLine(ChartHorizontalStressIndex2, 1.8, 2);
                 fsValue = FScale.GetFsValue(!IsOverlay ? overLayeredType : "overlay", "Kd");
                 if (fsValue > 0)
                     Box.SetHorAxis(IsOverlay, GraphsViewModel.GraphTest.Code, ChartHorizontalStressIndex2, 0, fsValue);

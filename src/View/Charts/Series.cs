@@ -384,7 +384,7 @@ namespace Sdmt.View.Charts
 
             return PX("SigmaP", newAbs);
         }
-        internal ScatterPointSeries SinglePoints(List<ScatterLineSeries> ko, RadCartesianChart chart, string Par= "")
+        internal ScatterPointSeries SinglePoints(List<ScatterLineSeries> ko, RadCartesianChart chart = null, string Par= "")
         {
             var newSeries = new ScatterPointSeries();
             // Double the value
