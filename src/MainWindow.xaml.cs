@@ -139,18 +139,50 @@ namespace Sdmt
             }
         }
 
+        /// <summary>
+        /// The licence is checked on the splash screen first: without one the program closes.
+        /// </summary>
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            var splash = new SplashScreenView { DataContext = new SplashScreenViewModel() };
+            if (splash.ShowDialog() != true)
+            {
+                Application.Current.Shutdown();
+                return;
+            }
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new EnableButtonsMessage { Content = "License" });
+        }
+
+        /// <summary>
+        /// A navigation item shows the page of its name, unless its parameters disable it or the
+        /// current page is kept: then the selection goes back.
+        /// </summary>
+        private void MainPanelBar_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var item = MainPanelBar.SelectedItem as Telerik.Windows.Controls.RadNavigationViewItem;
+            if (item == null || item.Name == ViewModel.CurrentPageViewModel?.Name)
+            {
+                return;
+            }
+            var parameters = item.CommandParameter as MyCommandParameters;
+            if ((parameters != null && !parameters.IsEnabled) || !ViewModel.ChangePage(item.Name))
+            {
+                MainPanelBar.SelectedItem = e.RemovedItems.Count > 0 ? e.RemovedItems[0] : null;
+            }
+        }
+
         private void ChangeSitePageFocus(ChangePageMessage msg)
         {
-            Telerik.Windows.Controls.RadRadioButton rb = null;
-            // The loop stops at the first RadRadioButton whose Name matches msg.Content. Items of
+            Telerik.Windows.Controls.RadNavigationViewItem rb = null;
+            // The loop stops at the first RadNavigationViewItem whose Name matches msg.Content. Items of
             // any other exact type, including subclasses, are skipped. If nothing matches, the
             // method does nothing.
             for (int i = 0; rb == null && i < MainPanelBar.Items.Count; i++)
             {
                 MainViewModel.log.Info("Page " + i.ToString());
-                if (MainPanelBar.Items[i].GetType() == typeof(Telerik.Windows.Controls.RadRadioButton))
+                if (MainPanelBar.Items[i].GetType() == typeof(Telerik.Windows.Controls.RadNavigationViewItem))
                 {
-                    Telerik.Windows.Controls.RadRadioButton item = (Telerik.Windows.Controls.RadRadioButton)MainPanelBar.Items[i];
+                    Telerik.Windows.Controls.RadNavigationViewItem item = (Telerik.Windows.Controls.RadNavigationViewItem)MainPanelBar.Items[i];
                     if (item.Name == msg.Content)
                     {
                         rb = item;
@@ -159,7 +191,7 @@ namespace Sdmt
             }
             if (rb != null)
             {
-                rb.IsChecked = true;
+                rb.IsSelected = true;
                 rb.Focus();
             }
         }
@@ -322,6 +354,15 @@ namespace Sdmt
         private void FileOpenCore(string filepath)
         {
             BusinessObjects.ReportDataSource.OpenSite(filepath);
+        }
+
+        private void OpenSiteBtn_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new OpenFileDialog { Filter = "SDMT|*.sdmt" };
+            if (dialog.ShowDialog() == true)
+            {
+                FileOpenCore(dialog.FileName);
+            }
         }
 
         private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -22,7 +22,7 @@ namespace Sdmt
 {
     public partial class VsPiAcquireView : UserControl
     {
-        VsPiAcquireViewModel2 ViewModel => DataContext as VsPiAcquireViewModel2;
+        VpPiAcquireViewModel ViewModel => DataContext as VpPiAcquireViewModel;
         private bool firstUpDown = true;
         private bool firstLeftRight = true;
 
@@ -337,7 +337,7 @@ namespace Sdmt
             int zindex = 0;
             List<PseudoIntervalProcessing> listPiVs = null;
 
-            listPiVs = PseudoInterval.GetPIElabVs(ViewModel.MainViewModel);
+            listPiVs = PseudoInterval.GetPI(ViewModel.MainViewModel, null, ViewModel.WaveType);
 
             if (sensore == 1)
             {
@@ -352,7 +352,7 @@ namespace Sdmt
             List<double> yvaluesMin = new List<double>();
             List<double> yvalues = new List<double>();
 
-            var seism = BusinessObjects.ReportDataSource.LoadVxAcquire("S").FirstOrDefault(x => x.ID == idZref);
+            var seism = BusinessObjects.ReportDataSource.LoadVxAcquire(ViewModel.WaveType).FirstOrDefault(x => x.ID == idZref);
             int eTrigger = 0;
             int t0 = 50;
             int BaseBit = 1700;

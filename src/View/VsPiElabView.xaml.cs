@@ -28,7 +28,7 @@ namespace Sdmt.View
 
         private List<MarkerTimeSismo> markerTimeListUpper = new List<MarkerTimeSismo>();
         private List<MarkerTimeSismo> markerTimeListLower = new List<MarkerTimeSismo>();
-        private VsPiElabViewModel ViewModel => DataContext as VsPiElabViewModel;
+        private VpPiElabViewModel ViewModel => DataContext as VpPiElabViewModel;
 
         public VsPiElabView()
         {
@@ -145,7 +145,7 @@ namespace Sdmt.View
         private void AggiornaDati(string waveType)
         {
 
-            VsPiElabViewModel viewModel = ViewModel;
+            VpPiElabViewModel viewModel = ViewModel;
 
             if (viewModel == null) return;
 

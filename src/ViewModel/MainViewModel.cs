@@ -289,6 +289,49 @@ namespace Sdmt.ViewModel
 
         #endregion
 
+        #region Menu
+
+        public GalaSoft.MvvmLight.Command.RelayCommand OptionsCommand => new GalaSoft.MvvmLight.Command.RelayCommand(() =>
+            new OptionView(ReportDataSource.CurrentOptions).ShowDialog());
+
+        public GalaSoft.MvvmLight.Command.RelayCommand LicensesManagerCommand => new GalaSoft.MvvmLight.Command.RelayCommand(() =>
+            new View.LicensesManager().ShowDialog());
+
+        /// <summary>
+        /// The instrument's diagnostics in a window of their own.
+        /// </summary>
+        public GalaSoft.MvvmLight.Command.RelayCommand DiagnosticsCommand => new GalaSoft.MvvmLight.Command.RelayCommand(() =>
+        {
+            using (var diagnostics = new DiagnosticaViewModel())
+            {
+                new Window
+                {
+                    Title = Testi.Diagnostica,
+                    Owner = Application.Current.MainWindow,
+                    Width = 700,
+                    Height = 500,
+                    WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                    Content = new DiagnosticaView { DataContext = diagnostics },
+                }.ShowDialog();
+            }
+        });
+
+        /// <summary>
+        /// A site of the older program, imported into a new site that is then opened.
+        /// </summary>
+        public GalaSoft.MvvmLight.Command.RelayCommand ImportSiteCommand => new GalaSoft.MvvmLight.Command.RelayCommand(() =>
+        {
+            if (new ImportSiteView().ShowDialog() == true)
+            {
+                ReportDataSource.OpenSite(ReportDataSource.SiteFullPath);
+            }
+        });
+
+        public GalaSoft.MvvmLight.Command.RelayCommand ExitCommand => new GalaSoft.MvvmLight.Command.RelayCommand(() =>
+            Application.Current.MainWindow.Close());
+
+        #endregion
+
         #region Graphs and report
 
         internal static GraphsViewModelList GraphsViewModelList { get; private set; }

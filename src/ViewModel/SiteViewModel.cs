@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -236,6 +237,15 @@ namespace Sdmt.ViewModel
 
         public SiteViewModel()
         {
+            Messenger.Default.Register<LoadSiteMessage>(this, message => LoadSite());
+        }
+
+        /// <summary>
+        /// The tests of the current site.
+        /// </summary>
+        public ObservableCollection<Test> Tests
+        {
+            get { return ReportDataSource.CurrentSite?.Tests; }
         }
 
         public RelayCommand LoadedCommand
@@ -264,6 +274,7 @@ namespace Sdmt.ViewModel
         /// </summary>
         public void LoadSite()
         {
+            RaisePropertyChanged("Tests");
             if (ReportDataSource.CurrentSite != null)
             {
                 this.SiteName = ReportDataSource.CurrentSite.Name;

@@ -69,6 +69,7 @@ namespace Telerik.Windows.Controls
     {
         public object DropDownContent { get; set; }
         public bool IsOpen { get; set; }
+        public event RoutedEventHandler Click;
     }
 
     public delegate void RadRoutedEventHandler(object sender, RadRoutedEventArgs e);
