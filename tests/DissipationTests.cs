@@ -1,0 +1,69 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using Sdmt.Model;
+using Sdmt.ViewModel;
+using Xunit;
+
+namespace Sdmt.Tests
+{
+    public class DissipationTests
+    {
+        public DissipationTests() => NullServiceLocator.Install();
+
+        /// <summary>
+        /// A dissipation curve: A falls from 3 bar to 1 bar around 20 minutes.
+        /// </summary>
+        private static ObservableCollection<DissAcquisitionItem> Curve()
+        {
+            var items = new ObservableCollection<DissAcquisitionItem>();
+            foreach (double t in new[] { 0.1, 0.25, 0.5, 1, 2, 5, 10, 20, 40, 80, 160, 400, 1000 })
+            {
+                double a = Math.Round(1 + 2 / (1 + Math.Pow(t / 20, 1.2)), 2);
+                items.Add(new DissAcquisitionItem { T = t, A = a, A_kPa = Math.Round(a * 100) });
+            }
+            return items;
+        }
+
+        [Fact]
+        public void Elab_FindsTheFlexOfTheCurve()
+        {
+            var dissipation = new Dissipazione();
+
+            Assert.True(dissipation.Elab(Curve(), 15));
+
+            Assert.InRange(dissipation.TFlex, 5, 80);
+            Assert.InRange(dissipation.AFlex, 100, 300);
+            Assert.Equal(dissipation.AFlex + 15, dissipation.PFlex, 6);
+        }
+
+        [Fact]
+        public void Elab_NeedsFourTimedReadings()
+        {
+            var items = new ObservableCollection<DissAcquisitionItem>(Curve().Take(3));
+
+            Assert.False(new Dissipazione().Elab(items, 15));
+        }
+
+        [Fact]
+        public void EachOpeningOfTheContact_IsAReadingTimedFromTheFirst()
+        {
+            var page = new DissipazioneViewModel { NewDepth = 8.2 };
+            page.NewDissipazione();
+            var start = new DateTime(2026, 3, 1, 10, 0, 0);
+
+            page.AddSample(new DmtSample(0, 0, 0, true), start);
+            page.AddSample(new DmtSample(0, 0, 310, false), start);
+            page.AddSample(new DmtSample(0, 0, 0, true), start.AddMinutes(1));
+            page.AddSample(new DmtSample(0, 0, 280, false), start.AddMinutes(2));
+            page.AddSample(new DmtSample(0, 0, 250, false), start.AddMinutes(3));
+
+            Assert.Equal(8.2, page.Dissipazione.ZD);
+            Assert.Equal(start, page.Dissipazione.TimeStart);
+            Assert.Equal(new[] { 0.01, 2 }, page.DissItems.Select(x => Math.Round(x.T, 2)));
+            Assert.Equal(new[] { 310.0, 280.0 }, page.DissItems.Select(x => x.A_kPa));
+            Assert.Equal(new[] { 3.1, 2.8 }, page.DissItems.Select(x => x.A));
+            Assert.True(page.IsDirty);
+        }
+    }
+}
