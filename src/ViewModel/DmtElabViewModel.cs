@@ -427,6 +427,18 @@ namespace Sdmt.ViewModel
             }
         }
 
+        /// <summary>
+        /// The thrust parameters of the test's DMT; the dialog saves them and the test is
+        /// processed again.
+        /// </summary>
+        public RelayCommand ThrustParametersCommand => new RelayCommand(() =>
+        {
+            if (new SetThrustParametersView(ElabDmt.ThrustData).ShowDialog() == true)
+            {
+                LoadElabDmt();
+            }
+        });
+
         public RelayCommand LoadElabDmtCommand { get; private set; }
         public RelayCommand SaveElabDmtCommand { get; private set; }
         public RelayCommand SaveDeltaCommand { get; private set; }

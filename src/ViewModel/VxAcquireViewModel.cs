@@ -428,9 +428,10 @@ namespace Sdmt.ViewModel
 
         /// <summary>
         /// Sends the settings, waits for the trigger and reads the recording: NumSamples samples of
-        /// one byte per sensor, the two sensors interleaved.
+        /// one byte per sensor, the two sensors interleaved. While the probe waits for the blow the
+        /// energize window is shown; its cancel stops the wait.
         /// </summary>
-        public void Acquire()
+        public async void Acquire()
         {
             if (SerialPort == null)
             {
@@ -460,8 +461,17 @@ namespace Sdmt.ViewModel
                     MainViewModel.DialogBox(string.Format(Constants.CultureIT, "{0} ({1})", Testi.ErrorePortaSeriale, answer), Testi.Error, MessageBoxImage.Error);
                     return;
                 }
-                byte[] data = serialPortService.ReadSerialData(2 * NumSamples.Value);
-                if (data == null || data.Length < 2 * NumSamples.Value)
+                int length = 2 * NumSamples.Value;
+                var energize = new VsEnergizeView();
+                energize.Display(1);
+                Messenger.Default.Register<CancelRequestMessage>(this, message => serialPortService.Cancel());
+                byte[] data = await System.Threading.Tasks.Task.Run(() => serialPortService.ReadSerialData(length));
+                Messenger.Default.Unregister<CancelRequestMessage>(this);
+                if (energize.IsVisible)
+                {
+                    energize.Close();
+                }
+                if (data == null || data.Length < length)
                 {
                     return;
                 }

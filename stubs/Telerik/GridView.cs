@@ -92,6 +92,7 @@ namespace Telerik.Windows.Controls.GridView
         public event EventHandler<GridViewAddingNewEventArgs> AddingNewDataItem;
         public event EventHandler<GridViewSortingEventArgs> Sorting;
         public event EventHandler<GridViewRowDetailsEventArgs> LoadingRowDetails;
+        public event EventHandler<GridViewRowEditEndedEventArgs> RowEditEnded;
         public event EventHandler<GridViewRowDetailsEventArgs> RowDetailsVisibilityChanged;
         public DataTemplate RowDetailsTemplate { get; set; }
 
