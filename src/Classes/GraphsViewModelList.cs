@@ -66,6 +66,9 @@ namespace Sdmt.Classes
             foreach (Test test in tests)
             {
                 GraphsViewModel g = new GraphsViewModel();
+                // Loaded on the UI thread, which owns the brushes and charts it builds.
+                await _dispatcher.InvokeAsync(() => g.LoadTest(test));
+                graphsViewModels.Add(g);
             }
 
             // The list is published on the dispatcher thread under the lock, so readers see either
