@@ -151,6 +151,8 @@ namespace Sdmt
                 return;
             }
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new EnableButtonsMessage { Content = "License" });
+            // Plugging or unplugging the instrument refreshes the port of the page shown.
+            new SerialPortService(new ThreadRunner()).SerialPortWatcher();
         }
 
         /// <summary>
