@@ -36,6 +36,13 @@ namespace Sdmt.ViewModel
             AutomaticLicense = Options.GetAutomaticLicense();
             GraphsViewModelList = new GraphsViewModelList(Dispatcher.CurrentDispatcher);
             Messenger.Default.Register<LoadSiteMessage>(this, message => GraphsViewModelList.Invalidate());
+            Messenger.Default.Register<LoadTestMessage>(this, message =>
+            {
+                if (!computingGammaDMT)
+                {
+                    gammaDMT = null;
+                }
+            });
         }
 
         #region Shell
@@ -282,7 +289,34 @@ namespace Sdmt.ViewModel
         public static InterfaceValuesTI InterfaceValuesTIVp { get; set; }
         public static InterfaceValuePI InterfaceValuesPI { get; set; }
         public static InterfaceValuePI InterfaceValuesPIVs { get; set; }
-        internal static GammaDMT GammaDMT { get; set; }
+        private static GammaDMT gammaDMT;
+        private static bool computingGammaDMT;
+
+        /// <summary>
+        /// The unit weights the DMT of the current test gives, computed when first asked for and
+        /// again after another test is chosen. While they are computed (which processes the DMT
+        /// and selects tests) the property gives what it had.
+        /// </summary>
+        internal static GammaDMT GammaDMT
+        {
+            get
+            {
+                if (gammaDMT == null && !computingGammaDMT)
+                {
+                    computingGammaDMT = true;
+                    try
+                    {
+                        gammaDMT = new GammaDMT();
+                    }
+                    finally
+                    {
+                        computingGammaDMT = false;
+                    }
+                }
+                return gammaDMT;
+            }
+            set { gammaDMT = value; }
+        }
         internal static List<FS> FsList { get; set; }
         internal static List<FSTest> FsTEstList { get; set; }
         public static bool FsIsDirt { get; set; }
