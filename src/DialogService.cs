@@ -16,7 +16,7 @@ namespace Sdmt
         {
             MessageBox.Show(message, title);
 
-            return null;
+            return Task.CompletedTask;
         }
 
         public Task ShowError(Exception error, string title, string buttonText, Action afterHideCallback)
@@ -33,7 +33,7 @@ namespace Sdmt
         {
             MessageBox.Show(message, title);
 
-            return null;
+            return Task.CompletedTask;
         }
 
         public Task ShowMessage(string message, string title, string buttonText, Action afterHideCallback)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using Sdmt.Model;
 using Sdmt.ViewModel;
@@ -64,6 +65,28 @@ namespace Sdmt.Tests
             Assert.Equal(new[] { 310.0, 280.0 }, page.DissItems.Select(x => x.A_kPa));
             Assert.Equal(new[] { 3.1, 2.8 }, page.DissItems.Select(x => x.A));
             Assert.True(page.IsDirty);
+        }
+    
+        [Fact]
+        public void TheDissipationFile_KeepsTheReadingsAndTheOptions()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "sdmt-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            var dissipation = new Dissipazione { ZD = 12.4, DeltaA = 14, Mh = 8.5 };
+            dissipation.DissOptions.Excluded = true;
+            dissipation.DissList.Add(new DissItem { T = 0.25, A = 305 });
+            dissipation.DissList.Add(new DissItem { T = 30, A = 180 });
+            var data = new DataServiceXML();
+
+            Assert.True(string.IsNullOrEmpty(data.SaveDissipazione(dissipation, folder)));
+            Dissipazione read = data.LoadDissipazione(folder, 12.4);
+
+            Assert.Equal(new[] { (0.25, 305), (30.0, 180) }, read.DissList.Select(x => (x.T, x.A)));
+            Assert.Equal(14, read.DeltaA);
+            Assert.Null(read.DeltaB);
+            Assert.Equal(8.5, read.Mh);
+            Assert.True(read.DissOptions.Excluded);
+            Directory.Delete(folder, true);
         }
     }
 }
