@@ -495,7 +495,7 @@ namespace Sdmt.BusinessObjects
             return _dataService.SaveDmt(elabDmt, path);
         }
 
-        private static void CalcDelta(CalibrazioneDmt calibration, out double? deltaA, out double? deltaB)
+        internal static void CalcDelta(CalibrazioneDmt calibration, out double? deltaA, out double? deltaB)
         {
             if (calibration != null && calibration.Calibrazioni.Count > 0)
             {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Threading;
-using System.Windows;
 using GalaSoft.MvvmLight.Command;
 using Sdmt.BusinessObjects;
 using Sdmt.Model;
@@ -17,7 +15,7 @@ namespace Sdmt.ViewModel
     /// </summary>
     public class CalibrationViewModel : MyViewModelBase
     {
-        private static SerialPortService serialPortService;
+        private DmtSampleReader reader;
         private SerialPortInfo serialPort;
         private ObservableCollection<CalibrazioneDmtAcquisitionItem> calibrationItems = new ObservableCollection<CalibrazioneDmtAcquisitionItem>();
         private double gaugeFontSize = 12;
@@ -98,9 +96,16 @@ namespace Sdmt.ViewModel
             return SaveCalibrationData();
         }
 
+        private DmtSampleReader Reader
+        {
+            get { return reader ?? (reader = new DmtSampleReader(AddSample)); }
+        }
+
         public override void Cleanup()
         {
             StopAcquisition();
+            reader?.Dispose();
+            reader = null;
             base.Cleanup();
         }
 
@@ -147,13 +152,7 @@ namespace Sdmt.ViewModel
         public void LoadSerials()
         {
             SerialPort = null;
-            Thread.Sleep(100);
-            if (serialPortService == null)
-            {
-                serialPortService = new SerialPortService(new ThreadRunner());
-                serialPortService.SampleArrived += SampleReceived;
-            }
-            SerialPort = SerialPortInfo.GetSerialPorts().FirstOrDefault(p => serialPortService.CheckSchedaUp(p.DeviceID));
+            SerialPort = Reader.FindPort();
         }
 
         public void StartAcquisition()
@@ -166,22 +165,14 @@ namespace Sdmt.ViewModel
             readingStep = 0;
             DeltaA = DeltaB = null;
             IsAcquiring = true;
-            serialPortService.Start(SerialPort.DeviceID);
+            Reader.Start(SerialPort);
         }
 
         public void StopAcquisition()
         {
-            if (serialPortService != null && serialPortService.PortIsOpen)
-            {
-                serialPortService.Stop();
-            }
+            reader?.Stop();
             IsAcquiring = false;
             Pressure = null;
-        }
-
-        private void SampleReceived(DmtSample sample)
-        {
-            Application.Current?.Dispatcher.BeginInvoke(new Action(() => AddSample(sample)));
         }
 
         public void AddSample(DmtSample sample)

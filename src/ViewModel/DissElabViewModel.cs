@@ -140,9 +140,9 @@ namespace Sdmt.ViewModel
         /// </summary>
         protected void SetCalibration(CalibrazioneDmt calibration)
         {
-            bool any = calibration != null && calibration.Calibrazioni.Count > 0;
-            CalibDeltaA = any ? Math.Round(calibration.Calibrazioni.Average(x => x.DeltaA), 2) : 0;
-            CalibDeltaB = any ? Math.Round(calibration.Calibrazioni.Average(x => x.DeltaB), 2) : 0;
+            ReportDataSource.CalcDelta(calibration, out double? deltaA, out double? deltaB);
+            CalibDeltaA = deltaA.Value;
+            CalibDeltaB = deltaB.Value;
         }
 
         /// <summary>

@@ -2,8 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
-using System.Threading;
-using System.Windows;
 using GalaSoft.MvvmLight.Command;
 using Sdmt.BusinessObjects;
 using Sdmt.Model;
@@ -17,7 +15,7 @@ namespace Sdmt.ViewModel
     /// </summary>
     public class DissipazioneViewModel : DissElabViewModel
     {
-        private static SerialPortService serialPortService;
+        private DmtSampleReader reader;
         private SerialPortInfo serialPort;
         private bool openInclination;
         private bool isAcquiring;
@@ -141,9 +139,16 @@ namespace Sdmt.ViewModel
             }
         }
 
+        private DmtSampleReader Reader
+        {
+            get { return reader ?? (reader = new DmtSampleReader(sample => AddSample(sample, DateTime.Now))); }
+        }
+
         public override void Cleanup()
         {
             StopAcquisition();
+            reader?.Dispose();
+            reader = null;
             base.Cleanup();
         }
 
@@ -172,13 +177,7 @@ namespace Sdmt.ViewModel
         public void LoadSerials()
         {
             SerialPort = null;
-            Thread.Sleep(100);
-            if (serialPortService == null)
-            {
-                serialPortService = new SerialPortService(new ThreadRunner());
-                serialPortService.SampleArrived += SampleReceived;
-            }
-            SerialPort = SerialPortInfo.GetSerialPorts().FirstOrDefault(p => serialPortService.CheckSchedaUp(p.DeviceID));
+            SerialPort = Reader.FindPort();
         }
 
         /// <summary>
@@ -224,22 +223,14 @@ namespace Sdmt.ViewModel
             }
             lastContact = null;
             IsAcquiring = true;
-            serialPortService.Start(SerialPort.DeviceID);
+            Reader.Start(SerialPort);
         }
 
         public void StopAcquisition()
         {
-            if (serialPortService != null && serialPortService.PortIsOpen)
-            {
-                serialPortService.Stop();
-            }
+            reader?.Stop();
             IsAcquiring = false;
             Pressure = null;
-        }
-
-        private void SampleReceived(DmtSample sample)
-        {
-            Application.Current?.Dispatcher.BeginInvoke(new Action(() => AddSample(sample, DateTime.Now)));
         }
 
         /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
-using System.Windows;
 using GalaSoft.MvvmLight.Command;
 using Sdmt.BusinessObjects;
 using Sdmt.Model;
@@ -17,7 +15,7 @@ namespace Sdmt.ViewModel
     /// </summary>
     public class DmtAcquireViewModel : DmtElabViewModel
     {
-        private static SerialPortService serialPortService;
+        private DmtSampleReader reader;
         private SerialPortInfo serialPort;
         private double depthStep;
         private double? acquisitionDepth;
@@ -95,9 +93,16 @@ namespace Sdmt.ViewModel
             return base.SaveData();
         }
 
+        private DmtSampleReader Reader
+        {
+            get { return reader ?? (reader = new DmtSampleReader(AddSample)); }
+        }
+
         public override void Cleanup()
         {
             StopAcquisition();
+            reader?.Dispose();
+            reader = null;
             base.Cleanup();
         }
 
@@ -119,13 +124,7 @@ namespace Sdmt.ViewModel
         public void LoadSerials()
         {
             SerialPort = null;
-            Thread.Sleep(100);
-            if (serialPortService == null)
-            {
-                serialPortService = new SerialPortService(new ThreadRunner());
-                serialPortService.SampleArrived += SampleReceived;
-            }
-            SerialPort = SerialPortInfo.GetSerialPorts().FirstOrDefault(p => serialPortService.CheckSchedaUp(p.DeviceID));
+            SerialPort = Reader.FindPort();
         }
 
         public void StartAcquisition()
@@ -137,25 +136,14 @@ namespace Sdmt.ViewModel
             lastContact = null;
             readingStep = 0;
             IsAcquiring = true;
-            serialPortService.Start(SerialPort.DeviceID);
+            Reader.Start(SerialPort);
         }
 
         public void StopAcquisition()
         {
-            if (serialPortService != null && serialPortService.PortIsOpen)
-            {
-                serialPortService.Stop();
-            }
+            reader?.Stop();
             IsAcquiring = false;
             Pressure = null;
-        }
-
-        /// <summary>
-        /// Raised on the reading thread: the sample is handled on the UI thread.
-        /// </summary>
-        private void SampleReceived(DmtSample sample)
-        {
-            Application.Current?.Dispatcher.BeginInvoke(new Action(() => AddSample(sample)));
         }
 
         /// <summary>

@@ -95,10 +95,9 @@ namespace Sdmt.ViewModel
 
         public virtual void LoadData()
         {
-            CalibrazioneDmt calibration = ReportDataSource.LoadDmtCalibration();
-            bool any = calibration != null && calibration.Calibrazioni.Count > 0;
-            calibDeltaA = any ? Math.Round(calibration.Calibrazioni.Average(x => x.DeltaA), 2) : 0;
-            calibDeltaB = any ? Math.Round(calibration.Calibrazioni.Average(x => x.DeltaB), 2) : 0;
+            ReportDataSource.CalcDelta(ReportDataSource.LoadDmtCalibration(), out double? deltaA, out double? deltaB);
+            calibDeltaA = deltaA.Value;
+            calibDeltaB = deltaB.Value;
             LoadCycles = ReportDataSource.LoadLoadCycles().OrderBy(x => x.ZLC).ToList();
             LoadCycle = LoadCycles.FirstOrDefault();
             IsDirty = false;
