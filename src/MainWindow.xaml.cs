@@ -153,6 +153,7 @@ namespace Sdmt
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new EnableButtonsMessage { Content = "License" });
             // Plugging or unplugging the instrument refreshes the port of the page shown.
             new SerialPortService(new ThreadRunner()).SerialPortWatcher();
+            SitePage.IsSelected = true;
         }
 
         /// <summary>
