@@ -144,6 +144,12 @@ namespace Sdmt.ViewModel
                 }
             }
         }
+        /// <summary>
+        /// The cut window's limits as the charts show them, raised once the window is applied.
+        /// </summary>
+        public double? PlotWindowMin => CutParamMin;
+        public double? PlotWindowMax => CutParamMax;
+
         public double? CutParamMax
         {
             get { return cutParamMax; }
