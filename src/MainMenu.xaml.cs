@@ -21,7 +21,11 @@ namespace Sdmt
 
         private void FileOpenCore(string filepath)
         {
-             ReportDataSource.OpenSite(filepath);
+            // The page shown is left before the site changes under it.
+            if ((DataContext as ViewModel.MainViewModel)?.ShowSitePage() == true)
+            {
+                ReportDataSource.OpenSite(filepath);
+            }
         }
 
         private object AddFileToLRU(LruMessage msg)

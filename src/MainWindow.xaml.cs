@@ -215,6 +215,10 @@ namespace Sdmt
             ElabDmtParams.IsEnabled = enableelab;
             ElabDissParams.IsEnabled = enableelab;
             ElabLoadCycleParams.IsEnabled = false;
+            ElabVsParams.IsEnabled = BusinessObjects.ReportDataSource.VsLicense;
+            ElabVsPiParams.IsEnabled = BusinessObjects.ReportDataSource.VsLicense;
+            ElabVpParams.IsEnabled = BusinessObjects.ReportDataSource.VpLicense;
+            ElabVpPiParams.IsEnabled = BusinessObjects.ReportDataSource.VpLicense;
 
             // Every test-specific item is collapsed first. The checks below then reveal only the
             // ones the current test supports, so items from a previously opened test never stay
@@ -354,9 +358,16 @@ namespace Sdmt
             SiteGraphPage.Visibility = Visibility.Collapsed;
         }
 
+        /// <summary>
+        /// The page shown is left (saved or asked to save into its own site) before the new site
+        /// replaces it; when the user keeps the page the site isn't opened.
+        /// </summary>
         private void FileOpenCore(string filepath)
         {
-            BusinessObjects.ReportDataSource.OpenSite(filepath);
+            if (ViewModel.ShowSitePage())
+            {
+                BusinessObjects.ReportDataSource.OpenSite(filepath);
+            }
         }
 
         private void OpenSiteBtn_Click(object sender, RoutedEventArgs e)

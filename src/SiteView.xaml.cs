@@ -547,18 +547,18 @@ namespace Sdmt
             if (column.Header.ToString() == "Name")
             {
                 var items = (ObservableCollection<Test>)testGrid.ItemsSource;
-                ObservableCollection<Test> testTemp;
                 // The order is inverted on purpose: when the grid reports Ascending the list is
                 // built descending, and the reverse for any other state. Order is then renumbered
-                // from 1, so the new name order is saved as the test order.
-                testTemp = sort == SortingState.Ascending ? new ObservableCollection<Test>(items.OrderByDescending(x => x.Name)) : new ObservableCollection<Test>(items.OrderBy(x => x.Name));
+                // from 1, so the new name order is saved as the test order. The site's own list
+                // is reordered, so later adds, copies and deletes still show in the grid.
+                var testTemp = sort == SortingState.Ascending ? items.OrderByDescending(x => x.Name).ToList() : items.OrderBy(x => x.Name).ToList();
                 int order = 1;
                 foreach (var iTest in testTemp)
                 {
+                    items.Move(items.IndexOf(iTest), order - 1);
                     iTest.Order = order;
                     order++;
                 }
-                testGrid.ItemsSource = testTemp;
 
                 var sortDescriptor = new ColumnSortDescriptor();
                 TestGrid.SortDescriptors.Clear();

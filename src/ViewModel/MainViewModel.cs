@@ -97,6 +97,20 @@ namespace Sdmt.ViewModel
             return true;
         }
 
+        /// <summary>
+        /// Leaves the current page for the site page, with the navigation item following, before
+        /// another site is opened. Returns false when the user keeps the current page.
+        /// </summary>
+        public bool ShowSitePage()
+        {
+            if (!ChangePage("SitePage"))
+            {
+                return false;
+            }
+            Messenger.Default.Send(new ChangePageMessage { Content = "SitePage" });
+            return true;
+        }
+
         private static MyViewModelBase CreatePage(string name)
         {
             switch (name)
@@ -224,7 +238,7 @@ namespace Sdmt.ViewModel
             {
                 check.AutomaticSetLicense();
             }
-            else if ((Options.getIdConsumer() ?? "").Contains("USB") || !check.CheckSoftwareLicense(true))
+            else if ((Options.getIdConsumer() ?? "").Contains("USB") || !check.CheckSoftwareLicense(false))
             {
                 check.ManualSetLicense();
             }
@@ -351,11 +365,12 @@ namespace Sdmt.ViewModel
         });
 
         /// <summary>
-        /// A site of the older program, imported into a new site that is then opened.
+        /// A site of the older program, imported into a new site that is then opened. The page
+        /// shown is left first, since the import already makes the new site current.
         /// </summary>
         public GalaSoft.MvvmLight.Command.RelayCommand ImportSiteCommand => new GalaSoft.MvvmLight.Command.RelayCommand(() =>
         {
-            if (new ImportSiteView().ShowDialog() == true)
+            if (ShowSitePage() && new ImportSiteView().ShowDialog() == true)
             {
                 ReportDataSource.OpenSite(ReportDataSource.SiteFullPath);
             }

@@ -910,7 +910,7 @@ namespace Sdmt.ViewModel
             OptionsTemplate.CopyDefaultTemplate();
 
             string landscapePath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Sdmt"), Path.GetFileName(Constants.LandscapeTemplate));
-            Process exeProcess = new Process { StartInfo = { FileName = landscapePath } };
+            Process exeProcess = new Process { StartInfo = { FileName = landscapePath, UseShellExecute = true } };
 
             exeProcess.Start();
             // WaitForExit blocks the UI thread until the editor closes, so the template state is
@@ -930,7 +930,7 @@ namespace Sdmt.ViewModel
             OptionsTemplate.CopyDefaultTemplate();
 
             string portraitPath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Sdmt"), Path.GetFileName(Constants.PortraitTemplate));
-            Process exeProcess = new Process { StartInfo = { FileName = portraitPath } };
+            Process exeProcess = new Process { StartInfo = { FileName = portraitPath, UseShellExecute = true } };
 
             exeProcess.Start();
             exeProcess.WaitForExit();
@@ -947,7 +947,7 @@ namespace Sdmt.ViewModel
             OptionsTemplate.CopyDefaultTemplate();
 
             string coverPath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Sdmt"), Path.GetFileName(Constants.DmtFrontPage));
-            Process exeProcess = new Process { StartInfo = { FileName = coverPath } };
+            Process exeProcess = new Process { StartInfo = { FileName = coverPath, UseShellExecute = true } };
 
             exeProcess.Start();
             exeProcess.WaitForExit();

@@ -210,6 +210,7 @@ namespace Sdmt.ViewModel
                     StartInfo =
                 {
                     FileName = doc,
+                    UseShellExecute = true,
                 },
                 };
                 process.Start();
