@@ -9,8 +9,7 @@ namespace Sdmt
     {
        
         /// <summary>
-        /// Blocks until the box closes and returns null rather than a Task, so a caller that awaits
-        /// the result fails.
+        /// Blocks until the box closes and returns a completed Task.
         /// </summary>
         public Task ShowMessageBox(string message, string title)
         {

@@ -2027,7 +2027,7 @@ namespace Sdmt
                     if (box.IsVisible(this.ViewModel.GraphTestList))
                     {
                         boxCount++;
-                        // A GammaCut box counts twice because it takes two columns.
+                        // A Chart box counts twice because it takes two columns.
                         if (box.GraphType == (int)GraphType.Chart)
                             boxCount++;
                     }
@@ -2148,8 +2148,8 @@ namespace Sdmt
                     if (c.Tag.GetType() == typeof(ChartTag))
                     {
                         // ZoomApplied makes the saved zoom apply only once per chart, so later
-                        // Loaded events do not undo a zoom the user has since changed. Only Box
-                        // and Scatter charts carry a stored zoom.
+                        // Loaded events do not undo a zoom the user has since changed. Only GraphZ
+                        // and SoilBehaviour charts carry a stored zoom.
                         if (!((ChartTag)c.Tag).ZoomApplied && (((ChartTag)c.Tag).GraphType == (int)GraphType.GraphZ || ((ChartTag)c.Tag).GraphType == (int)GraphType.SoilBehaviour))
                         {
                             NumericalAxis axis = (NumericalAxis)c.VerticalAxis;
@@ -2218,7 +2218,7 @@ namespace Sdmt
         {
             foreach (RadCartesianChart c in CurrentGrid().FindVisualChildren<RadCartesianChart>())
             {
-                // && binds tighter than ||, so a Scatter chart passes this test without its Tag
+                // && binds tighter than ||, so a SoilBehaviour chart passes this test without its Tag
                 // type being checked.
                 if ((c.Tag.GetType() == typeof(ChartTag)) && ((ChartTag)c.Tag).GraphType == (int)GraphType.GraphZ || ((ChartTag)c.Tag).GraphType == (int)GraphType.SoilBehaviour)
                 {

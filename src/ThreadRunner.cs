@@ -24,8 +24,7 @@ namespace Sdmt
             _isRunning = true;
             _thread = new Thread( () =>
             {
-                // The flag is checked only between iterations, so a long action finishes its pass
-                // unless aborted.
+                // The flag is checked only between iterations, so a long action finishes its pass.
                 while (_isRunning)
                 {
                     toDoAction.Invoke();

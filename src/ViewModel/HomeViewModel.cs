@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Forms;
 using GalaSoft.MvvmLight.Command;
-using Sdmt.Messages;
 using Panel = System.Windows.Forms.Panel;
 
 namespace Sdmt.ViewModel

@@ -926,8 +926,8 @@ namespace Sdmt.ViewModel
                     // samples at a SampleTime of 50 give (2000+1)*50*0.001 = 100.05.
                     MaxTime = (CurrSismogramma.SismoSamples.Count + 1) * CurrSismogramma.SampleTime.Value * 0.001;
 
-                    // Plots and velocity are rebuilt only for triggers other than Blow; with a
-                    // Blow trigger the plot collections and Vs keep their previous values.
+                    // Plots and velocity are rebuilt only for triggers other than Immediate; with
+                    // an Immediate trigger the plot collections and Vs keep their previous values.
                     if (CurrSismogramma.TriggerType != (int)TriggerOption.Immediate)
                     {
                         double s1Avg = CurrSismogramma.SismoSamples.Average(x => x.S1.Value); //mean S1

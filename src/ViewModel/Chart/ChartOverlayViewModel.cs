@@ -5,20 +5,12 @@ using Telerik.Windows.Documents.Flow.Model.Styles;
 using Telerik.Windows.Documents.Flow.Model; 
 using System.Windows;
 using Telerik.Windows.Controls; 
-using Sdmt.Web;  
 using System.Net.Http; 
 using log4net;
-using Sdmt.web.Errors;
-using Sdmt.utils.MyTelerik;
-using Telerik.Windows.Documents.Flow.Model.Shapes;
 using Telerik.Windows.Documents.Flow.Model.Editing;
-using Sdmt.utils;
-using Sdmt.src.utils;
-using Sdmt.utils.ExportChart;
 using Telerik.Windows.Controls.ChartView;
 using Telerik.Windows.Data;
 using Newtonsoft.Json;
-using Telerik.Windows.Controls.Input;
 
 namespace Sdmt.ViewModel.Chart
 {

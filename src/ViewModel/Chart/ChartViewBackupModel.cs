@@ -2,10 +2,7 @@ using System.Windows;
 using System.Windows.Threading;
 using GalaSoft.MvvmLight;
 using log4net;
-using Sdmt.Interface;
 using Sdmt.Model;
-using Sdmt.Utility;
-using Sdmt.Web.Historical.Fdsn;
 using Sdmt.ViewModel;
 
 namespace Sdmt.ViewModel.Chart

@@ -1,8 +1,4 @@
-using Kit;
-using Kit.Mvvm;
-using Torrozo.Model;
-using Torrozo.Web;
-using Torrozo.Web.Service;
+using Sdmt;
 using Telerik.Windows.Controls;
 
 namespace Torrozo.ViewModel.Chart
