@@ -11,6 +11,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Markup;
 
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
 [assembly: XmlnsDefinition("http://schemas.telerik.com/2008/xaml/presentation", "Telerik.Windows.Controls")]
 [assembly: XmlnsDefinition("http://schemas.telerik.com/2008/xaml/presentation", "Telerik.Windows.Controls.ChartView")]
 [assembly: XmlnsDefinition("http://schemas.telerik.com/2008/xaml/presentation", "Telerik.Charting")]
@@ -34,9 +35,37 @@ namespace Telerik.Windows.Controls
         public static Theme ApplicationTheme { get; set; }
     }
 
+    /// <summary>The navigation items in a list, and beside them the content, a logical child so it inherits the DataContext.</summary>
     public class RadNavigationView : ListBox
     {
-        public object Content { get; set; }
+        static RadNavigationView()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RadNavigationView), new FrameworkPropertyMetadata(typeof(RadNavigationView)));
+        }
+
+        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register(nameof(Content), typeof(object), typeof(RadNavigationView),
+            new PropertyMetadata(null, (d, e) =>
+            {
+                ((RadNavigationView)d).RemoveLogicalChild(e.OldValue);
+                ((RadNavigationView)d).AddLogicalChild(e.NewValue);
+            }));
+
+        public object Content
+        {
+            get { return GetValue(ContentProperty); }
+            set { SetValue(ContentProperty, value); }
+        }
+
+        protected override IEnumerator LogicalChildren
+        {
+            get
+            {
+                var children = new ArrayList();
+                for (var items = base.LogicalChildren; items != null && items.MoveNext();) children.Add(items.Current);
+                if (Content != null) children.Add(Content);
+                return children.GetEnumerator();
+            }
+        }
     }
 
     public class RadNavigationViewItem : ListBoxItem
@@ -65,11 +94,40 @@ namespace Telerik.Windows.Controls
 
     public class RadToggleSwitchButton : ToggleButton { }
 
+    /// <summary>A button that raises Click, and beside it a drop-down part that opens DropDownContent.</summary>
     public class RadSplitButton : ContentControl
     {
-        public object DropDownContent { get; set; }
-        public bool IsOpen { get; set; }
+        static RadSplitButton()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RadSplitButton), new FrameworkPropertyMetadata(typeof(RadSplitButton)));
+        }
+
+        public static readonly DependencyProperty DropDownContentProperty = DependencyProperty.Register(nameof(DropDownContent), typeof(object), typeof(RadSplitButton));
+        public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register(nameof(IsOpen), typeof(bool), typeof(RadSplitButton),
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public object DropDownContent
+        {
+            get { return GetValue(DropDownContentProperty); }
+            set { SetValue(DropDownContentProperty, value); }
+        }
+
+        public bool IsOpen
+        {
+            get { return (bool)GetValue(IsOpenProperty); }
+            set { SetValue(IsOpenProperty, value); }
+        }
+
         public event RoutedEventHandler Click;
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            if (GetTemplateChild("PART_Button") is ButtonBase button)
+            {
+                button.Click += (s, e) => Click?.Invoke(this, new RoutedEventArgs(ButtonBase.ClickEvent, this));
+            }
+        }
     }
 
     public delegate void RadRoutedEventHandler(object sender, RadRoutedEventArgs e);
@@ -91,7 +149,26 @@ namespace Telerik.Windows.Controls
 
     public class RadMenuItem : MenuItem
     {
-        public bool IsSeparator { get; set; }
+        private static readonly ControlTemplate SeparatorTemplate = new ControlTemplate(typeof(MenuItem)) { VisualTree = new FrameworkElementFactory(typeof(Separator)) };
+        private bool isSeparator;
+
+        /// <summary>A separator item is drawn as a line and can't be clicked.</summary>
+        public bool IsSeparator
+        {
+            get { return isSeparator; }
+            set
+            {
+                isSeparator = value;
+                if (value)
+                {
+                    Template = SeparatorTemplate;
+                    Focusable = false;
+                    IsHitTestVisible = false;
+                }
+            }
+        }
+
+        protected override DependencyObject GetContainerForItemOverride() => new RadMenuItem();
 
         public new event RadRoutedEventHandler Click;
 
@@ -102,21 +179,53 @@ namespace Telerik.Windows.Controls
         }
     }
 
+    /// <summary>
+    /// Set on an element through the attached ContextMenu property, it becomes that element's
+    /// context menu: Opening is raised before it opens (handling it keeps the menu closed), and
+    /// ItemClick when one of its items is clicked, with that item as the source.
+    /// </summary>
     public class RadContextMenu : ContextMenu
     {
         public static readonly DependencyProperty ContextMenuProperty =
-            DependencyProperty.RegisterAttached("ContextMenu", typeof(RadContextMenu), typeof(RadContextMenu));
+            DependencyProperty.RegisterAttached("ContextMenu", typeof(RadContextMenu), typeof(RadContextMenu), new PropertyMetadata(null, (d, e) =>
+            {
+                if (d is FrameworkElement element && e.NewValue is RadContextMenu menu)
+                {
+                    element.ContextMenu = menu;
+                    element.ContextMenuOpening += menu.OnOwnerOpening;
+                }
+            }));
 
         public static RadContextMenu GetContextMenu(DependencyObject element) => (RadContextMenu)element.GetValue(ContextMenuProperty);
         public static void SetContextMenu(DependencyObject element, RadContextMenu value) => element.SetValue(ContextMenuProperty, value);
 
+        /// <summary>The element under the mouse when the menu was last opened.</summary>
+        private DependencyObject clickedElement;
+
+        public RadContextMenu()
+        {
+            AddHandler(MenuItem.ClickEvent, new RoutedEventHandler((s, e) => ItemClick?.Invoke(this, new RadRoutedEventArgs(MenuItem.ClickEvent, e.OriginalSource))));
+        }
+
         public event EventHandler<RadRoutedEventArgs> ItemClick;
         public event EventHandler<RadRoutedEventArgs> Opening;
 
-        /// <summary>The element of type T the menu was opened on: its target or what holds it.</summary>
+        private void OnOwnerOpening(object sender, ContextMenuEventArgs e)
+        {
+            var owner = (FrameworkElement)sender;
+            clickedElement = owner.InputHitTest(Mouse.GetPosition(owner)) as DependencyObject ?? e.OriginalSource as DependencyObject;
+            var args = new RadRoutedEventArgs(FrameworkElement.ContextMenuOpeningEvent, this);
+            Opening?.Invoke(this, args);
+            e.Handled = args.Handled;
+        }
+
+        protected override DependencyObject GetContainerForItemOverride() => new RadMenuItem();
+
+        /// <summary>The element of type T the menu was opened on: the one under the mouse or what holds it.</summary>
         public T GetClickedElement<T>() where T : FrameworkElement
         {
-            for (DependencyObject element = PlacementTarget; element != null; element = System.Windows.Media.VisualTreeHelper.GetParent(element))
+            for (DependencyObject element = clickedElement; element != null;
+                 element = element is System.Windows.Media.Visual ? System.Windows.Media.VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element))
             {
                 if (element is T match) return match;
             }
@@ -124,13 +233,35 @@ namespace Telerik.Windows.Controls
         }
     }
 
+    /// <summary>The value as a number in the current culture, edited as typed; the Mask's digits after the point set the decimals shown.</summary>
+    [TemplatePart(Name = "PART_Text", Type = typeof(TextBox))]
     public class RadMaskedNumericInput : Control
     {
-        public string Mask { get; set; }
+        static RadMaskedNumericInput()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RadMaskedNumericInput), new FrameworkPropertyMetadata(typeof(RadMaskedNumericInput)));
+        }
+
+        private TextBox text;
+        private bool typing;
+
+        public static readonly DependencyProperty MaskProperty = DependencyProperty.Register(nameof(Mask), typeof(string), typeof(RadMaskedNumericInput),
+            new PropertyMetadata(null, (d, e) => ((RadMaskedNumericInput)d).ShowValue()));
+
+        public string Mask
+        {
+            get { return (string)GetValue(MaskProperty); }
+            set { SetValue(MaskProperty, value); }
+        }
 
         public static readonly DependencyProperty ValueProperty =
             DependencyProperty.Register(nameof(Value), typeof(double?), typeof(RadMaskedNumericInput),
-                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) =>
+                {
+                    var input = (RadMaskedNumericInput)d;
+                    if (!input.typing) input.ShowValue();
+                    input.ValueChanged?.Invoke(input, new RadRoutedEventArgs(null, input));
+                }));
 
         public double? Value
         {
@@ -139,17 +270,55 @@ namespace Telerik.Windows.Controls
         }
 
         public event EventHandler<RadRoutedEventArgs> ValueChanged;
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            text = GetTemplateChild("PART_Text") as TextBox;
+            if (text == null) return;
+            text.TextChanged += (s, e) =>
+            {
+                typing = true;
+                if (string.IsNullOrWhiteSpace(text.Text)) Value = null;
+                else if (double.TryParse(text.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out double value)) Value = value;
+                typing = false;
+            };
+            text.LostFocus += (s, e) => ShowValue();
+            ShowValue();
+        }
+
+        private void ShowValue()
+        {
+            if (text == null) return;
+            int point = (Mask ?? "").LastIndexOf('.');
+            string format = point >= 0 && int.TryParse(Mask.Substring(point + 1), out int decimals) ? "F" + decimals : "G";
+            text.Text = Value?.ToString(format, System.Globalization.CultureInfo.CurrentCulture) ?? "";
+        }
     }
 
-    public class RadRadialGauge : ItemsControl { }
-
-    public class RadialScale : Control
+    /// <summary>A round dial holding its scales.</summary>
+    public class RadRadialGauge : ItemsControl
     {
-        public IList Indicators { get; } = new ArrayList();
+        static RadRadialGauge()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RadRadialGauge), new FrameworkPropertyMetadata(typeof(RadRadialGauge)));
+        }
     }
 
+    /// <summary>A scale whose indicators are its items, so they inherit its DataContext.</summary>
+    public class RadialScale : ItemsControl
+    {
+        public IList Indicators => Items;
+    }
+
+    /// <summary>Shows its value as a number.</summary>
     public class NumericIndicator : Control
     {
+        static NumericIndicator()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(NumericIndicator), new FrameworkPropertyMetadata(typeof(NumericIndicator)));
+        }
+
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(nameof(Value), typeof(double), typeof(NumericIndicator));
 
         public double Value
@@ -259,8 +428,33 @@ namespace Telerik.Windows.Controls.ColorEditor
 
 namespace Telerik.Windows.Controls
 {
+    /// <summary>The named WPF colours in a list; choosing one sets SelectedColor.</summary>
+    [TemplatePart(Name = "PART_Colors", Type = typeof(ListBox))]
     public class RadColorEditor : Control
     {
+        static RadColorEditor()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RadColorEditor), new FrameworkPropertyMetadata(typeof(RadColorEditor)));
+        }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            if (!(GetTemplateChild("PART_Colors") is ListBox list)) return;
+            foreach (var named in typeof(System.Windows.Media.Colors).GetProperties())
+            {
+                var color = (System.Windows.Media.Color)named.GetValue(null);
+                var swatch = new StackPanel { Orientation = Orientation.Horizontal };
+                swatch.Children.Add(new Border { Width = 24, Height = 14, Margin = new Thickness(2), BorderBrush = System.Windows.Media.Brushes.Gray, BorderThickness = new Thickness(1), Background = new System.Windows.Media.SolidColorBrush(color) });
+                swatch.Children.Add(new TextBlock { Text = named.Name, VerticalAlignment = VerticalAlignment.Center });
+                list.Items.Add(new ListBoxItem { Content = swatch, Tag = color, IsSelected = color == SelectedColor });
+            }
+            list.SelectionChanged += (s, e) =>
+            {
+                if (list.SelectedItem is ListBoxItem item) SelectedColor = (System.Windows.Media.Color)item.Tag;
+            };
+        }
+
         public static readonly DependencyProperty SelectedColorProperty = DependencyProperty.Register(nameof(SelectedColor), typeof(System.Windows.Media.Color), typeof(RadColorEditor),
             new FrameworkPropertyMetadata(System.Windows.Media.Colors.Black, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                 (d, e) => ((RadColorEditor)d).SelectedColorChanged?.Invoke(d, new ColorEditor.ColorChangeEventArgs((System.Windows.Media.Color)e.NewValue))));
