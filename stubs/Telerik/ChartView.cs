@@ -1,10 +1,13 @@
 // Stand-in for Telerik UI for WPF ChartView (Telerik.Windows.Controls.ChartView, Telerik.Charting):
-// plain classes holding the chart's axes, series, points and annotations that the program sets
-// and reads. Nothing is drawn.
+// the chart's axes, series, points and annotations that the program sets and reads. The chart
+// draws them plainly: each series' points as a line or as dots, scaled to its axes, the axes'
+// titles and labels, and the grid-line annotations; a point of the chart converts to data and back
+// through the same scale.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -57,7 +60,7 @@ namespace Telerik.Charting
 
 namespace Telerik.Windows.Controls.ChartView
 {
-    public class DataPointCollection<T> : Collection<T> where T : DataPoint { }
+    public class DataPointCollection<T> : ObservableCollection<T> where T : DataPoint { }
 
     [System.ComponentModel.TypeConverter(typeof(DataPointBindingConverter))]
     public abstract class ChartDataPointBinding
@@ -148,10 +151,59 @@ namespace Telerik.Windows.Controls.ChartView
             set { SetValue(MaximumProperty, value); }
         }
 
-        public ValueRange<double> ActualVisibleRange { get; set; }
-        public ValueRange<double> ActualRange { get; set; }
+        /// <summary>The range in use: Minimum and Maximum where set, otherwise the data's.</summary>
+        public ValueRange<double> ActualRange { get; private set; }
+
+        /// <summary>The part of the range shown, after the chart's zoom.</summary>
+        public ValueRange<double> ActualVisibleRange { get; private set; }
+
         public event EventHandler<NumericalRangeChangedEventArgs> ActualVisibleRangeChanged;
         public event EventHandler<NumericalRangeChangedEventArgs> ActualRangeChanged;
+
+        /// <summary>The axis's scale: the value itself, or its logarithm on a logarithmic axis.</summary>
+        internal virtual double Transform(double value) => value;
+        internal virtual double Inverse(double scaled) => scaled;
+
+        internal void SetRanges(IEnumerable<double> values, double zoomStart, double zoomEnd)
+        {
+            var data = values.Select(Transform).Where(x => !double.IsNaN(x) && !double.IsInfinity(x)).ToList();
+            double low = double.IsInfinity(Minimum) ? (data.Count > 0 ? data.Min() : 0) : Transform(Minimum);
+            double high = double.IsInfinity(Maximum) ? (data.Count > 0 ? data.Max() : low + 1) : Transform(Maximum);
+            if (!(high > low))
+            {
+                high = low + 0.5;
+                low -= 0.5;
+            }
+            var range = new ValueRange<double>(Inverse(low), Inverse(high));
+            var visible = new ValueRange<double>(Inverse(low + (high - low) * zoomStart), Inverse(low + (high - low) * zoomEnd));
+            ValueRange<double> oldRange = ActualRange, oldVisible = ActualVisibleRange;
+            ActualRange = range;
+            ActualVisibleRange = visible;
+            if (!range.Equals(oldRange)) ActualRangeChanged?.Invoke(this, new NumericalRangeChangedEventArgs(oldRange, range));
+            if (!visible.Equals(oldVisible)) ActualVisibleRangeChanged?.Invoke(this, new NumericalRangeChangedEventArgs(oldVisible, visible));
+        }
+
+        /// <summary>The value at a fraction of the visible range, on the axis's scale.</summary>
+        internal double FromFraction(double fraction)
+        {
+            double low = Transform(ActualVisibleRange.Minimum), high = Transform(ActualVisibleRange.Maximum);
+            return Inverse(low + (high - low) * fraction);
+        }
+
+        /// <summary>The position of a value along the plot area: left to right, or bottom to top, unless inverse.</summary>
+        internal double ToPixel(double value, Rect plot, bool horizontal)
+        {
+            double low = Transform(ActualVisibleRange.Minimum), high = Transform(ActualVisibleRange.Maximum);
+            double fraction = (Transform(value) - low) / (high - low);
+            if (IsInverse) fraction = 1 - fraction;
+            return horizontal ? plot.Left + fraction * plot.Width : plot.Bottom - fraction * plot.Height;
+        }
+
+        internal double FromPixel(double position, Rect plot, bool horizontal)
+        {
+            double fraction = horizontal ? (position - plot.Left) / plot.Width : (plot.Bottom - position) / plot.Height;
+            return FromFraction(IsInverse ? 1 - fraction : fraction);
+        }
     }
 
     public class LinearAxis : NumericalAxis
@@ -164,18 +216,35 @@ namespace Telerik.Windows.Controls.ChartView
     public class LogarithmicAxis : NumericalAxis
     {
         public double LogarithmBase { get; set; } = 10;
+
+        internal override double Transform(double value) => value > 0 ? Math.Log(value, LogarithmBase) : double.NaN;
+        internal override double Inverse(double scaled) => Math.Pow(LogarithmBase, scaled);
     }
 
     public abstract class ChartElementPresenter : Control
     {
         public int ZIndex { get; set; }
         public RadChartBase Chart { get; internal set; }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            (Chart as RadCartesianChart)?.Refresh();
+        }
     }
 
     public abstract class ChartSeries : ChartElementPresenter
     {
+        /// <summary>A source list that changes redraws the chart.</summary>
         public static readonly DependencyProperty ItemsSourceProperty =
-            DependencyProperty.Register(nameof(ItemsSource), typeof(IEnumerable), typeof(ChartSeries));
+            DependencyProperty.Register(nameof(ItemsSource), typeof(IEnumerable), typeof(ChartSeries), new PropertyMetadata(null, (d, e) =>
+            {
+                var series = (ChartSeries)d;
+                if (e.OldValue is System.Collections.Specialized.INotifyCollectionChanged oldList) oldList.CollectionChanged -= series.OnItemsChanged;
+                if (e.NewValue is System.Collections.Specialized.INotifyCollectionChanged newList) newList.CollectionChanged += series.OnItemsChanged;
+            }));
+
+        protected void OnItemsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) => (Chart as RadCartesianChart)?.Refresh();
 
         public IEnumerable ItemsSource
         {
@@ -198,9 +267,30 @@ namespace Telerik.Windows.Controls.ChartView
 
     public abstract class ScatterSeries : CartesianSeries
     {
+        protected ScatterSeries()
+        {
+            DataPoints.CollectionChanged += OnItemsChanged;
+        }
+
         public ChartDataPointBinding XValueBinding { get; set; }
         public ChartDataPointBinding YValueBinding { get; set; }
         public DataPointCollection<ScatterDataPoint> DataPoints { get; } = new DataPointCollection<ScatterDataPoint>();
+
+        /// <summary>The points given, or else those read from the items through the value bindings.</summary>
+        internal IEnumerable<Point> Points()
+        {
+            if (DataPoints.Count > 0)
+            {
+                foreach (var point in DataPoints) yield return new Point(point.XValue, point.YValue);
+                yield break;
+            }
+            if (ItemsSource == null || XValueBinding == null || YValueBinding == null) yield break;
+            foreach (object item in ItemsSource)
+            {
+                object x = XValueBinding.GetValue(item), y = YValueBinding.GetValue(item);
+                if (x != null && y != null) yield return new Point(Convert.ToDouble(x), Convert.ToDouble(y));
+            }
+        }
     }
 
     public class ScatterPointSeries : ScatterSeries { }
@@ -288,7 +378,15 @@ namespace Telerik.Windows.Controls.ChartView
             set { SetValue(AxisProperty, value); }
         }
 
-        public object Value { get; set; }
+        private object value;
+
+        /// <summary>The axis value the line is drawn at; moving it redraws the chart.</summary>
+        public object Value
+        {
+            get { return value; }
+            set { this.value = value; (Chart as RadCartesianChart)?.Refresh(); }
+        }
+
         public Brush Stroke { get; set; }
         public double StrokeThickness { get; set; }
         public DoubleCollection DashArray { get; set; }
@@ -355,10 +453,18 @@ namespace Telerik.Windows.Controls.ChartView
         public Point NewPanOffset { get; set; }
     }
 
+    /// <summary>Reports a series created for each item of a new Source.</summary>
     public class ChartSeriesProvider : Freezable
     {
         public static readonly DependencyProperty SourceProperty =
-            DependencyProperty.Register(nameof(Source), typeof(IEnumerable), typeof(ChartSeriesProvider));
+            DependencyProperty.Register(nameof(Source), typeof(IEnumerable), typeof(ChartSeriesProvider), new PropertyMetadata(null, (d, e) =>
+            {
+                var provider = (ChartSeriesProvider)d;
+                foreach (object item in (IEnumerable)e.NewValue ?? new object[0])
+                {
+                    provider.SeriesCreated?.Invoke(provider, new ChartSeriesCreatedEventArgs { Series = new ScatterLineSeries { DataContext = item } });
+                }
+            }));
 
         public IEnumerable Source
         {
@@ -398,55 +504,268 @@ namespace Telerik.Windows.Controls
         public event EventHandler<ChartPanOffsetChangedEventArgs> PanOffsetChanged;
     }
 
+    /// <summary>
+    /// Draws its series in a plot area framed by its axes. Its axes, series and annotations are its
+    /// logical children, so their bindings see its DataContext; the axes are also its visual
+    /// children, at the plot area.
+    /// </summary>
     [System.Windows.Markup.ContentProperty("Series")]
     public class RadCartesianChart : RadChartBase
     {
+        private const double Margin = 10, LabelSpace = 45;
+        private static readonly Typeface LabelFace = new Typeface("Segoe UI");
+
         private CartesianAxis horizontalAxis;
         private CartesianAxis verticalAxis;
+        private double horizontalZoomRangeStart, horizontalZoomRangeEnd = 1, verticalZoomRangeStart, verticalZoomRangeEnd = 1;
+
+        public RadCartesianChart()
+        {
+            Background = Brushes.White;
+            Series.CollectionChanged += OnElementsChanged;
+            Annotations.CollectionChanged += OnElementsChanged;
+        }
 
         public CartesianAxis HorizontalAxis
         {
             get { return horizontalAxis; }
-            set { horizontalAxis = value; if (value != null) value.Chart = this; }
+            set { SetAxis(ref horizontalAxis, value); }
         }
 
         public CartesianAxis VerticalAxis
         {
             get { return verticalAxis; }
-            set { verticalAxis = value; if (value != null) value.Chart = this; }
+            set { SetAxis(ref verticalAxis, value); }
         }
 
         public ObservableCollection<CartesianSeries> Series { get; } = new ObservableCollection<CartesianSeries>();
         public ObservableCollection<CartesianChartAnnotation> Annotations { get; } = new ObservableCollection<CartesianChartAnnotation>();
         public CartesianChartGrid Grid { get; set; }
-        public ChartSeriesProvider SeriesProvider { get; set; }
-        public double HorizontalZoomRangeStart { get; set; }
-        public double HorizontalZoomRangeEnd { get; set; } = 1;
-        public double VerticalZoomRangeStart { get; set; }
-        public double VerticalZoomRangeEnd { get; set; } = 1;
 
-        /// <summary>The position in the chart of a data point, scaled linearly between the axis limits.</summary>
-        public Point ConvertDataToPoint(DataTuple data) => new Point(
-            Scale(Convert.ToDouble(data.FirstValue), HorizontalAxis as NumericalAxis, ActualWidth, false),
-            Scale(Convert.ToDouble(data.SecondValue), VerticalAxis as NumericalAxis, ActualHeight, true));
+        public static readonly DependencyProperty SeriesProviderProperty =
+            DependencyProperty.Register(nameof(SeriesProvider), typeof(ChartSeriesProvider), typeof(RadCartesianChart));
 
-        /// <summary>The data point at a position in the chart, the inverse of ConvertDataToPoint.</summary>
-        public DataTuple ConvertPointToData(Point point) => new DataTuple(
-            Unscale(point.X, HorizontalAxis as NumericalAxis, ActualWidth, false),
-            Unscale(point.Y, VerticalAxis as NumericalAxis, ActualHeight, true));
-
-        private static double Scale(double value, NumericalAxis axis, double length, bool vertical)
+        public ChartSeriesProvider SeriesProvider
         {
-            if (axis == null || double.IsInfinity(axis.Minimum) || double.IsInfinity(axis.Maximum) || axis.Maximum == axis.Minimum) return 0;
-            double fraction = (value - axis.Minimum) / (axis.Maximum - axis.Minimum);
-            return (vertical ^ axis.IsInverse ? 1 - fraction : fraction) * length;
+            get { return (ChartSeriesProvider)GetValue(SeriesProviderProperty); }
+            set { SetValue(SeriesProviderProperty, value); }
         }
 
-        private static double Unscale(double position, NumericalAxis axis, double length, bool vertical)
+        /// <summary>The shown part of each axis, as fractions of its range.</summary>
+        public double HorizontalZoomRangeStart { get { return horizontalZoomRangeStart; } set { horizontalZoomRangeStart = value; Refresh(); } }
+        public double HorizontalZoomRangeEnd { get { return horizontalZoomRangeEnd; } set { horizontalZoomRangeEnd = value; Refresh(); } }
+        public double VerticalZoomRangeStart { get { return verticalZoomRangeStart; } set { verticalZoomRangeStart = value; Refresh(); } }
+        public double VerticalZoomRangeEnd { get { return verticalZoomRangeEnd; } set { verticalZoomRangeEnd = value; Refresh(); } }
+
+        internal void Refresh()
         {
-            if (axis == null || length == 0 || double.IsInfinity(axis.Minimum) || double.IsInfinity(axis.Maximum)) return 0;
-            double fraction = position / length;
-            return axis.Minimum + (vertical ^ axis.IsInverse ? 1 - fraction : fraction) * (axis.Maximum - axis.Minimum);
+            InvalidateArrange();
+            InvalidateVisual();
+        }
+
+        private void SetAxis(ref CartesianAxis field, CartesianAxis axis)
+        {
+            if (field != null)
+            {
+                RemoveVisualChild(field);
+                RemoveLogicalChild(field);
+            }
+            field = axis;
+            if (axis != null)
+            {
+                axis.Chart = this;
+                AddLogicalChild(axis);
+                AddVisualChild(axis);
+            }
+            Refresh();
+        }
+
+        private void OnElementsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            foreach (ChartElementPresenter element in e.OldItems ?? new object[0])
+            {
+                RemoveLogicalChild(element);
+                element.Chart = null;
+            }
+            foreach (ChartElementPresenter element in e.NewItems ?? new object[0])
+            {
+                element.Chart = this;
+                AddLogicalChild(element);
+            }
+            if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
+            {
+                foreach (var element in LogicalTreeHelper.GetChildren(this).OfType<ChartElementPresenter>().Where(x => x is CartesianSeries && !Series.Contains(x) || x is CartesianChartAnnotation && !Annotations.Contains(x)).ToList())
+                {
+                    RemoveLogicalChild(element);
+                    element.Chart = null;
+                }
+            }
+            Refresh();
+        }
+
+        protected override IEnumerator LogicalChildren =>
+            new object[] { HorizontalAxis, VerticalAxis }.Where(x => x != null).Concat(Series).Concat(Annotations).GetEnumerator();
+
+        protected override int VisualChildrenCount => Axes().Count();
+
+        protected override Visual GetVisualChild(int index) => Axes().ElementAt(index);
+
+        private IEnumerable<CartesianAxis> Axes() => new[] { HorizontalAxis, VerticalAxis }.Where(x => x != null);
+
+        /// <summary>The area the series are drawn in: the chart less the axes' labels.</summary>
+        private Rect PlotArea()
+        {
+            bool otherVertical = Series.Any(s => s.VerticalAxis != null && s.VerticalAxis != VerticalAxis);
+            double left = Margin + (VerticalAxis?.HorizontalLocation == AxisHorizontalLocation.Right && !otherVertical ? 0 : LabelSpace);
+            double right = Margin + (VerticalAxis?.HorizontalLocation == AxisHorizontalLocation.Right || otherVertical ? LabelSpace : 0);
+            bool otherHorizontal = Series.Any(s => s.HorizontalAxis != null && s.HorizontalAxis != HorizontalAxis);
+            double top = Margin + (HorizontalAxis?.VerticalLocation == AxisVerticalLocation.Top || otherHorizontal ? LabelSpace : 0);
+            double bottom = Margin + (HorizontalAxis?.VerticalLocation == AxisVerticalLocation.Top && !otherHorizontal ? 0 : LabelSpace);
+            return new Rect(left, top, Math.Max(1, ActualWidth - left - right), Math.Max(1, ActualHeight - top - bottom));
+        }
+
+        private CartesianAxis HorizontalOf(CartesianSeries series) => series.HorizontalAxis ?? HorizontalAxis;
+        private CartesianAxis VerticalOf(CartesianSeries series) => series.VerticalAxis ?? VerticalAxis;
+
+        /// <summary>
+        /// Each axis's range: its Minimum and Maximum where set, otherwise the range of the data of
+        /// the series drawn on it; the visible range is the zoomed part of it.
+        /// </summary>
+        private void UpdateRanges()
+        {
+            var series = Series.OfType<ScatterSeries>().Where(x => x.Visibility == Visibility.Visible).ToList();
+            var horizontal = series.Select(HorizontalOf).Concat(new[] { HorizontalAxis }).OfType<NumericalAxis>().Distinct();
+            var vertical = series.Select(VerticalOf).Concat(new[] { VerticalAxis }).OfType<NumericalAxis>().Distinct();
+            foreach (var axis in horizontal)
+            {
+                var values = series.Where(x => HorizontalOf(x) == axis).SelectMany(x => x.Points()).Select(p => p.X);
+                axis.SetRanges(values, HorizontalZoomRangeStart, HorizontalZoomRangeEnd);
+            }
+            foreach (var axis in vertical)
+            {
+                var values = series.Where(x => VerticalOf(x) == axis).SelectMany(x => x.Points()).Select(p => p.Y);
+                axis.SetRanges(values, VerticalZoomRangeStart, VerticalZoomRangeEnd);
+            }
+        }
+
+        protected override Size ArrangeOverride(Size arrangeBounds)
+        {
+            Size size = base.ArrangeOverride(arrangeBounds);
+            UpdateRanges();
+            Rect plot = PlotArea();
+            foreach (var axis in Axes()) axis.Arrange(plot);
+            return size;
+        }
+
+        protected override void OnRender(DrawingContext dc)
+        {
+            Rect plot = PlotArea();
+            dc.DrawRectangle(Background, null, new Rect(RenderSize));
+            dc.DrawRectangle(null, new Pen(Brushes.Gray, 1), plot);
+            DrawAxis(dc, HorizontalAxis as NumericalAxis, plot, true, HorizontalAxis?.VerticalLocation == AxisVerticalLocation.Top);
+            DrawAxis(dc, VerticalAxis as NumericalAxis, plot, false, VerticalAxis?.HorizontalLocation == AxisHorizontalLocation.Right);
+            // The series' own axes go on the side opposite the chart's.
+            foreach (var axis in Series.Select(x => x.HorizontalAxis).OfType<NumericalAxis>().Where(x => x != HorizontalAxis).Distinct())
+            {
+                DrawAxis(dc, axis, plot, true, HorizontalAxis?.VerticalLocation != AxisVerticalLocation.Top);
+            }
+            foreach (var axis in Series.Select(x => x.VerticalAxis).OfType<NumericalAxis>().Where(x => x != VerticalAxis).Distinct())
+            {
+                DrawAxis(dc, axis, plot, false, VerticalAxis?.HorizontalLocation != AxisHorizontalLocation.Right);
+            }
+
+            dc.PushClip(new RectangleGeometry(plot));
+            foreach (var series in Series.OfType<ScatterSeries>().Where(x => x.Visibility == Visibility.Visible).OrderBy(x => x.ZIndex))
+            {
+                var h = HorizontalOf(series) as NumericalAxis;
+                var v = VerticalOf(series) as NumericalAxis;
+                if (h == null || v == null) continue;
+                var points = series.Points().Select(p => new Point(h.ToPixel(p.X, plot, true), v.ToPixel(p.Y, plot, false)))
+                    .Where(p => !double.IsNaN(p.X) && !double.IsNaN(p.Y) && !double.IsInfinity(p.X) && !double.IsInfinity(p.Y)).ToList();
+                if (series is ScatterLineSeries line)
+                {
+                    var pen = new Pen(line.Stroke ?? Brushes.SteelBlue, line.StrokeThickness) { DashStyle = line.DashArray == null ? DashStyles.Solid : new DashStyle(line.DashArray, 0) };
+                    for (int i = 1; i < points.Count; i++) dc.DrawLine(pen, points[i - 1], points[i]);
+                }
+                else
+                {
+                    Brush fill = StyleValue(series.DefaultVisualStyle, System.Windows.Shapes.Shape.FillProperty) as Brush ?? Brushes.Black;
+                    double size = StyleValue(series.DefaultVisualStyle, WidthProperty) is double width ? width : 6;
+                    foreach (var point in points) dc.DrawEllipse(fill, null, point, size / 2, size / 2);
+                }
+            }
+            foreach (var line in Annotations.OfType<CartesianGridLineAnnotation>().Where(x => x.Value != null && x.Axis is NumericalAxis && x.Visibility == Visibility.Visible))
+            {
+                var pen = new Pen(line.Stroke ?? Brushes.Black, line.StrokeThickness > 0 ? line.StrokeThickness : 1) { DashStyle = line.DashArray == null ? DashStyles.Solid : new DashStyle(line.DashArray, 0) };
+                bool vertical = line.Axis == HorizontalAxis || Series.Any(x => x.HorizontalAxis == line.Axis);
+                double at = (line.Axis as NumericalAxis).ToPixel(Convert.ToDouble(line.Value), plot, vertical);
+                if (vertical) dc.DrawLine(pen, new Point(at, plot.Top), new Point(at, plot.Bottom));
+                else dc.DrawLine(pen, new Point(plot.Left, at), new Point(plot.Right, at));
+            }
+            dc.Pop();
+        }
+
+        private static object StyleValue(Style style, DependencyProperty property)
+        {
+            for (; style != null; style = style.BasedOn)
+            {
+                var setter = style.Setters.OfType<Setter>().FirstOrDefault(x => x.Property == property);
+                if (setter != null) return setter.Value;
+            }
+            return null;
+        }
+
+        /// <summary>The axis's title and five labels across its visible range, on the given side of the plot area.</summary>
+        private void DrawAxis(DrawingContext dc, NumericalAxis axis, Rect plot, bool horizontal, bool farSide)
+        {
+            if (axis == null) return;
+            double dpi = VisualTreeHelper.GetDpi(this).PixelsPerDip;
+            if (axis.ShowLabels)
+            {
+                for (int i = 0; i <= 4; i++)
+                {
+                    double value = axis.FromFraction(i / 4d);
+                    var text = new FormattedText(value.ToString(string.IsNullOrEmpty(axis.LabelFormat) ? "G4" : axis.LabelFormat, System.Globalization.CultureInfo.CurrentCulture),
+                        System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, LabelFace, 10, Brushes.Black, dpi);
+                    double at = axis.ToPixel(value, plot, horizontal);
+                    Point origin = horizontal
+                        ? new Point(at - text.Width / 2, farSide ? plot.Top - text.Height - 2 : plot.Bottom + 2)
+                        : new Point(farSide ? plot.Right + 3 : plot.Left - text.Width - 3, at - text.Height / 2);
+                    dc.DrawText(text, origin);
+                }
+            }
+            if (axis.Title != null)
+            {
+                var title = new FormattedText(axis.Title.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, LabelFace, 11, Brushes.Black, dpi);
+                if (horizontal)
+                {
+                    dc.DrawText(title, new Point(plot.Left + (plot.Width - title.Width) / 2, farSide ? plot.Top - LabelSpace + 2 : plot.Bottom + LabelSpace - title.Height - 2));
+                }
+                else
+                {
+                    double x = farSide ? plot.Right + LabelSpace - 2 : plot.Left - LabelSpace + 2;
+                    dc.PushTransform(new RotateTransform(-90, x, plot.Top + plot.Height / 2));
+                    dc.DrawText(title, new Point(x - title.Width / 2, plot.Top + plot.Height / 2 - (farSide ? title.Height : 0)));
+                    dc.Pop();
+                }
+            }
+        }
+
+        /// <summary>The position in the chart of a data point, on the chart's axes.</summary>
+        public Point ConvertDataToPoint(DataTuple data)
+        {
+            UpdateRanges();
+            Rect plot = PlotArea();
+            return new Point((HorizontalAxis as NumericalAxis).ToPixel(Convert.ToDouble(data.FirstValue), plot, true),
+                (VerticalAxis as NumericalAxis).ToPixel(Convert.ToDouble(data.SecondValue), plot, false));
+        }
+
+        /// <summary>The data point at a position in the chart, the inverse of ConvertDataToPoint.</summary>
+        public DataTuple ConvertPointToData(Point point)
+        {
+            UpdateRanges();
+            Rect plot = PlotArea();
+            return new DataTuple((HorizontalAxis as NumericalAxis).FromPixel(point.X, plot, true), (VerticalAxis as NumericalAxis).FromPixel(point.Y, plot, false));
         }
     }
 }
