@@ -161,10 +161,10 @@ namespace Sdmt
                     string deltaB;
                     if (uniqueName == "B" || uniqueName == "A")
                     {
-                        // Assumes delta A and delta B are in cell indexes 1 and 2; otherwise the
-                        // last two cells of the row are used.
-                        deltaA = ((GridViewCell)row.Cells[1]).Value.ToString();
-                        deltaB = ((GridViewCell)row.Cells[2]).Value.ToString();
+                        // Delta A and delta B are cell indexes 1 and 2; otherwise the last two
+                        // cells of the row are used. An empty cell gives an empty text.
+                        deltaA = Convert.ToString(((GridViewCell)row.Cells[1]).Value);
+                        deltaB = Convert.ToString(((GridViewCell)row.Cells[2]).Value);
                     }
                     else
                     {

@@ -230,11 +230,13 @@ namespace Sdmt
         {
             double result = 0;
             Test currentTest = ReportDataSource.CurrentTest;
-            if (currentTest.IsDmtActive == 1 && flagGammaDMT)
+            // While the DMT's own unit weights are worked out (GammaDMT is then null) the profile
+            // gives them, so that processing doesn't ask for its own result.
+            GammaDMT gammaDMT = currentTest.IsDmtActive == 1 && flagGammaDMT ? MainViewModel.GammaDMT : null;
+            if (gammaDMT != null)
             {
                 ApplicationOptions options = new ApplicationOptions();
                 double step = options.DmtOptions.Step;
-                GammaDMT gammaDMT = MainViewModel.GammaDMT;
                 //Se la depth corrisponde ad un gamma non-nullo, lo restituisco, altrimenti calcolo in base a quello piu' vicino
                 double? gamma = gammaDMT.Getgamma(depth);
                 if (gamma != null)

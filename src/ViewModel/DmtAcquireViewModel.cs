@@ -147,8 +147,9 @@ namespace Sdmt.ViewModel
         }
 
         /// <summary>
-        /// Only a change of the contact flag makes a reading. A complete reading (B, or C when C is
-        /// read) is processed and the acquisition depth moves on by the depth step.
+        /// Only a change of the contact flag makes a reading. After B the blade vents: the contact
+        /// opens and closes again, which gives C when C is read. Then the reading is complete: it
+        /// is processed and the acquisition depth moves on by the depth step.
         /// </summary>
         public void AddSample(DmtSample sample)
         {
@@ -176,7 +177,7 @@ namespace Sdmt.ViewModel
             {
                 acquiredItem.B = sample.Pressure;
                 acquiredItem.TimeB = (DateTime.Now - acquiredItem.TimeStart.Value).TotalSeconds;
-                readingStep = ReadC ? 2 : 3;
+                readingStep = 2;
             }
             else if (readingStep == 2 && !sample.DmtContact)
             {
@@ -184,7 +185,10 @@ namespace Sdmt.ViewModel
             }
             else if (readingStep == 4 && sample.DmtContact)
             {
-                acquiredItem.C = sample.Pressure;
+                if (ReadC)
+                {
+                    acquiredItem.C = sample.Pressure;
+                }
                 readingStep = 3;
             }
             if (readingStep == 3)

@@ -20,11 +20,17 @@ namespace Sdmt.ViewModel
             service.SampleArrived += sample => Application.Current?.Dispatcher.BeginInvoke(new Action(() => sampleReceived(sample)));
         }
 
+        /// <summary>
+        /// The port where the surface unit answers. The port is closed after the probe, so that
+        /// other windows (diagnostics) can use it until Start opens it again.
+        /// </summary>
         public SerialPortInfo FindPort()
         {
             // Gives a port released just before time to become free.
             Thread.Sleep(100);
-            return SerialPortInfo.GetSerialPorts().FirstOrDefault(p => service.CheckSchedaUp(p.DeviceID));
+            SerialPortInfo found = SerialPortInfo.GetSerialPorts().FirstOrDefault(p => service.CheckSchedaUp(p.DeviceID));
+            service.CloseSerialPort();
+            return found;
         }
 
         public void Start(SerialPortInfo port)

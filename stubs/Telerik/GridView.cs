@@ -277,9 +277,13 @@ namespace Telerik.Windows.Controls.GridView
             }
         }
 
+        /// <summary>The column of the last cell edited, the current column while RowEditEnded is raised.</summary>
+        private DataGridColumn editedColumn;
+        private bool endingRowEdit;
+
         public new GridViewColumn CurrentColumn
         {
-            get { return Columns.Find(base.CurrentColumn); }
+            get { return Columns.Find(endingRowEdit ? editedColumn : base.CurrentColumn); }
             set { base.CurrentColumn = value?.DataGridColumn; }
         }
 
@@ -371,6 +375,7 @@ namespace Telerik.Windows.Controls.GridView
         {
             base.OnCellEditEnding(e);
             if (e.Cancel) return;
+            editedColumn = e.Column;
             GridViewColumn column = Columns.Find(e.Column);
             object item = e.Row.Item;
             object oldData = column?.GetValue(item);
@@ -391,7 +396,17 @@ namespace Telerik.Windows.Controls.GridView
             GridViewEditAction action = e.EditAction == DataGridEditAction.Commit ? GridViewEditAction.Commit : GridViewEditAction.Cancel;
             var row = e.Row as GridViewRow;
             Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() =>
-                RowEditEnded?.Invoke(this, new GridViewRowEditEndedEventArgs { EditAction = action, NewData = row?.Item, Row = row })));
+            {
+                endingRowEdit = true;
+                try
+                {
+                    RowEditEnded?.Invoke(this, new GridViewRowEditEndedEventArgs { EditAction = action, NewData = row?.Item, Row = row });
+                }
+                finally
+                {
+                    endingRowEdit = false;
+                }
+            }));
         }
 
         /// <summary>Sorting cycles none, ascending, descending; a handler can cancel it.</summary>
