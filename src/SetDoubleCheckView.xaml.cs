@@ -49,6 +49,11 @@ namespace Sdmt
             vm.ListBoxIndexSelected = model.ListBoxItemSel;
 
             vm.ListVisibility = model.ListVisibility;
+            // The scopes in the order the callers read them: this strike, its depth, all strikes.
+            SelezionaSismo.Items.Add(string.Format(CultureInfo.CurrentCulture, Properties.Testi.ScopeThisSeism, model.Number));
+            SelezionaSismo.Items.Add(string.Format(CultureInfo.CurrentCulture, Properties.Testi.ChangeHDAllSeism, model.Depth));
+            SelezionaSismo.Items.Add(Properties.Testi.ScopeAllSeism);
+            SelezionaSismo.SelectedIndex = model.ListBoxItemSel;
         }
 
         #endregion

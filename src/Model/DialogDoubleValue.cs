@@ -17,5 +17,9 @@ namespace Sdmt.Model
 
         public int ListBoxItemSel { get; set; }
         public bool ListVisibility { get; set; }
+
+        /// <summary>The strike and its depth that the scope list names.</summary>
+        public int Number { get; set; }
+        public double Depth { get; set; }
     }
 }

@@ -227,6 +227,8 @@ namespace Sdmt.Properties
         public static string SaveReport => ResourceManager.GetString("SaveReport", Culture);
         public static string SBTChartPage => ResourceManager.GetString("SBTChartPage", Culture);
         public static string SceltaConversioneInVS => ResourceManager.GetString("SceltaConversioneInVS", Culture);
+        public static string ScopeAllSeism => ResourceManager.GetString("ScopeAllSeism", Culture);
+        public static string ScopeThisSeism => ResourceManager.GetString("ScopeThisSeism", Culture);
         public static string SDMTCementationIndex => ResourceManager.GetString("SDMTCementationIndex", Culture);
         public static string SDMTMainResults => ResourceManager.GetString("SDMTMainResults", Culture);
         public static string SdmtProbeTestUnsuccessful => ResourceManager.GetString("SdmtProbeTestUnsuccessful", Culture);

@@ -51,19 +51,27 @@ namespace Sdmt.ViewModel
         }
 
         /// <summary>
-        /// Choosing a dissipation loads its readings.
+        /// Choosing a dissipation loads its readings. The readings shown stay with the
+        /// dissipation they belong to, and unsaved changes stay to be saved.
         /// </summary>
         public Dissipazione Dissipazione
         {
             get { return dissipazione; }
             set
             {
+                Dissipazione previous = dissipazione;
                 if (Set(ref dissipazione, value))
                 {
                     RaisePropertyChanged("DissipationOptions");
                     if (value != null && !IsLoading)
                     {
+                        bool dirty = IsDirty;
+                        if (previous != null)
+                        {
+                            StoreReadings(previous);
+                        }
                         LoadDissipazione();
+                        IsDirty = dirty;
                     }
                 }
             }
@@ -190,7 +198,8 @@ namespace Sdmt.ViewModel
         }
 
         /// <summary>
-        /// Writes the readings back (A in whole kPa) to the dissipation's file.
+        /// Writes the readings shown back to their dissipation, then each of the test's
+        /// dissipations to its file, so readings taken at another depth are kept too.
         /// </summary>
         public string SaveDissipazione()
         {
@@ -199,16 +208,20 @@ namespace Sdmt.ViewModel
                 return null;
             }
             ApplyDeltas();
-            if (!CustomMh)
-            {
-                Dissipazione.Mh = null;
-            }
-            Dissipazione.DissList = DissItems.Where(x => x.T > 0).OrderBy(x => x.T)
-                .Select(x => new DissItem { T = x.T, A = (int)Math.Round(x.A_kPa) }).ToList();
-            string error = ReportDataSource.SaveDissipazione(Dissipazione);
+            StoreReadings(Dissipazione);
+            string error = string.Join(" ", Dissipazioni.Select(ReportDataSource.SaveDissipazione).Where(x => !string.IsNullOrEmpty(x)));
             IsDirty = false;
             Sdmt.View.Charts.Box.ResetChartCache(false);
             return error;
+        }
+
+        /// <summary>
+        /// The readings shown, A in whole kPa, become the dissipation's.
+        /// </summary>
+        private void StoreReadings(Dissipazione target)
+        {
+            target.DissList = DissItems.Where(x => x.T > 0).OrderBy(x => x.T)
+                .Select(x => new DissItem { T = x.T, A = (int)Math.Round(x.A_kPa) }).ToList();
         }
 
         public void OpenOptions()

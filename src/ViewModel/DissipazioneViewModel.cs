@@ -11,7 +11,7 @@ namespace Sdmt.ViewModel
     /// <summary>
     /// Dissipation acquisition page: a new dissipation at a depth, or one of the test's, with its
     /// A readings typed in or read from the instrument. Each opening of the contact is an A
-    /// reading, timed in minutes from the first one.
+    /// reading, timed in minutes from the start of the acquisition.
     /// </summary>
     public class DissipazioneViewModel : DissElabViewModel
     {
@@ -234,26 +234,27 @@ namespace Sdmt.ViewModel
         }
 
         /// <summary>
-        /// An opening of the contact adds a reading: the first one starts the clock.
+        /// The clock starts with the acquisition, at its first sample; each opening of the contact
+        /// adds a reading timed from then.
         /// </summary>
         public void AddSample(DmtSample sample, DateTime time)
         {
             Pressure = sample.Pressure;
+            if (Dissipazione != null && !Dissipazione.TimeStart.HasValue)
+            {
+                Dissipazione.TimeStart = time;
+            }
             bool opened = lastContact == true && !sample.DmtContact;
             lastContact = sample.DmtContact;
             if (!opened || Dissipazione == null)
             {
                 return;
             }
-            if (!Dissipazione.TimeStart.HasValue)
-            {
-                Dissipazione.TimeStart = time;
-            }
             int row = DissItems.Count > 0 ? DissItems.Max(x => x.RowNumber) + 1 : 1;
             DissItems.Add(new DissAcquisitionItem
             {
                 RowNumber = row,
-                T = Math.Max((time - Dissipazione.TimeStart.Value).TotalMinutes, 0.01),
+                T = (time - Dissipazione.TimeStart.Value).TotalMinutes,
                 A = sample.Pressure / 100d,
                 A_kPa = sample.Pressure,
                 DataOra = time

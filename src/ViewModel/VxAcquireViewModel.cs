@@ -370,11 +370,17 @@ namespace Sdmt.ViewModel
                 serialPortService = new SerialPortService(new ThreadRunner());
             }
             SerialPort = SerialPortInfo.GetSerialPorts().FirstOrDefault(p => serialPortService.CheckSchedaUp(p.DeviceID));
+            if (SerialPort != null)
+            {
+                // The probe tells the distance between its sensors; the options keep it.
+                new SensorsDistance(SerialPort, serialPortService).CheckAndSetSensorsDistance();
+                serialPortService.CloseSerialPort();
+            }
         }
 
         /// <summary>
-        /// The sensors are 0.5 m apart (S) or at the P distance of the options, above the tip:
-        /// upper = ZRef - tip distance, lower = upper + distance between the sensors.
+        /// The sensors sit at the S or P distance of the options apart, half of it above and half
+        /// below ZRef - tip distance, as SeismicData.SensorDepths places them.
         /// </summary>
         public void UpdateZSensors(bool fromLast)
         {
@@ -387,9 +393,9 @@ namespace Sdmt.ViewModel
                 ZSensorUpper = ZSensorLower = null;
                 return;
             }
-            double upper = Math.Round(ZRef.Value - ReportDataSource.CurrentOptions.TipDistance(ZTip.Value), 3);
-            ZSensorUpper = upper;
-            ZSensorLower = Math.Round(upper + SensorDistance, 3);
+            double middle = ZRef.Value - ReportDataSource.CurrentOptions.TipDistance(ZTip.Value);
+            ZSensorUpper = Math.Round(middle - SensorDistance / 2, 3);
+            ZSensorLower = Math.Round(middle + SensorDistance / 2, 3);
         }
 
         protected double SensorDistance

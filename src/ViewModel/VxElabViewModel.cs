@@ -1760,7 +1760,9 @@ namespace Sdmt.ViewModel
                 BoolValue = true,
                 ConverterVisibilitySwitchButton = "Visible",
                 LabelVisibility = "Visibility",
-                ListVisibility = true
+                ListVisibility = true,
+                Number = CurrentRow.ID,
+                Depth = CurrentRow.ZRef
             };
 
             var inclinationWindow = new SetDoubleCheckView(result);
@@ -1901,7 +1903,9 @@ namespace Sdmt.ViewModel
                 LabelVisibility = "Visible",
                 ConverterVisibilitySwitchButton = "Collapsed",
                 ListBoxItemSel = 0,
-                ListVisibility = true
+                ListVisibility = true,
+                Number = CurrentRow.ID,
+                Depth = CurrentRow.ZRef
             };
 
             var inclinationWindow = new SetDoubleCheckView(result);
