@@ -12,7 +12,7 @@ namespace Sdmt
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             string decimal_separator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
-            return value.ToString();
+            return value?.ToString();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -24,7 +24,7 @@ namespace Sdmt
         /// Static, so one Binding instance serves every minor grid line; its path resolves against
         /// each annotation's own DataContext.
         /// </summary>
-        private static Binding gridVisibilityBind = new Binding("DissipationOptions.DrawTimeGrid") { Converter = new BooleanToVisibilityConverter() };
+        private static Binding gridVisibilityBind = new Binding("DissipationOptions.DrawTimeGrid") { Converter = new BoolToVisibilityConverter() };
 
         DissElabViewModel ViewModel => DataContext as DissElabViewModel;
 

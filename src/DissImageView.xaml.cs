@@ -22,7 +22,7 @@ namespace Sdmt
         // Used to bind to the options change
         private static Binding gridVisibilityBind = new Binding("DissipationOptions.DrawTimeGrid")
         { 
-            Converter = new BooleanToVisibilityConverter()
+            Converter = new BoolToVisibilityConverter()
         };
 
 

@@ -82,7 +82,7 @@ namespace Sdmt
             rowContextMenuItems = itemList;
         }
 
-        static Binding gridVisibilityBind = new Binding("DissipationOptions.DrawTimeGrid") { Converter = new BooleanToVisibilityConverter() };
+        static Binding gridVisibilityBind = new Binding("DissipationOptions.DrawTimeGrid") { Converter = new BoolToVisibilityConverter() };
         static double[] factors = new double[] { 0.001, 0.1, 1, 10, 100, 1000 };
         static DoubleCollection dash = new DoubleCollection() { 4, 2 };
 

@@ -793,7 +793,7 @@ namespace Sdmt
                     // Visibility bound to ScrollBarVisible. CreateAxes puts it into the resources
                     // of every zoomable chart.
                     ScrollBarBinding = new Binding();
-                    ScrollBarBinding.Converter = new BooleanToVisibilityConverter();
+                    ScrollBarBinding.Converter = new BoolToVisibilityConverter();
                     ScrollBarBinding.Source = ViewModel;
                     ScrollBarBinding.Path = new PropertyPath("ScrollBarVisible");
                     ScrollBarStyle = new Style(typeof(PanZoomBar), this.FindResource(typeof(PanZoomBar)) as Style);
@@ -1514,7 +1514,7 @@ namespace Sdmt
                             // the relative chart shows while ShowZabs is false.
                             newChart.Visibility = ViewModel.ShowZabs ? Visibility.Collapsed : Visibility.Visible;
                             Binding binding = new Binding();
-                            binding.Converter = new BooleanToVisibilityConverter();
+                            binding.Converter = new BoolToVisibilityConverter();
                             binding.Source = ViewModel;
                             binding.Path = new PropertyPath("ShowZabs");
                             binding.ConverterParameter = "true";
@@ -1526,7 +1526,7 @@ namespace Sdmt
                                 // ShowZabs is true and the two charts are never visible together.
                                 chartSpecular.Visibility = ViewModel.ShowZabs ? Visibility.Visible : Visibility.Collapsed;
                                 binding = new Binding();
-                                binding.Converter = new BooleanToVisibilityConverter();
+                                binding.Converter = new BoolToVisibilityConverter();
                                 binding.Source = ViewModel;
                                 binding.Path = new PropertyPath("ShowZabs");
                                 BindingOperations.SetBinding(chartSpecular, FrameworkElement.VisibilityProperty, binding);
@@ -1549,7 +1549,7 @@ namespace Sdmt
                             // ShowZabs decides which of them is visible.
                             newChart.Visibility = ViewModel.ShowZabs ? Visibility.Collapsed : Visibility.Visible;
                             Binding binding = new Binding();
-                            binding.Converter = new BooleanToVisibilityConverter();
+                            binding.Converter = new BoolToVisibilityConverter();
                             binding.Source = ViewModel;
                             binding.Path = new PropertyPath("ShowZabs");
                             binding.ConverterParameter = "true";
@@ -1563,7 +1563,7 @@ namespace Sdmt
                                 chartSpecular.Margin = new Thickness { Bottom = 10d };
                                 chartSpecular.Visibility = ViewModel.ShowZabs ? Visibility.Visible : Visibility.Collapsed;
                                 binding = new Binding();
-                                binding.Converter = new BooleanToVisibilityConverter();
+                                binding.Converter = new BoolToVisibilityConverter();
                                 binding.Source = ViewModel;
                                 binding.Path = new PropertyPath("ShowZabs");
                                 BindingOperations.SetBinding(chartSpecular, FrameworkElement.VisibilityProperty, binding);

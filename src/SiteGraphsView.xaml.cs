@@ -653,7 +653,7 @@ namespace Sdmt
             {
                 this.ViewModel.ScrollBarVisible = false;
                 ScrollBarBinding = new Binding();
-                ScrollBarBinding.Converter = new BooleanToVisibilityConverter();
+                ScrollBarBinding.Converter = new BoolToVisibilityConverter();
                 ScrollBarBinding.Source = this.ViewModel;
                 ScrollBarBinding.Path = new PropertyPath("ScrollBarVisible");
                 // The PanZoomBar style is rebuilt on each load and bound to ScrollBarVisible, so
@@ -810,7 +810,7 @@ namespace Sdmt
                 // The legend binds to HideLegend with parameter "true", so it is collapsed while
                 // the flag is set.
                 Binding legendPanelVisibility = new();
-                legendPanelVisibility.Converter = new BooleanToVisibilityConverter();
+                legendPanelVisibility.Converter = new BoolToVisibilityConverter();
                 legendPanelVisibility.Source = ViewModel;
                 legendPanelVisibility.Path = new PropertyPath("HideLegend");
                 legendPanelVisibility.ConverterParameter = "true";
@@ -1336,7 +1336,7 @@ namespace Sdmt
                             chart.Visibility = ViewModel.ShowZabs ? Visibility.Collapsed : Visibility.Visible;
 
                             Binding visConverter = new();
-                            visConverter.Converter = new BooleanToVisibilityConverter();
+                            visConverter.Converter = new BoolToVisibilityConverter();
                             visConverter.Source = ViewModel;
                             visConverter.Path = new PropertyPath("ShowZabs");
                             visConverter.ConverterParameter = "true";
@@ -1353,7 +1353,7 @@ namespace Sdmt
                                 absoluteChart.Visibility = ViewModel.ShowZabs ? Visibility.Visible : Visibility.Collapsed;
 
                                 Binding absVisConverter = new();
-                                absVisConverter.Converter = new BooleanToVisibilityConverter();
+                                absVisConverter.Converter = new BoolToVisibilityConverter();
                                 absVisConverter.Source = ViewModel;
                                 absVisConverter.Path = new PropertyPath("ShowZabs");
                                 BindingOperations.SetBinding(absoluteChart, UIElement.VisibilityProperty, absVisConverter);

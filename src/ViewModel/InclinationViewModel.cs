@@ -777,6 +777,32 @@ namespace Sdmt.ViewModel
         }
         #endregion
 
+        #region RecordCommand
+        private RelayCommand recordCommand;
+        private double? depth;
+
+        /// <summary>
+        /// Gets the RecordCommand: records the probe's inclination at Depth.
+        /// </summary>
+        public RelayCommand RecordCommand
+        {
+            get
+            {
+                return recordCommand
+                    ?? (recordCommand = new RelayCommand(RecordInclination));
+            }
+        }
+
+        /// <summary>
+        /// The depth of the probe, where the next reading is recorded.
+        /// </summary>
+        public double? Depth
+        {
+            get { return depth; }
+            set { Set(ref depth, value); }
+        }
+        #endregion
+
         #region StopCommand
         private RelayCommand stopCommand;
 
@@ -923,6 +949,8 @@ namespace Sdmt.ViewModel
             {
                 ListaInclinazioni.Inclinazioni = inclItems.ToList();
                 ReportDataSource.SaveInclinazioni(ListaInclinazioni);
+                // The test now has (or no longer has) readings to load next time.
+                ReportDataSource.CurrentTest.HasInclination = ReportDataSource.CheckInclination();
                 IsDirty = false;
             }
         }
@@ -1242,6 +1270,48 @@ namespace Sdmt.ViewModel
                     bufferIndex = 0;
             }
         }
+        /// <summary>
+        /// Records one reading of the probe at Depth, one per depth. The live reading, which polls
+        /// the same port, pauses while the reading is taken.
+        /// </summary>
+        public void RecordInclination()
+        {
+            if (SerialPort == null || Depth == null)
+            {
+                return;
+            }
+            if (InclItems.Any(x => x.Z == Depth.Value))
+            {
+                MessageBox.Show(Testi.OnePerDepth, Testi.Profondita, MessageBoxButton.OK);
+                return;
+            }
+            bool live = AcquireStatus;
+            if (live)
+            {
+                StopAcquisition();
+            }
+            serialPortService.SetPortNumber(SerialPort.DeviceID);
+            serialPortService.OpenSerialPort();
+            DeviceConfiguration = serialPortService.GetConfiguration();
+            Inclinazione reading = DeviceConfiguration == null ? null : AcquireInclinazione();
+            serialPortService.CloseSerialPort();
+            if (live)
+            {
+                StartAcquisition();
+            }
+            if (reading == null)
+            {
+                Messenger.Default.Send(new ShowMessageBoxMessage { Header = Testi.Error, Content = Testi.NoComunicazioneCentralinaSdmt, Icon = MessageBoxImage.Hand });
+                return;
+            }
+            reading.CalcolaAngoli();
+            reading.Z = Depth.Value;
+            InclItems.Add(reading);
+            ChartInclItems = new ObservableCollection<Inclinazione>(InclItems.OrderBy(x => x.Z));
+            InclinationScale();
+            IsDirty = true;
+        }
+
         private Inclinazione AcquireInclinazione()
         {
             Inclinazione result = null;

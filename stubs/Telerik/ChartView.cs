@@ -378,13 +378,14 @@ namespace Telerik.Windows.Controls.ChartView
             set { SetValue(AxisProperty, value); }
         }
 
-        private object value;
+        public static readonly DependencyProperty ValueProperty =
+            DependencyProperty.Register(nameof(Value), typeof(object), typeof(CartesianGridLineAnnotation));
 
-        /// <summary>The axis value the line is drawn at; moving it redraws the chart.</summary>
+        /// <summary>The axis value the line is drawn at.</summary>
         public object Value
         {
-            get { return value; }
-            set { this.value = value; (Chart as RadCartesianChart)?.Refresh(); }
+            get { return GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
         }
 
         public Brush Stroke { get; set; }
@@ -430,7 +431,8 @@ namespace Telerik.Windows.Controls.ChartView
         public double StrokeThickness { get; set; }
     }
 
-    public class CartesianChartGrid : Control
+    /// <summary>The chart's major grid lines, at its axes' labels.</summary>
+    public class CartesianChartGrid : ChartElementPresenter
     {
         public GridLineVisibility MajorLinesVisibility { get; set; }
         public Style MajorXLineStyle { get; set; }
@@ -540,7 +542,23 @@ namespace Telerik.Windows.Controls
 
         public ObservableCollection<CartesianSeries> Series { get; } = new ObservableCollection<CartesianSeries>();
         public ObservableCollection<CartesianChartAnnotation> Annotations { get; } = new ObservableCollection<CartesianChartAnnotation>();
-        public CartesianChartGrid Grid { get; set; }
+        private CartesianChartGrid grid;
+
+        public CartesianChartGrid Grid
+        {
+            get { return grid; }
+            set
+            {
+                RemoveLogicalChild(grid);
+                grid = value;
+                if (value != null)
+                {
+                    value.Chart = this;
+                    AddLogicalChild(value);
+                }
+                Refresh();
+            }
+        }
 
         public static readonly DependencyProperty SeriesProviderProperty =
             DependencyProperty.Register(nameof(SeriesProvider), typeof(ChartSeriesProvider), typeof(RadCartesianChart));
@@ -604,7 +622,7 @@ namespace Telerik.Windows.Controls
         }
 
         protected override IEnumerator LogicalChildren =>
-            new object[] { HorizontalAxis, VerticalAxis }.Where(x => x != null).Concat(Series).Concat(Annotations).GetEnumerator();
+            new object[] { HorizontalAxis, VerticalAxis, Grid }.Where(x => x != null).Concat(Series).Concat(Annotations).GetEnumerator();
 
         protected override int VisualChildrenCount => Axes().Count();
 
@@ -675,6 +693,23 @@ namespace Telerik.Windows.Controls
             }
 
             dc.PushClip(new RectangleGeometry(plot));
+            if (Grid != null && Grid.Visibility == Visibility.Visible)
+            {
+                var pen = new Pen(Brushes.LightGray, 1);
+                for (int i = 1; i < 4; i++)
+                {
+                    if (Grid.MajorLinesVisibility.HasFlag(GridLineVisibility.X) && HorizontalAxis is NumericalAxis h)
+                    {
+                        double x = h.ToPixel(h.FromFraction(i / 4d), plot, true);
+                        dc.DrawLine(pen, new Point(x, plot.Top), new Point(x, plot.Bottom));
+                    }
+                    if (Grid.MajorLinesVisibility.HasFlag(GridLineVisibility.Y) && VerticalAxis is NumericalAxis v)
+                    {
+                        double y = v.ToPixel(v.FromFraction(i / 4d), plot, false);
+                        dc.DrawLine(pen, new Point(plot.Left, y), new Point(plot.Right, y));
+                    }
+                }
+            }
             foreach (var series in Series.OfType<ScatterSeries>().Where(x => x.Visibility == Visibility.Visible).OrderBy(x => x.ZIndex))
             {
                 var h = HorizontalOf(series) as NumericalAxis;

@@ -3127,7 +3127,7 @@ namespace Sdmt.View.Charts
                     {
                         ViewModel.ScrollVertBarVisibleSBTProfile.Add(false);
                     }
-                    visBinding = new Binding($"ScrollVertBarVisibleSBTProfile[{cont}]") { Source = ViewModel, Converter = new BooleanToVisibilityConverter() };
+                    visBinding = new Binding($"ScrollVertBarVisibleSBTProfile[{cont}]") { Source = ViewModel, Converter = new BoolToVisibilityConverter() };
                 }
                 else
                 {
@@ -3135,7 +3135,7 @@ namespace Sdmt.View.Charts
                     {
                         ViewModel.ScrollVertBarVisible.Add(false);
                     }
-                    visBinding = new Binding($"ScrollVertBarVisible[{cont}]") { Source = ViewModel, Converter = new BooleanToVisibilityConverter() };
+                    visBinding = new Binding($"ScrollVertBarVisible[{cont}]") { Source = ViewModel, Converter = new BoolToVisibilityConverter() };
                 }
                 // The new style is based on the theme's implicit PanZoomBar style so only
                 // Visibility is overridden and the bar keeps its look.
@@ -3182,7 +3182,7 @@ namespace Sdmt.View.Charts
                 {
                     ViewModel.ScrollHorBarVisible.Add(false);
                 }
-                Binding horBinding = new Binding() { Source = ViewModel, Path = new PropertyPath($"ScrollHorBarVisible[{cont}]"), Converter = new BooleanToVisibilityConverter() };
+                Binding horBinding = new Binding() { Source = ViewModel, Path = new PropertyPath($"ScrollHorBarVisible[{cont}]"), Converter = new BoolToVisibilityConverter() };
                 Style habStyle = new Style(typeof(PanZoomBar), (Style)FindResource(typeof(PanZoomBar)));
                 habStyle.Setters.Add(new Setter(VisibilityProperty, horBinding));
                 horizontalAxis.PanZoomBarStyle = habStyle;
