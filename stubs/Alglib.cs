@@ -9,10 +9,14 @@ public static class alglib
         internal CubicSpline Spline;
     }
 
-    /// <summary>The natural cubic spline through the points.</summary>
+    /// <summary>The cubic spline through the points, parabolically terminated at both ends.</summary>
     public static void spline1dbuildcubic(double[] x, double[] y, out spline1dinterpolant c)
     {
-        c = new spline1dinterpolant { Spline = CubicSpline.InterpolateNatural(x, y) };
+        c = new spline1dinterpolant
+        {
+            Spline = CubicSpline.InterpolateBoundaries(x, y,
+                SplineBoundaryCondition.ParabolicallyTerminated, 0, SplineBoundaryCondition.ParabolicallyTerminated, 0),
+        };
     }
 
     /// <summary>The spline's value, first and second derivative at x.</summary>

@@ -485,7 +485,7 @@ namespace Sdmt.View
         private void ButtonSave_Click(object sender, RoutedEventArgs e)
         {
             if (Sensor != null)
-                PseudoInterval.SetTimeMarker((double) TmarkerValue, Sismo.Zsensor, Sensor, ViewModel.mainViewModel, "S");
+                PseudoInterval.SetTimeMarker((double) TmarkerValue, Sismo.Zsensor, Sensor, ViewModel.mainViewModel, Onda);
         }
 
         private void Window_Closing(object sender, EventArgs e)

@@ -149,12 +149,15 @@ namespace Sdmt.View
 
             if (viewModel == null) return;
 
-            // Clearing first lets the loop below wait for LoadTest to fill ListaCampioni. If
-            // LoadTest never sets it, the loop never ends and the UI thread hangs.
+            // Clearing first lets the loop below wait for LoadTest to fill ListaCampioni. A test
+            // without PI.dat never fills it: as on the Vp PI page, the tries are bounded and such
+            // a test shows nothing.
             viewModel.ListaCampioni = null;
 
-            while (viewModel.ListaCampioni == null)
+            for (int i = 0; viewModel.ListaCampioni == null && i < 1000; i++)
                 viewModel.LoadTest(waveType, null);
+            if (viewModel.ListaCampioni == null)
+                return;
 
             // IsDirty holds the state of the sensor being rebuilt, not of the whole view.
             IsDirty = waveType == "u" ? IsDirtyUp : IsDirtyLow;

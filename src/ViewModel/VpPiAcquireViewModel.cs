@@ -52,16 +52,32 @@ namespace Sdmt.ViewModel
             set { Set(ref zSensorLowGroup, value); }
         }
 
+        /// <summary>
+        /// The row chosen in the upper grid; choosing one plots its depth. A grid emptied by a
+        /// reload gives no row: the choice is kept.
+        /// </summary>
         public object ZSensorUpGroupSel
         {
             get { return zSensorUpGroupSel; }
-            set { Set(ref zSensorUpGroupSel, value); }
+            set
+            {
+                if (value != null && Set(ref zSensorUpGroupSel, value))
+                {
+                    SelectRowChanged("u");
+                }
+            }
         }
 
         public object ZSensorLowGroupSel
         {
             get { return zSensorLowGroupSel; }
-            set { Set(ref zSensorLowGroupSel, value); }
+            set
+            {
+                if (value != null && Set(ref zSensorLowGroupSel, value))
+                {
+                    SelectRowChanged("l");
+                }
+            }
         }
 
         /// <summary>
@@ -133,6 +149,15 @@ namespace Sdmt.ViewModel
             List<PseudoIntervalProcessing> pi = ReportDataSource.CurrentTest == null ? null : LoadPI();
             ZSensorUpGroup = new ObservableCollection<PIZSeismSelected>(pi != null && pi.Count > 1 ? Rows(pi[0]) : new List<PIZSeismSelected>());
             ZSensorLowGroup = new ObservableCollection<PIZSeismSelected>(pi != null && pi.Count > 1 ? Rows(pi[1]) : new List<PIZSeismSelected>());
+            // The rows chosen before stay chosen in the new lists.
+            ZSensorUpGroupSel = SameRow(ZSensorUpGroup, ZSensorUpGroupSel);
+            ZSensorLowGroupSel = SameRow(ZSensorLowGroup, ZSensorLowGroupSel);
+        }
+
+        private static PIZSeismSelected SameRow(IEnumerable<PIZSeismSelected> rows, object chosen)
+        {
+            var row = chosen as PIZSeismSelected;
+            return row == null ? null : rows.FirstOrDefault(x => x.SeismNumber == row.SeismNumber && x.Zsensor == row.Zsensor);
         }
 
         private IEnumerable<PIZSeismSelected> Rows(PseudoIntervalProcessing sensor)
@@ -260,7 +285,8 @@ namespace Sdmt.ViewModel
         /// <summary>
         /// For each depth of the sensor ("u" upper, else lower) in the processing list, the
         /// selected recordings averaged sample by sample and filtered with the sensor's filter:
-        /// the trace is in SismoSamplesFiltered (S1 upper, S2 lower), at ZRef the sensor's depth.
+        /// the trace, centred on zero, is in SismoSamplesFiltered (S1 upper, S2 lower), at ZRef the
+        /// sensor's depth, with the recordings' trigger delay as the unfiltered path keeps it.
         /// Depths whose recordings differ in length are left out.
         /// </summary>
         public List<SeismicData> GetFilteredSismo(string sensorType, List<PseudoIntervalProcessing> processings, string folderTest = null)
@@ -283,6 +309,7 @@ namespace Sdmt.ViewModel
                 stack.ZRef = z.Zsensor;
                 stack.TimeMarker = z.TimeMarker;
                 stack.TriggerType = selected[0].TriggerType;
+                stack.DelaySample = selected[selected.Count - 1].ExternalTrigger.Delay;
                 for (int i = 0; i < selected[0].SismoSamples.Count; i++)
                 {
                     stack.SismoSamples.Add(new SismoSample
@@ -293,16 +320,18 @@ namespace Sdmt.ViewModel
                         S2 = selected.Average(x => x.SismoSamples[i].S2),
                     });
                 }
-                stack.isPsuedoInterval = true;
                 stack.ElabParams.Filter.Code = processing.PIFilter.FilterCode;
                 stack.ElabParams.Filter.P1 = (int)processing.PIFilter.CutFrequency;
                 stack.PrepareElabData();
                 stack.CalcMeansAndVoltage();
                 stack.EvalVPI(sensor);
+                double mean = stack.FilteredSamples[sensor].Average(x => x.S ?? 0);
                 stack.SismoSamplesFiltered = stack.FilteredSamples[sensor]
-                    .Select(x => sensor == 0 ? new SismoSample { Counter = x.Counter, S1 = x.S } : new SismoSample { Counter = x.Counter, S2 = x.S }).ToList();
+                    .Select(x => sensor == 0 ? new SismoSample { Counter = x.Counter, S1 = x.S - mean } : new SismoSample { Counter = x.Counter, S2 = x.S - mean }).ToList();
                 result.Add(stack);
             }
+            double delayMax = result.Count > 0 ? result.Max(x => x.DelaySample) : 0;
+            result.ForEach(x => x.DelaySampleMax = delayMax);
             return result;
         }
     }

@@ -455,18 +455,18 @@ namespace Telerik.Windows.Controls.ChartView
         public Point NewPanOffset { get; set; }
     }
 
-    /// <summary>Reports a series created for each item of a new Source.</summary>
+    /// <summary>
+    /// For each item of a new Source, a spline series on the item's points as its descriptor
+    /// names them, added to the chart, then reported as created. Without a descriptor nothing is
+    /// added and each item is reported with a series of its own.
+    /// </summary>
     public class ChartSeriesProvider : Freezable
     {
+        private readonly List<CartesianSeries> created = new List<CartesianSeries>();
+
         public static readonly DependencyProperty SourceProperty =
-            DependencyProperty.Register(nameof(Source), typeof(IEnumerable), typeof(ChartSeriesProvider), new PropertyMetadata(null, (d, e) =>
-            {
-                var provider = (ChartSeriesProvider)d;
-                foreach (object item in (IEnumerable)e.NewValue ?? new object[0])
-                {
-                    provider.SeriesCreated?.Invoke(provider, new ChartSeriesCreatedEventArgs { Series = new ScatterLineSeries { DataContext = item } });
-                }
-            }));
+            DependencyProperty.Register(nameof(Source), typeof(IEnumerable), typeof(ChartSeriesProvider),
+                new PropertyMetadata(null, (d, e) => ((ChartSeriesProvider)d).CreateSeries()));
 
         public IEnumerable Source
         {
@@ -474,9 +474,49 @@ namespace Telerik.Windows.Controls.ChartView
             set { SetValue(SourceProperty, value); }
         }
 
+        public List<ScatterSeriesDescriptor> SeriesDescriptors { get; } = new List<ScatterSeriesDescriptor>();
+
+        internal RadCartesianChart Chart { get; set; }
+
         public event EventHandler<ChartSeriesCreatedEventArgs> SeriesCreated;
 
+        internal void CreateSeries()
+        {
+            created.ForEach(x => Chart?.Series.Remove(x));
+            created.Clear();
+            ScatterSeriesDescriptor descriptor = SeriesDescriptors.FirstOrDefault();
+            foreach (object item in Source ?? new object[0])
+            {
+                CartesianSeries series;
+                if (descriptor != null && Chart != null)
+                {
+                    series = new ScatterSplineSeries
+                    {
+                        DataContext = item,
+                        ItemsSource = new PropertyNameDataPointBinding(descriptor.ItemsSourcePath).GetValue(item) as IEnumerable,
+                        XValueBinding = new PropertyNameDataPointBinding(descriptor.XValuePath),
+                        YValueBinding = new PropertyNameDataPointBinding(descriptor.YValuePath),
+                    };
+                    Chart.Series.Add(series);
+                    created.Add(series);
+                }
+                else
+                {
+                    series = new ScatterLineSeries { DataContext = item };
+                }
+                SeriesCreated?.Invoke(this, new ChartSeriesCreatedEventArgs { Series = series });
+            }
+        }
+
         protected override Freezable CreateInstanceCore() => new ChartSeriesProvider();
+    }
+
+    /// <summary>Where a provider's series find their points in each item of its source.</summary>
+    public class ScatterSeriesDescriptor
+    {
+        public string ItemsSourcePath { get; set; }
+        public string XValuePath { get; set; }
+        public string YValuePath { get; set; }
     }
 
     public class ChartSeriesCreatedEventArgs : EventArgs
@@ -561,7 +601,14 @@ namespace Telerik.Windows.Controls
         }
 
         public static readonly DependencyProperty SeriesProviderProperty =
-            DependencyProperty.Register(nameof(SeriesProvider), typeof(ChartSeriesProvider), typeof(RadCartesianChart));
+            DependencyProperty.Register(nameof(SeriesProvider), typeof(ChartSeriesProvider), typeof(RadCartesianChart), new PropertyMetadata(null, (d, e) =>
+            {
+                if (e.NewValue is ChartSeriesProvider provider)
+                {
+                    provider.Chart = (RadCartesianChart)d;
+                    provider.CreateSeries();
+                }
+            }));
 
         public ChartSeriesProvider SeriesProvider
         {
