@@ -87,8 +87,6 @@ namespace Sdmt
             // XAML handler can run.
             InitializeComponent();
 
-            DataContext = new GraphsViewModel();
-
             // The worker thread only marshals back to the UI dispatcher, so FScaleEvaluation is
             // always built on the UI thread. The constructor itself does not wait for it.
             Thread oThread = new Thread(() =>

@@ -12,7 +12,8 @@ namespace Sdmt.Classes
     /// </summary>
     internal class GraphsViewModelList
     {
-        private Task _loadingTask;
+        private bool _loading;
+        private int _generation;
         List<GraphsViewModel> GraphsViewModels;
 
         private readonly Dispatcher _dispatcher;
@@ -30,13 +31,22 @@ namespace Sdmt.Classes
         }
 
         /// <summary>
-        /// A task that is still running counts as loading; CompletedTask never does.
+        /// True from the start of a build to its end.
         /// </summary>
-        public bool IsLoading => _loadingTask != null && !_loadingTask.IsCompleted;
+        public bool IsLoading => _loading;
 
+        /// <summary>
+        /// The list of the previous site is dropped at once; a build already running for it is
+        /// not published, and the list is built again.
+        /// </summary>
         public void Invalidate()
         {
-            _isDirty = true;
+            lock (_lock)
+            {
+                _isDirty = true;
+                GraphsViewModels = null;
+                _generation++;
+            }
             // The returned task is not awaited, so the caller does not wait for the reload to
             // finish.
             LoadDataAsync();
@@ -57,30 +67,48 @@ namespace Sdmt.Classes
                 // overlapping calls do not start a second build.
                 if (!_isDirty || IsLoading)
                     return;
-                _loadingTask = Task.CompletedTask; // segna inizio caricamento
+                _loading = true; // segna inizio caricamento
             }
-
-            List<Test> tests = ReportDataSource.GetTests();
+            int generation = _generation;
 
             var graphsViewModels = new List<GraphsViewModel>();
-            foreach (Test test in tests)
+            try
             {
-                GraphsViewModel g = new GraphsViewModel();
-                // Loaded on the UI thread, which owns the brushes and charts it builds.
-                await _dispatcher.InvokeAsync(() => g.LoadTest(test));
-                graphsViewModels.Add(g);
+                foreach (Test test in ReportDataSource.GetTests())
+                {
+                    GraphsViewModel g = new GraphsViewModel();
+                    // Loaded on the UI thread, which owns the brushes and charts it builds.
+                    await _dispatcher.InvokeAsync(() => g.LoadTest(test));
+                    graphsViewModels.Add(g);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                // A build that fails publishes nothing; the next request builds again.
+                Log.Wl("GraphsViewModelList.LoadDataAsync", ex);
+                graphsViewModels = null;
             }
 
             // The list is published on the dispatcher thread under the lock, so readers see either
             // the old list or the finished new one.
+            bool again = false;
             await _dispatcher.InvokeAsync(() =>
             {
                 lock (_lock)
                 {
-                    GraphsViewModels = graphsViewModels;
-                    _isDirty = false;
+                    if (generation == _generation && graphsViewModels != null)
+                    {
+                        GraphsViewModels = graphsViewModels;
+                        _isDirty = false;
+                    }
+                    _loading = false;
+                    again = _isDirty && graphsViewModels != null;
                 }
             });
+            if (again)
+            {
+                await LoadDataAsync();
+            }
 
             Log.Wl($"Caricamento asincrono GraphsViewModelList terminato");
         }

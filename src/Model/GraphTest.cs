@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
@@ -118,8 +119,8 @@ namespace Sdmt.Model
         }
 
         /// <summary>
-        /// Loads the Vp seismograms and their true interval processing; with pseudo interval
-        /// processing (mode 2) only the seismograms.
+        /// Loads the Vp seismograms, and their true interval processing (mode 1) or their pseudo
+        /// interval processing (mode 2).
         /// </summary>
         public void LoadVpAcquire(Test test, bool headerOnly)
         {
@@ -127,6 +128,7 @@ namespace Sdmt.Model
             if (test.IsVpActive == 2)
             {
                 HasVp = VpAcquire.Count > 0;
+                CalcVpPI(test.Name);
                 return;
             }
             TiElabVp = ReportDataSource.LoadElabTI(test, Constants.WaveP);
@@ -140,7 +142,14 @@ namespace Sdmt.Model
             var list = new ObservableCollection<ElabTIMainListItem>();
             foreach (ElaborazioneTrueInterval processing in processings.Processings.OrderBy(x => x.Z))
             {
-                var item = new ElabTIMainListItem(wave) { ZRef = processing.Z, Zabs = test.Zabs - processing.Z };
+                // The seismograms of the depth by their file names ("{FileNumber}.sdm"), where the
+                // sensors' depths are read back.
+                var item = new ElabTIMainListItem(wave)
+                {
+                    ZRef = processing.Z,
+                    Zabs = test.Zabs - processing.Z,
+                    Nfile = processing.Sismogrammi.Select(x => x.FileNumber.ToString(CultureInfo.InvariantCulture)).ToList(),
+                };
                 item.Fill(processings);
                 foreach (SismogrammaTrueInterval sismogramma in processing.Sismogrammi)
                 {
