@@ -611,8 +611,7 @@ namespace Sdmt
                 double HeightForGraph = 0;
                 List<Test> SiteTests = ReportDataSource.GetTests();
                 SiteTests = SiteTests.FindAll(x => x.IsEnable);
-                // TestNum indexes the enabled tests only. AddSeismos indexes the unfiltered list
-                // with the same number, so the two lists have to line up.
+                // TestNum indexes the enabled tests only.
                 Test test = SiteTests[graphTest.TestNum];
                 CustomTabDefault.CheckJsonGraphs(false, test);
                 if (test.IsEnable)
@@ -763,13 +762,14 @@ namespace Sdmt
             MouseOn();
             progressMsg.StepDescription = string.Format(Properties.Testi.ReportStep, graphTest.Name, "Add seismograms");
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(progressMsg);
-            List<Test> SiteTests = ReportDataSource.GetTests();
-            // This list is not filtered on IsEnable, unlike the one in AddGraphPages.
-            Test test = SiteTests[graphTest.TestNum];
+            // The test and its report options are found by its folder: TestNum counts the
+            // enabled tests only, while the site's list holds the disabled ones too.
+            Test test = ReportDataSource.GetTests().First(x => x.FolderName == graphTest.Code);
+            ReportTestOption testOptions = ReportViewModel.PageOptions.TestOptions.First(x => x.TestId == graphTest.Code);
             if (test.IsVsActive == 1)
             {
-                if (ReportViewModel.PageOptions.TestOptions[graphTest.TestNum].VsBest ||
-                ReportViewModel.PageOptions.TestOptions[graphTest.TestNum].VsAll)
+                if (testOptions.VsBest ||
+                testOptions.VsAll)
                 {
                     progressMsg.StepDescription = string.Format(Properties.Testi.ReportStep, graphTest.Name, Properties.Testi.VsTiSeismograms);
                     GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(progressMsg);
@@ -795,7 +795,7 @@ namespace Sdmt
                     graphTest.StrWave = "S";
                     AddVxPages(
                         graphTest,
-                        ReportViewModel.PageOptions.TestOptions[graphTest.TestNum].VsAll,
+                        testOptions.VsAll,
                         WidthForGraph,
                         HeightForGraph
                     );
@@ -804,8 +804,8 @@ namespace Sdmt
 
             if (test.IsVpActive == 1)
             {
-                if (ReportViewModel.PageOptions.TestOptions[graphTest.TestNum].VpBest ||
-                ReportViewModel.PageOptions.TestOptions[graphTest.TestNum].VpAll)
+                if (testOptions.VpBest ||
+                testOptions.VpAll)
                 {
                     progressMsg.StepDescription = string.Format(Properties.Testi.ReportStep, graphTest.Name, Properties.Testi.VsTiSeismograms);
                     GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(progressMsg);
@@ -831,14 +831,14 @@ namespace Sdmt
                     graphTest.StrWave = "PTI";
                     AddVxPages(
                         graphTest,
-                        ReportViewModel.PageOptions.TestOptions[graphTest.TestNum].VpAll,
+                        testOptions.VpAll,
                         WidthForGraph,
                         HeightForGraph
                     );
                 }
             }
 
-            if (hasVsPi && ReportViewModel.PageOptions.TestOptions[graphTest.TestNum].VsPi)
+            if (hasVsPi && testOptions.VsPi)
             {
                 progressMsg.StepDescription = string.Format(Properties.Testi.ReportStep, graphTest.Name, Properties.Testi.VpPISeismograms);
                 GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(progressMsg);
@@ -865,13 +865,13 @@ namespace Sdmt
                 graphTest.StrWave = "SPI";
                 AddVxPages(
                     graphTest,
-                    ReportViewModel.PageOptions.TestOptions[graphTest.TestNum].VpAll,
+                    testOptions.VpAll,
                     WidthForGraph,
                     HeightForGraph
                 );
             }
 
-            if (hasVpPi && ReportViewModel.PageOptions.TestOptions[graphTest.TestNum].VpPi)
+            if (hasVpPi && testOptions.VpPi)
             {
                 progressMsg.StepDescription = string.Format(Properties.Testi.ReportStep, graphTest.Name, Properties.Testi.VpPISeismograms);
                 GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(progressMsg);
@@ -897,7 +897,7 @@ namespace Sdmt
                 graphTest.StrWave = "P";
                 AddVxPages(
                     graphTest,
-                    ReportViewModel.PageOptions.TestOptions[graphTest.TestNum].VpAll,
+                    testOptions.VpAll,
                     WidthForGraph,
                     HeightForGraph
                 );

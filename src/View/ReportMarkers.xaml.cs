@@ -94,7 +94,7 @@ namespace Sdmt.View
                 new Marker
                 {
                     Description = "Gamma (Automatic or Custom)",
-                    MarkerName = "<<GammaType>>"
+                    MarkerName = "<<Gamma>>"
                 },
                 new Marker
                 {

@@ -1243,9 +1243,27 @@ namespace Sdmt.ViewModel
             this.RaisePropertyChanged("TestOptions");
         }
 
+        /// <summary>
+        /// The generator's progress: its header, the step it is at and, where given, how far.
+        /// </summary>
         private void UpdateProgress(ProgressMessage message)
         {
-
+            if (message.Header != null)
+            {
+                ProgressHeader = message.Header;
+            }
+            if (message.StepDescription != null)
+            {
+                ProgressStep = message.StepDescription;
+            }
+            if (message.Percent.HasValue)
+            {
+                Progress = (int)message.Percent.Value;
+            }
+            else if (message.Step.HasValue && message.TotalSteps > 0)
+            {
+                Progress = 100 * message.Step.Value / message.TotalSteps.Value;
+            }
         }
     }
 }

@@ -70,16 +70,73 @@ namespace Telerik.Windows.Documents.Flow.Model
                 lastProperties.Remove();
                 Body.AppendChild(new W.Paragraph(new W.ParagraphProperties(lastProperties)));
             }
-            CopyMissingStyles(source);
+            Dictionary<int, int> numbering = CopyNumbering(source);
+            CopyMissingStyles(source, numbering);
+            uint drawingId = NextDrawingId();
             foreach (var element in source.Body.ChildElements)
             {
                 var copy = element.CloneNode(true);
                 CopyReferencedParts(source, copy);
+                Renumber(copy, numbering);
+                // Each picture gets an id of its own in this document.
+                foreach (var properties in copy.Descendants<DW.DocProperties>()) properties.Id = drawingId++;
+                foreach (var properties in copy.Descendants<PIC.NonVisualDrawingProperties>()) properties.Id = drawingId++;
                 Body.AppendChild(copy);
             }
         }
 
-        private void CopyMissingStyles(RadFlowDocument source)
+        /// <summary>An id above those of the pictures already in the document.</summary>
+        internal uint NextDrawingId() =>
+            Body.Descendants<DW.DocProperties>().Select(x => x.Id?.Value ?? 0)
+                .Concat(Body.Descendants<PIC.NonVisualDrawingProperties>().Select(x => x.Id?.Value ?? 0)).DefaultIfEmpty(0u).Max() + 1;
+
+        /// <summary>
+        /// The source's list definitions, added under new ids after this document's own; gives the
+        /// new id of each of the source's lists.
+        /// </summary>
+        private Dictionary<int, int> CopyNumbering(RadFlowDocument source)
+        {
+            var map = new Dictionary<int, int>();
+            var sourceNumbering = source.Package.MainDocumentPart.NumberingDefinitionsPart?.Numbering;
+            if (sourceNumbering == null) return map;
+            var part = Package.MainDocumentPart.NumberingDefinitionsPart ?? Package.MainDocumentPart.AddNewPart<NumberingDefinitionsPart>();
+            part.Numbering ??= new W.Numbering();
+            var numbering = part.Numbering;
+            int abstractId = numbering.Elements<W.AbstractNum>().Select(a => a.AbstractNumberId?.Value ?? 0).DefaultIfEmpty(-1).Max() + 1;
+            int numberId = numbering.Elements<W.NumberingInstance>().Select(n => n.NumberID?.Value ?? 0).DefaultIfEmpty(0).Max() + 1;
+            var abstractMap = new Dictionary<int, int>();
+            foreach (var definition in sourceNumbering.Elements<W.AbstractNum>())
+            {
+                var copy = (W.AbstractNum)definition.CloneNode(true);
+                abstractMap[definition.AbstractNumberId?.Value ?? 0] = abstractId;
+                copy.AbstractNumberId = abstractId++;
+                // The definitions come before the lists that use them.
+                var firstList = numbering.GetFirstChild<W.NumberingInstance>();
+                if (firstList != null) numbering.InsertBefore(copy, firstList); else numbering.AppendChild(copy);
+            }
+            foreach (var list in sourceNumbering.Elements<W.NumberingInstance>())
+            {
+                var copy = (W.NumberingInstance)list.CloneNode(true);
+                map[list.NumberID?.Value ?? 0] = numberId;
+                copy.NumberID = numberId++;
+                if (copy.AbstractNumId?.Val != null && abstractMap.TryGetValue(copy.AbstractNumId.Val.Value, out int newAbstract))
+                {
+                    copy.AbstractNumId.Val = newAbstract;
+                }
+                numbering.AppendChild(copy);
+            }
+            return map;
+        }
+
+        private static void Renumber(OpenXmlElement element, Dictionary<int, int> numbering)
+        {
+            foreach (var id in element.Descendants<W.NumberingId>())
+            {
+                if (id.Val != null && numbering.TryGetValue(id.Val.Value, out int newId)) id.Val = newId;
+            }
+        }
+
+        private void CopyMissingStyles(RadFlowDocument source, Dictionary<int, int> numbering)
         {
             var sourceStyles = source.Package.MainDocumentPart.StyleDefinitionsPart?.Styles;
             if (sourceStyles == null) return;
@@ -88,7 +145,9 @@ namespace Telerik.Windows.Documents.Flow.Model
             var known = new HashSet<string>(stylesPart.Styles.Elements<W.Style>().Select(s => s.StyleId?.Value));
             foreach (var style in sourceStyles.Elements<W.Style>().Where(s => !known.Contains(s.StyleId?.Value)))
             {
-                stylesPart.Styles.AppendChild(style.CloneNode(true));
+                var copy = style.CloneNode(true);
+                Renumber(copy, numbering);
+                stylesPart.Styles.AppendChild(copy);
             }
         }
 
@@ -227,7 +286,6 @@ namespace Telerik.Windows.Documents.Flow.Model.Editing
         private readonly RadFlowDocument document;
         private W.Paragraph paragraph;
         private OpenXmlElement lastInserted;
-        private uint drawingId;
 
         public RadFlowDocumentEditor(RadFlowDocument document) { this.document = document; }
 
@@ -257,7 +315,7 @@ namespace Telerik.Windows.Documents.Flow.Model.Editing
             string relationshipId = main.GetIdOfPart(imagePart);
             long cx = (long)(size.Width * EmuPerDip);
             long cy = (long)(size.Height * EmuPerDip);
-            uint id = ++drawingId + 1000;
+            uint id = document.NextDrawingId();
             string name = "Picture " + id;
 
             var picture = new PIC.Picture(
