@@ -645,24 +645,25 @@ namespace Telerik.Windows.Controls
             Refresh();
         }
 
+        /// <summary>The series and annotations that are this chart's logical children.</summary>
+        private readonly List<ChartElementPresenter> elements = new List<ChartElementPresenter>();
+
         private void OnElementsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            foreach (ChartElementPresenter element in e.OldItems ?? new object[0])
+            // A cleared collection tells no removed items: the elements no longer in either go.
+            foreach (var element in elements.Where(x => !Series.Contains(x) && !Annotations.Contains(x)).ToList())
             {
+                elements.Remove(element);
                 RemoveLogicalChild(element);
                 element.Chart = null;
             }
             foreach (ChartElementPresenter element in e.NewItems ?? new object[0])
             {
-                element.Chart = this;
-                AddLogicalChild(element);
-            }
-            if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
-            {
-                foreach (var element in LogicalTreeHelper.GetChildren(this).OfType<ChartElementPresenter>().Where(x => x is CartesianSeries && !Series.Contains(x) || x is CartesianChartAnnotation && !Annotations.Contains(x)).ToList())
+                if (!elements.Contains(element))
                 {
-                    RemoveLogicalChild(element);
-                    element.Chart = null;
+                    elements.Add(element);
+                    element.Chart = this;
+                    AddLogicalChild(element);
                 }
             }
             Refresh();
