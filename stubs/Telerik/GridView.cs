@@ -185,7 +185,6 @@ namespace Telerik.Windows.Controls.GridView
         /// <summary>The position of the grid's current row.</summary>
         public int CurrentPosition => View.IndexOf(grid.CurrentItem);
 
-        public int IndexOf(object item) => View.IndexOf(item);
         public void Refresh() => View.Refresh();
         public IEnumerator GetEnumerator() => ((IEnumerable)View).GetEnumerator();
 
