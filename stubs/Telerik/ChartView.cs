@@ -1,8 +1,8 @@
 // Stand-in for Telerik UI for WPF ChartView (Telerik.Windows.Controls.ChartView, Telerik.Charting):
 // the chart's axes, series, points and annotations that the program sets and reads. The chart
 // draws them plainly: each series' points as a line or as dots, scaled to its axes, the axes'
-// titles and labels, and the grid-line annotations; a point of the chart converts to data and back
-// through the same scale.
+// titles and labels, the chart grid and the annotations; a point of the chart converts to data and
+// back through the same scale.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -393,13 +393,37 @@ namespace Telerik.Windows.Controls.ChartView
         public DoubleCollection DashArray { get; set; }
     }
 
+    /// <summary>Shows its Content beside its data point, on the sides its alignments name, moved by its offsets.</summary>
     public class CartesianCustomAnnotation : CartesianChartAnnotation
     {
+        private readonly ContentPresenter presenter = new ContentPresenter();
+
+        public CartesianCustomAnnotation()
+        {
+            AddVisualChild(presenter);
+        }
+
         public object HorizontalValue { get; set; }
         public object VerticalValue { get; set; }
-        public object Content { get; set; }
+        public object Content { get { return presenter.Content; } set { presenter.Content = value; } }
         public double HorizontalOffset { get; set; }
         public double VerticalOffset { get; set; }
+
+        protected override int VisualChildrenCount => 1;
+
+        protected override Visual GetVisualChild(int index) => presenter;
+
+        protected override Size MeasureOverride(Size constraint)
+        {
+            presenter.Measure(constraint);
+            return presenter.DesiredSize;
+        }
+
+        protected override Size ArrangeOverride(Size arrangeBounds)
+        {
+            presenter.Arrange(new Rect(arrangeBounds));
+            return arrangeBounds;
+        }
     }
 
     public class CartesianPlotBandAnnotation : CartesianChartAnnotation
@@ -655,6 +679,7 @@ namespace Telerik.Windows.Controls
             {
                 elements.Remove(element);
                 RemoveLogicalChild(element);
+                if (element is CartesianCustomAnnotation) RemoveVisualChild(element);
                 element.Chart = null;
             }
             foreach (ChartElementPresenter element in e.NewItems ?? new object[0])
@@ -664,6 +689,7 @@ namespace Telerik.Windows.Controls
                     elements.Add(element);
                     element.Chart = this;
                     AddLogicalChild(element);
+                    if (element is CartesianCustomAnnotation) AddVisualChild(element);
                 }
             }
             Refresh();
@@ -672,9 +698,12 @@ namespace Telerik.Windows.Controls
         protected override IEnumerator LogicalChildren =>
             new object[] { HorizontalAxis, VerticalAxis, Grid }.Where(x => x != null).Concat(Series).Concat(Annotations).GetEnumerator();
 
-        protected override int VisualChildrenCount => Axes().Count();
+        /// <summary>The axes, at the plot area, and the custom annotations, at their data points.</summary>
+        private IEnumerable<Visual> Children() => Axes().Concat<Visual>(elements.OfType<CartesianCustomAnnotation>());
 
-        protected override Visual GetVisualChild(int index) => Axes().ElementAt(index);
+        protected override int VisualChildrenCount => Children().Count();
+
+        protected override Visual GetVisualChild(int index) => Children().ElementAt(index);
 
         private IEnumerable<CartesianAxis> Axes() => new[] { HorizontalAxis, VerticalAxis }.Where(x => x != null);
 
@@ -720,7 +749,30 @@ namespace Telerik.Windows.Controls
             UpdateRanges();
             Rect plot = PlotArea();
             foreach (var axis in Axes()) axis.Arrange(plot);
+            foreach (var note in elements.OfType<CartesianCustomAnnotation>())
+            {
+                note.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                Size content = note.DesiredSize;
+                Point? point = PointOf(note, note.HorizontalValue, note.VerticalValue, plot);
+                Point at = point ?? new Point();
+                at.X += note.HorizontalOffset - (note.HorizontalAlignment == HorizontalAlignment.Left ? content.Width : note.HorizontalAlignment == HorizontalAlignment.Right ? 0 : content.Width / 2);
+                at.Y += note.VerticalOffset - (note.VerticalAlignment == VerticalAlignment.Top ? content.Height : note.VerticalAlignment == VerticalAlignment.Bottom ? 0 : content.Height / 2);
+                note.Arrange(new Rect(at, content));
+                // Without a data point it is hidden; the clip is set only when it changes, as a
+                // change redraws the chart.
+                Rect? clip = point == null ? Rect.Empty
+                    : note.ClipToPlotArea ? new Rect(plot.X - at.X, plot.Y - at.Y, plot.Width, plot.Height) : (Rect?)null;
+                if ((note.Clip as RectangleGeometry)?.Rect != clip) note.Clip = clip == null ? null : new RectangleGeometry(clip.Value);
+            }
             return size;
+        }
+
+        /// <summary>The position of a data point on the annotation's axes, or else the chart's; null where it has none.</summary>
+        private Point? PointOf(CartesianChartAnnotation note, object x, object y, Rect plot)
+        {
+            if (x == null || y == null || !((note.HorizontalAxis ?? HorizontalAxis) is NumericalAxis h) || !((note.VerticalAxis ?? VerticalAxis) is NumericalAxis v)) return null;
+            var point = new Point(h.ToPixel(Convert.ToDouble(x), plot, true), v.ToPixel(Convert.ToDouble(y), plot, false));
+            return double.IsFinite(point.X) && double.IsFinite(point.Y) ? point : (Point?)null;
         }
 
         protected override void OnRender(DrawingContext dc)
@@ -758,8 +810,17 @@ namespace Telerik.Windows.Controls
                     }
                 }
             }
-            foreach (var series in Series.OfType<ScatterSeries>().Where(x => x.Visibility == Visibility.Visible).OrderBy(x => x.ZIndex))
+            // The series and the annotations drawn here, in the order of their ZIndex.
+            foreach (var element in Series.OfType<ScatterSeries>().Concat<ChartElementPresenter>(Annotations).Where(x => x.Visibility == Visibility.Visible).OrderBy(x => x.ZIndex))
             {
+                if (element is CartesianChartAnnotation note)
+                {
+                    dc.PushOpacity(note.Opacity);
+                    DrawAnnotation(dc, note, plot);
+                    dc.Pop();
+                    continue;
+                }
+                var series = (ScatterSeries)element;
                 var h = HorizontalOf(series) as NumericalAxis;
                 var v = VerticalOf(series) as NumericalAxis;
                 if (h == null || v == null) continue;
@@ -777,16 +838,41 @@ namespace Telerik.Windows.Controls
                     foreach (var point in points) dc.DrawEllipse(fill, null, point, size / 2, size / 2);
                 }
             }
-            foreach (var line in Annotations.OfType<CartesianGridLineAnnotation>().Where(x => x.Value != null && x.Axis is NumericalAxis && x.Visibility == Visibility.Visible))
-            {
-                var pen = new Pen(line.Stroke ?? Brushes.Black, line.StrokeThickness > 0 ? line.StrokeThickness : 1) { DashStyle = line.DashArray == null ? DashStyles.Solid : new DashStyle(line.DashArray, 0) };
-                bool vertical = line.Axis == HorizontalAxis || Series.Any(x => x.HorizontalAxis == line.Axis);
-                double at = (line.Axis as NumericalAxis).ToPixel(Convert.ToDouble(line.Value), plot, vertical);
-                if (vertical) dc.DrawLine(pen, new Point(at, plot.Top), new Point(at, plot.Bottom));
-                else dc.DrawLine(pen, new Point(plot.Left, at), new Point(plot.Right, at));
-            }
             dc.Pop();
         }
+
+        /// <summary>
+        /// A grid line across the plot at a value of its axis, a band between two values of its
+        /// axis, a line between two data points, or a zone framed by them. The custom annotations
+        /// are placed as children instead.
+        /// </summary>
+        private void DrawAnnotation(DrawingContext dc, CartesianChartAnnotation note, Rect plot)
+        {
+            switch (note)
+            {
+                case CartesianGridLineAnnotation line when line.Value != null && line.Axis is NumericalAxis axis:
+                    var pen = new Pen(line.Stroke ?? Brushes.Black, line.StrokeThickness > 0 ? line.StrokeThickness : 1) { DashStyle = line.DashArray == null ? DashStyles.Solid : new DashStyle(line.DashArray, 0) };
+                    bool vertical = IsHorizontal(axis);
+                    double at = axis.ToPixel(Convert.ToDouble(line.Value), plot, vertical);
+                    if (vertical) dc.DrawLine(pen, new Point(at, plot.Top), new Point(at, plot.Bottom));
+                    else dc.DrawLine(pen, new Point(plot.Left, at), new Point(plot.Right, at));
+                    break;
+                case CartesianPlotBandAnnotation band when band.From != null && band.To != null && band.Axis is NumericalAxis axis:
+                    bool across = IsHorizontal(axis);
+                    double from = axis.ToPixel(Convert.ToDouble(band.From), plot, across), to = axis.ToPixel(Convert.ToDouble(band.To), plot, across);
+                    dc.DrawRectangle(band.Fill, null, across ? new Rect(new Point(from, plot.Top), new Point(to, plot.Bottom)) : new Rect(new Point(plot.Left, from), new Point(plot.Right, to)));
+                    break;
+                case CartesianCustomLineAnnotation line when PointOf(line, line.HorizontalFrom, line.VerticalFrom, plot) is Point start && PointOf(line, line.HorizontalTo, line.VerticalTo, plot) is Point end:
+                    dc.DrawLine(new Pen(line.Stroke ?? Brushes.Black, line.StrokeThickness > 0 ? line.StrokeThickness : 1), start, end);
+                    break;
+                case CartesianMarkedZoneAnnotation zone when PointOf(zone, zone.HorizontalFrom, zone.VerticalFrom, plot) is Point corner && PointOf(zone, zone.HorizontalTo, zone.VerticalTo, plot) is Point opposite:
+                    dc.DrawRectangle(zone.Fill, zone.Stroke == null ? null : new Pen(zone.Stroke, zone.StrokeThickness), new Rect(corner, opposite));
+                    break;
+            }
+        }
+
+        /// <summary>Whether the axis runs across the chart: the chart's horizontal axis or a series' own.</summary>
+        private bool IsHorizontal(Axis axis) => axis == HorizontalAxis || Series.Any(x => x.HorizontalAxis == axis);
 
         private static object StyleValue(Style style, DependencyProperty property)
         {
@@ -819,7 +905,7 @@ namespace Telerik.Windows.Controls
             }
             if (axis.Title != null)
             {
-                var title = new FormattedText(axis.Title.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, LabelFace, 11, Brushes.Black, dpi);
+                var title = new FormattedText(TitleText(axis.Title), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, LabelFace, 11, Brushes.Black, dpi);
                 if (horizontal)
                 {
                     dc.DrawText(title, new Point(plot.Left + (plot.Width - title.Width) / 2, farSide ? plot.Top - LabelSpace + 2 : plot.Bottom + LabelSpace - title.Height - 2));
@@ -833,6 +919,10 @@ namespace Telerik.Windows.Controls
                 }
             }
         }
+
+        /// <summary>The text of an axis title: a TextBlock's text, a content control's content's, or the title itself.</summary>
+        private static string TitleText(object title) =>
+            title is TextBlock block ? block.Text : title is ContentControl control ? TitleText(control.Content) : title?.ToString() ?? "";
 
         /// <summary>The position in the chart of a data point, on the chart's axes.</summary>
         public Point ConvertDataToPoint(DataTuple data)

@@ -66,6 +66,19 @@ namespace Telerik.Windows.Controls
                 return children.GetEnumerator();
             }
         }
+
+        /// <summary>Keys and text typed in the content are the page's, not the list's.</summary>
+        private bool FromItems(RoutedEventArgs e) => e.OriginalSource == this || ContainerFromElement((DependencyObject)e.OriginalSource) != null;
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            if (FromItems(e)) base.OnKeyDown(e);
+        }
+
+        protected override void OnTextInput(TextCompositionEventArgs e)
+        {
+            if (FromItems(e)) base.OnTextInput(e);
+        }
     }
 
     public class RadNavigationViewItem : ListBoxItem
@@ -92,7 +105,13 @@ namespace Telerik.Windows.Controls
 
     public class RadButton : Button { }
 
-    public class RadToggleSwitchButton : ToggleButton { }
+    public class RadToggleSwitchButton : ToggleButton
+    {
+        static RadToggleSwitchButton()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RadToggleSwitchButton), new FrameworkPropertyMetadata(typeof(RadToggleSwitchButton)));
+        }
+    }
 
     /// <summary>A button that raises Click, and beside it a drop-down part that opens DropDownContent.</summary>
     public class RadSplitButton : ContentControl
@@ -134,14 +153,22 @@ namespace Telerik.Windows.Controls
 
     public delegate void RadSelectionChangedEventHandler(object sender, RadSelectionChangedEventArgs e);
 
+    /// <summary>Its SelectionChanged bubbles, so a tab control holding another one hears the inner one's changes too.</summary>
     public class RadTabControl : TabControl
     {
-        public new event RadSelectionChangedEventHandler SelectionChanged;
+        public static readonly new RoutedEvent SelectionChangedEvent = EventManager.RegisterRoutedEvent(
+            nameof(SelectionChanged), RoutingStrategy.Bubble, typeof(RadSelectionChangedEventHandler), typeof(RadTabControl));
+
+        public new event RadSelectionChangedEventHandler SelectionChanged
+        {
+            add { AddHandler(SelectionChangedEvent, value); }
+            remove { RemoveHandler(SelectionChangedEvent, value); }
+        }
 
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
             base.OnSelectionChanged(e);
-            SelectionChanged?.Invoke(this, new RadSelectionChangedEventArgs(e.RoutedEvent, e.RemovedItems, e.AddedItems));
+            RaiseEvent(new RadSelectionChangedEventArgs(SelectionChangedEvent, e.RemovedItems, e.AddedItems));
         }
     }
 
@@ -401,7 +428,15 @@ namespace Telerik.Windows.Media.Imaging
             var bitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(
                 (int)Math.Ceiling(element.ActualWidth * dpiX / 96), (int)Math.Ceiling(element.ActualHeight * dpiY / 96),
                 dpiX, dpiY, System.Windows.Media.PixelFormats.Pbgra32);
-            bitmap.Render(element);
+            // Drawn through a brush of its own area, so the picture starts at the element's origin
+            // and not at its place in its parent.
+            var area = new Rect(0, 0, element.ActualWidth, element.ActualHeight);
+            var visual = new System.Windows.Media.DrawingVisual();
+            using (var dc = visual.RenderOpen())
+            {
+                dc.DrawRectangle(new System.Windows.Media.VisualBrush(element) { Viewbox = area, ViewboxUnits = System.Windows.Media.BrushMappingMode.Absolute }, null, area);
+            }
+            bitmap.Render(visual);
             encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bitmap));
             encoder.Save(stream);
         }

@@ -160,6 +160,12 @@ namespace Telerik.Windows.Controls
     {
         public RadSelectionChangedEventArgs(RoutedEvent id, System.Collections.IList removedItems, System.Collections.IList addedItems)
             : base(id, removedItems, addedItems) { }
+
+        protected override void InvokeEventHandler(Delegate genericHandler, object genericTarget)
+        {
+            if (genericHandler is RadSelectionChangedEventHandler handler) handler(genericTarget, this);
+            else base.InvokeEventHandler(genericHandler, genericTarget);
+        }
     }
 }
 
@@ -276,22 +282,26 @@ namespace Telerik.Windows.Controls.GridView
             }
         }
 
-        /// <summary>The column of the last cell edited, the current column while RowEditEnded is raised.</summary>
+        /// <summary>The column of the last cell edited.</summary>
         private DataGridColumn editedColumn;
-        private bool endingRowEdit;
+
+        /// <summary>The cell edited, reported as the current one while CellEditEnded or RowEditEnded is raised.</summary>
+        private (object Item, DataGridColumn Column)? endingCell;
 
         public new GridViewColumn CurrentColumn
         {
-            get { return Columns.Find(endingRowEdit ? editedColumn : base.CurrentColumn); }
+            get { return Columns.Find(endingCell?.Column ?? base.CurrentColumn); }
             set { base.CurrentColumn = value?.DataGridColumn; }
         }
 
+        private object CurrentCellItem => endingCell?.Item ?? base.CurrentCell.Item;
+
         /// <summary>The current cell, with its column, value and row.</summary>
-        public new GridViewCell CurrentCell => CellOf(base.CurrentCell.Item, CurrentColumn, null);
+        public new GridViewCell CurrentCell => CellOf(CurrentCellItem, CurrentColumn, null);
 
         public GridViewCellInfo CurrentCellInfo
         {
-            get { return new GridViewCellInfo(base.CurrentCell.Item, CurrentColumn); }
+            get { return new GridViewCellInfo(CurrentCellItem, CurrentColumn); }
             set { base.CurrentCell = new DataGridCellInfo(value.Item, value.Column?.DataGridColumn); }
         }
 
@@ -379,13 +389,13 @@ namespace Telerik.Windows.Controls.GridView
             object item = e.Row.Item;
             object oldData = column?.GetValue(item);
             GridViewEditAction action = e.EditAction == DataGridEditAction.Commit ? GridViewEditAction.Commit : GridViewEditAction.Cancel;
-            Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() => CellEditEnded?.Invoke(this, new GridViewCellEditEndedEventArgs
+            RaiseEditEnded((item, e.Column), () => CellEditEnded?.Invoke(this, new GridViewCellEditEndedEventArgs
             {
                 Cell = CellOf(item, column, oldData),
                 EditAction = action,
                 NewData = column?.GetValue(item),
                 OldData = oldData,
-            })));
+            }));
         }
 
         protected override void OnRowEditEnding(DataGridRowEditEndingEventArgs e)
@@ -394,29 +404,38 @@ namespace Telerik.Windows.Controls.GridView
             if (e.Cancel) return;
             GridViewEditAction action = e.EditAction == DataGridEditAction.Commit ? GridViewEditAction.Commit : GridViewEditAction.Cancel;
             var row = e.Row as GridViewRow;
+            RaiseEditEnded((row?.Item, editedColumn),
+                () => RowEditEnded?.Invoke(this, new GridViewRowEditEndedEventArgs { EditAction = action, NewData = row?.Item, Row = row }));
+        }
+
+        /// <summary>Raises an edit's end once the edit is committed, with the edited cell as the current one.</summary>
+        private void RaiseEditEnded((object Item, DataGridColumn Column) cell, Action raise)
+        {
             Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() =>
             {
-                endingRowEdit = true;
+                endingCell = cell;
                 try
                 {
-                    RowEditEnded?.Invoke(this, new GridViewRowEditEndedEventArgs { EditAction = action, NewData = row?.Item, Row = row });
+                    raise();
                 }
                 finally
                 {
-                    endingRowEdit = false;
+                    endingCell = null;
                 }
             }));
         }
 
-        /// <summary>Sorting cycles none, ascending, descending; a handler can cancel it.</summary>
+        /// <summary>Sorting cycles none, ascending, descending; a handler can cancel it or sort itself.</summary>
         protected override void OnSorting(DataGridSortingEventArgs e)
         {
             GridViewColumn column = Columns.Find(e.Column);
             SortingState oldState = e.Column.SortDirection == null ? SortingState.None
                 : e.Column.SortDirection == ListSortDirection.Ascending ? SortingState.Ascending : SortingState.Descending;
             var args = new GridViewSortingEventArgs { Column = column, OldSortingState = oldState, NewSortingState = (SortingState)(((int)oldState + 1) % 3) };
+            var descriptors = SortDescriptors.ToList();
             Sorting?.Invoke(this, args);
-            if (args.Cancel)
+            // A handler that cancels, or sets the sort descriptors itself, leaves no sort to run.
+            if (args.Cancel || !descriptors.SequenceEqual(SortDescriptors))
             {
                 e.Handled = true;
                 return;
@@ -485,8 +504,12 @@ namespace Telerik.Windows.Controls.GridView
             RaiseDataLoaded();
         }
 
+        /// <summary>DataLoaded follows once the grid is bound to data.</summary>
         private void RaiseDataLoaded() =>
-            Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() => DataLoaded?.Invoke(this, EventArgs.Empty)));
+            Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() =>
+            {
+                if (ItemsSource != null) DataLoaded?.Invoke(this, EventArgs.Empty);
+            }));
 
         /// <summary>Edits the current cell, brought into view first.</summary>
         public new bool BeginEdit()
