@@ -114,6 +114,8 @@ namespace Sdmt.Tests
             Directory.CreateDirectory(folder);
             var dissipation = new Dissipazione { ZD = 12.4, DeltaA = 14, Mh = 8.5 };
             dissipation.DissOptions.Excluded = true;
+            dissipation.DissOptions.MaxPressure = 1900;   // a scale wholly above the default maximum
+            dissipation.DissOptions.MinPressure = 1600;
             dissipation.DissList.Add(new DissItem { T = 0.25, A = 305 });
             dissipation.DissList.Add(new DissItem { T = 30, A = 180 });
             var data = new DataServiceXML();
@@ -126,6 +128,7 @@ namespace Sdmt.Tests
             Assert.Null(read.DeltaB);
             Assert.Equal(8.5, read.Mh);
             Assert.True(read.DissOptions.Excluded);
+            Assert.Equal((1600.0, 1900.0), (read.DissOptions.MinPressure, read.DissOptions.MaxPressure));
             Directory.Delete(folder, true);
         }
     }

@@ -274,24 +274,10 @@ namespace Sdmt.Model
             }
         }
 
-        public double MinPressure
-        {
-            get { return minPressure; }
-            set
-            {
-                if (minPressure != value)
-                {
-                    minPressure = value;
-                    RaisePropertyChanged(nameof(MinPressure));
-
-                    // The check runs after the value is stored and notified, so a rejected minimum
-                    // is already kept when the exception reaches the binding.
-                    if (value >= maxPressure)
-                        throw new ValidationException(Testi.InvalidMinPressure);
-                }
-            }
-        }
-
+        /// <summary>
+        /// Declared before the minimum, so a file holds it first and reading it back never puts a
+        /// minimum at or above the default maximum.
+        /// </summary>
         public double MaxPressure
         {
             get { return maxPressure; }
@@ -310,6 +296,24 @@ namespace Sdmt.Model
             }
         }
 
+        public double MinPressure
+        {
+            get { return minPressure; }
+            set
+            {
+                if (minPressure != value)
+                {
+                    minPressure = value;
+                    RaisePropertyChanged(nameof(MinPressure));
+
+                    // The check runs after the value is stored and notified, so a rejected minimum
+                    // is already kept when the exception reaches the binding.
+                    if (value >= maxPressure)
+                        throw new ValidationException(Testi.InvalidMinPressure);
+                }
+            }
+        }
+
         public bool AutoscaleElab
         {
             get { return autoscaleElab; }
@@ -319,6 +323,23 @@ namespace Sdmt.Model
                 {
                     autoscaleElab = value;
                     RaisePropertyChanged(nameof(AutoscaleElab));
+                }
+            }
+        }
+
+        /// <summary>Declared before the minimum, as MaxPressure is.</summary>
+        public double MaxPressureElab
+        {
+            get { return maxPressureElab; }
+            set
+            {
+                if (maxPressureElab != value)
+                {
+                    maxPressureElab = value;
+                    RaisePropertyChanged(nameof(MaxPressureElab));
+
+                    if (value <= minPressureElab)
+                        throw new ValidationException(Testi.InvalidMaxPressure);
                 }
             }
         }
@@ -336,22 +357,6 @@ namespace Sdmt.Model
                     // The same ordering rule as MinPressure, applied to the processed chart.
                     if (value >= maxPressureElab)
                         throw new ValidationException(Testi.InvalidMinPressure);
-                }
-            }
-        }
-
-        public double MaxPressureElab
-        {
-            get { return maxPressureElab; }
-            set
-            {
-                if (maxPressureElab != value)
-                {
-                    maxPressureElab = value;
-                    RaisePropertyChanged(nameof(MaxPressureElab));
-
-                    if (value <= minPressureElab)
-                        throw new ValidationException(Testi.InvalidMaxPressure);
                 }
             }
         }

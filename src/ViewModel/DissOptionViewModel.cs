@@ -132,9 +132,15 @@ namespace Sdmt.ViewModel
                 DissipationOptions.DrawPressureGrid = TempDissOptions.DrawPressureGrid;
                 DissipationOptions.DrawTimeGrid = TempDissOptions.DrawTimeGrid;
                 DissipationOptions.Autoscale = TempDissOptions.Autoscale;
+                // A maximum that the new minimum reaches goes first, so neither setter ever sees
+                // the minimum at or above the maximum.
+                if (TempDissOptions.MinPressure >= DissipationOptions.MaxPressure)
+                    DissipationOptions.MaxPressure = TempDissOptions.MaxPressure;
                 DissipationOptions.MinPressure = TempDissOptions.MinPressure;
                 DissipationOptions.MaxPressure = TempDissOptions.MaxPressure;
                 DissipationOptions.AutoscaleElab = TempDissOptions.AutoscaleElab;
+                if (TempDissOptions.MinPressureElab >= DissipationOptions.MaxPressureElab)
+                    DissipationOptions.MaxPressureElab = TempDissOptions.MaxPressureElab;
                 DissipationOptions.MinPressureElab = TempDissOptions.MinPressureElab;
                 DissipationOptions.MaxPressureElab = TempDissOptions.MaxPressureElab;
                 // MinTime is held in thousandths so it matches the minTimeOptions values, and this

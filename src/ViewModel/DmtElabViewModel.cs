@@ -685,6 +685,8 @@ namespace Sdmt.ViewModel
             }
             string message = string.Empty;
             ReportDataSource.SaveDmt(ElabDmt);
+            // The unit weights worked out from the DMT are worked out again from what was saved.
+            MainViewModel.GammaDMT = null;
 
             // Restoring through the setters triggers a recomputation with the in-memory values.
             DeltaA = delA;

@@ -1131,6 +1131,7 @@ namespace Sdmt.ViewModel
             AcquireEnabled = false;
             bufferIndex = 0;
             InclBuffer = new Inclinazione[BufferSize];
+            liveReading = null;
 
             if (SerialPort != null)
             {
@@ -1225,6 +1226,9 @@ namespace Sdmt.ViewModel
         }
 
         int bufferIndex = 0;
+
+        /// <summary>The last averaged live reading, the one the page shows.</summary>
+        private Inclinazione liveReading;
         /// <summary>
         /// Runs for each sample raised by the serial service's InclArrived event. InclBuffer is a
         /// ring of BufferSize slots and each reading overwrites the oldest one. The shown angles
@@ -1257,6 +1261,7 @@ namespace Sdmt.ViewModel
                     ZeroIZ = DeviceConfiguration.ZeroIZ
                 };
                 newIncl.CalcolaAngoli();
+                liveReading = newIncl;
                 ProbeVersion = newIncl.SDMT;
                 Angle1 = newIncl.Angle1;
                 Angle2 = newIncl.Angle2;
@@ -1271,8 +1276,8 @@ namespace Sdmt.ViewModel
             }
         }
         /// <summary>
-        /// Records one reading of the probe at Depth, one per depth. The live reading, which polls
-        /// the same port, pauses while the reading is taken.
+        /// Records one reading of the probe at Depth, one per depth: while the live reading runs,
+        /// the averaged reading it shows, and otherwise one read from the probe.
         /// </summary>
         public void RecordInclination()
         {
@@ -1285,19 +1290,19 @@ namespace Sdmt.ViewModel
                 MessageBox.Show(Testi.OnePerDepth, Testi.Profondita, MessageBoxButton.OK);
                 return;
             }
-            bool live = AcquireStatus;
-            if (live)
+            Inclinazione reading;
+            if (AcquireStatus)
             {
-                StopAcquisition();
+                // The live reading polls the same port, so it goes on and its last average is kept.
+                reading = liveReading?.ShallowCopy();
             }
-            serialPortService.SetPortNumber(SerialPort.DeviceID);
-            serialPortService.OpenSerialPort();
-            DeviceConfiguration = serialPortService.GetConfiguration();
-            Inclinazione reading = DeviceConfiguration == null ? null : AcquireInclinazione();
-            serialPortService.CloseSerialPort();
-            if (live)
+            else
             {
-                StartAcquisition();
+                serialPortService.SetPortNumber(SerialPort.DeviceID);
+                serialPortService.OpenSerialPort();
+                DeviceConfiguration = serialPortService.GetConfiguration();
+                reading = DeviceConfiguration == null ? null : AcquireInclinazione();
+                serialPortService.CloseSerialPort();
             }
             if (reading == null)
             {

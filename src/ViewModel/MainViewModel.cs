@@ -193,12 +193,17 @@ namespace Sdmt.ViewModel
             return CurrentPageViewModel == null || SaveCurrentPage(CurrentPageViewModel);
         }
 
+        /// <summary>Whether the site's data were changed by a page's save or rework.</summary>
+        public bool IsDocumentDirty { get; private set; }
+
+        /// <summary>
+        /// Marks the document, not the page shown, as changed or not, and refreshes the output
+        /// items for what it now holds. The page's own IsDirty is the page's.
+        /// </summary>
         public void SetDirtyBit(bool value)
         {
-            if (CurrentPageViewModel != null)
-            {
-                CurrentPageViewModel.IsDirty = value;
-            }
+            IsDocumentDirty = value;
+            Messenger.Default.Send(new EnableButtonsMessage { Content = "Document" });
         }
 
         public void SetStatusLine()
@@ -308,7 +313,7 @@ namespace Sdmt.ViewModel
 
         /// <summary>
         /// The unit weights the DMT of the current test gives, computed when first asked for and
-        /// again after another test is chosen. While they are computed (which processes the DMT
+        /// again after another test is chosen or the DMT is saved. While they are computed (which processes the DMT
         /// and selects tests) the property gives what it had.
         /// </summary>
         internal static GammaDMT GammaDMT
