@@ -35,14 +35,14 @@ namespace Sdmt
         public ObservableCollection<GraphTest> GraphTestList { get; }
 
         /// <summary>
-        /// With an empty tipo, nothing is computed and fsList stays null. In that case getSF throws
-        /// on the null list, so this instance can only be used for GetFsValue, which reads
-        /// MainViewModel.
+        /// With an empty tipo, nothing is computed and fsList stays empty: it gives no full scale
+        /// of its own, and GetFsValue reads MainViewModel.
         /// </summary>
         public FScaleEvaluation(string tipo = "")
         {
             if (tipo == "")
             {
+                SetFsList(new List<FS>());
                 return;
             }
 

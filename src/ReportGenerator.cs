@@ -384,7 +384,10 @@ namespace Sdmt
                 double Width = 885.8267716535433;
                 double Height = 1562.007874015748;
 
+                // As on the graph pages, the overlay charts are built on a view model holding the
+                // current test, which the charts read between the tests they overlay.
                 GraphsViewModel GraphVM = new GraphsViewModel();
+                GraphVM.LoadTest(ReportDataSource.CurrentTest, false, false);
                 MainViewModel.MaxOverlayDepth = 0;
                 MainViewModel.IsOverlay = true;
 

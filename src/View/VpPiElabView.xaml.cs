@@ -371,7 +371,7 @@ namespace Sdmt.View
         /// trace qualifies, Max throws on the empty list; the exception is logged and 0 is
         /// returned.
         /// </summary>
-        private double ScalaOrizzontale(List<PseudoIntervalProcessing> pi, string sensorType, List<StatusSismo> statusList, List<SeismicData> sismogrammi)
+        internal static double ScalaOrizzontale(List<PseudoIntervalProcessing> pi, string sensorType, List<StatusSismo> statusList, List<SeismicData> sismogrammi)
         {
             var listaDelay = new List<double>();
             double hmax = 0;

@@ -186,6 +186,9 @@ namespace Sdmt.View
             int id = 1;
 
             List<PseudoIntervalProcessing> statusFilter = PseudoInterval.GetPIElabVs(ViewModel.MainViewModel, (string)null);
+            // All traces of one sensor share the full-scale time of its longest recording, as on
+            // the Vp PI page.
+            double hmax = VpPiElabView.ScalaOrizzontale(statusFilter, waveType, statusList, ReportDataSource.LoadVxAcquire("S", false));
 
             if(waveType == "u")
             {
@@ -210,7 +213,7 @@ namespace Sdmt.View
 
                 if (waveType == "u")
                 {
-                    VxPIGraphs graph = new VxPIGraphs(cs, waveType, statusList, markerTimeList, "S", 0, 0d);
+                    VxPIGraphs graph = new VxPIGraphs(cs, waveType, statusList, markerTimeList, "S", 0, hmax);
                     graph.Tag = id;
 
                     // One auto row per trace. The rows and children were cleared above, so Count -
@@ -223,7 +226,7 @@ namespace Sdmt.View
                 }
                 else
                 {
-                    VxPIGraphs graph = new VxPIGraphs(cs, waveType, statusList, markerTimeList, "S", 0, 0d);
+                    VxPIGraphs graph = new VxPIGraphs(cs, waveType, statusList, markerTimeList, "S", 0, hmax);
                     graph.Tag = id;
 
                     LowerGrid.RowDefinitions.Add(new RowDefinition() { });

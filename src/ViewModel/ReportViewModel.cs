@@ -1048,7 +1048,7 @@ namespace Sdmt.ViewModel
                             // pages check ignores.
                             if (PageOptions.TestOptions[GraphTest.TestNum].SinglePlots || PageOptions.TestOptions[GraphTest.TestNum].Dissipation
                             || PageOptions.TestOptions[GraphTest.TestNum].VsBest || PageOptions.TestOptions[GraphTest.TestNum].VsAll
-                            || PageOptions.TestOptions[GraphTest.TestNum].VpAll || PageOptions.TestOptions[GraphTest.TestNum].VpPi || PageOptions.TestOptions[GraphTest.TestNum].VsPi)
+                            || PageOptions.TestOptions[GraphTest.TestNum].VpBest || PageOptions.TestOptions[GraphTest.TestNum].VpAll || PageOptions.TestOptions[GraphTest.TestNum].VpPi || PageOptions.TestOptions[GraphTest.TestNum].VsPi)
                             {
                                 reportGenerator.AddSeismos(GraphTest, item.HasVpPi, item.HasVsPi);
                             }
