@@ -173,6 +173,10 @@ namespace Sdmt
                     }
                     ViewModel.DeltaALocale = deltaA == string.Empty ? (double?)null : Convert.ToDouble(deltaA);
                     ViewModel.DeltaBLocale = deltaB == string.Empty ? (double?)null : Convert.ToDouble(deltaB);
+                    // Typing in the row's editor may have set these same values already, so the
+                    // DMT is processed again here with the committed row.
+                    ViewModel.ElabDmt.Elab(ReportDataSource.CurrentTest, ViewModel.DmtItems, ViewModel.DeltaA, ViewModel.DeltaB);
+                    ViewModel.RaisePropertyChanged("DmtItems");
                 }
             }
         }

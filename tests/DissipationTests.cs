@@ -131,5 +131,19 @@ namespace Sdmt.Tests
             Assert.Equal((1600.0, 1900.0), (read.DissOptions.MinPressure, read.DissOptions.MaxPressure));
             Directory.Delete(folder, true);
         }
+
+        [Fact]
+        public void TheOptionsDialog_OpensOnAScaleAboveTheDefaultMaximum()
+        {
+            var options = new DissipationOptions { MaxPressure = 3000, MaxPressureElab = 3000 };
+            options.MinPressure = 1500;
+            options.MinPressureElab = 1500;
+            var dialog = new DissOptionViewModel();
+
+            dialog.InitView(options);
+
+            Assert.Equal((1500.0, 3000.0), (dialog.TempDissOptions.MinPressure, dialog.TempDissOptions.MaxPressure));
+            Assert.Equal((1500.0, 3000.0), (dialog.TempDissOptions.MinPressureElab, dialog.TempDissOptions.MaxPressureElab));
+        }
     }
 }

@@ -163,8 +163,9 @@ namespace Sdmt.ViewModel
         {
             DissipationOptions = options;
             // Edits go to this copy, so closing without saving leaves the caller's options
-            // untouched. The int casts truncate the pressures (12.7 becomes 12), and saving writes
-            // the truncated values back.
+            // untouched. Each maximum is set before its minimum, which must stay below it. The
+            // int casts truncate the pressures (12.7 becomes 12), and saving writes the truncated
+            // values back.
             TempDissOptions = new DissipationOptions
             {
                 GraphMode = options.GraphMode,
@@ -173,11 +174,11 @@ namespace Sdmt.ViewModel
                 DrawPressureGrid = options.DrawPressureGrid,
                 DrawTimeGrid = options.DrawTimeGrid,
                 Autoscale = options.Autoscale,
-                MinPressure = (int)options.MinPressure,
                 MaxPressure = (int)options.MaxPressure,
+                MinPressure = (int)options.MinPressure,
                 AutoscaleElab = options.AutoscaleElab,
-                MinPressureElab = (int)options.MinPressureElab,
                 MaxPressureElab = (int)options.MaxPressureElab,
+                MinPressureElab = (int)options.MinPressureElab,
                 Excluded = options.Excluded,
                 MinY = options.MinY,
                 MaxY = options.MaxY

@@ -233,6 +233,9 @@ namespace Sdmt.ViewModel
                     graphTest.VsAcquire.Clear();
 
                     graphTest.LoadVsAcquire(test);
+                    // The depth axis reaches the deepest Vs depth, as on the test page.
+                    MaxDepth = Math.Max(MaxDepth, test.IsVsActive == 1 && graphTest.TiElabMainListVs.Count > 0
+                        ? graphTest.TiElabMainListVs.Max(x => x.ZRef) : GetLastSensDepth(graphTest));
                     // Gap filling is done only when IsVsActive is 1. For other active values the
                     // acquired list is used unchanged.
                     if (test.IsVsActive == 1)

@@ -338,6 +338,8 @@ namespace Telerik.Windows.Controls.ChartView
     public class ChartTrackBallBehavior : ChartBehavior
     {
         public event EventHandler<TrackBallInfoEventArgs> TrackInfoUpdated;
+
+        internal void RaiseTrackInfoUpdated(RadChartBase chart, TrackBallInfoEventArgs e) => TrackInfoUpdated?.Invoke(chart, e);
     }
 
     public class DataPointInfo
@@ -923,6 +925,32 @@ namespace Telerik.Windows.Controls
         /// <summary>The text of an axis title: a TextBlock's text, a content control's content's, or the title itself.</summary>
         private static string TitleText(object title) =>
             title is TextBlock block ? block.Text : title is ContentControl control ? TitleText(control.Content) : title?.ToString() ?? "";
+
+        /// <summary>
+        /// The mouse moving over the plot area tells each trackball, for each visible series, the
+        /// point of that series nearest the cursor's horizontal value.
+        /// </summary>
+        protected override void OnMouseMove(System.Windows.Input.MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            var trackBalls = Behaviors.OfType<ChartTrackBallBehavior>().ToList();
+            if (trackBalls.Count == 0) return;
+            UpdateRanges();
+            Rect plot = PlotArea();
+            Point position = e.GetPosition(this);
+            if (!plot.Contains(position)) return;
+            var args = new TrackBallInfoEventArgs();
+            foreach (var series in Series.OfType<ScatterSeries>().Where(x => x.Visibility == Visibility.Visible))
+            {
+                if (!(HorizontalOf(series) is NumericalAxis axis)) continue;
+                double value = axis.FromPixel(position.X, plot, true);
+                var points = series.Points().Where(p => double.IsFinite(p.X)).ToList();
+                if (points.Count == 0) continue;
+                Point nearest = points.MinBy(p => Math.Abs(p.X - value));
+                args.Context.DataPointInfos.Add(new DataPointInfo { Series = series, DataPoint = new ScatterDataPoint { XValue = nearest.X, YValue = nearest.Y } });
+            }
+            foreach (var trackBall in trackBalls) trackBall.RaiseTrackInfoUpdated(this, args);
+        }
 
         /// <summary>The position in the chart of a data point, on the chart's axes.</summary>
         public Point ConvertDataToPoint(DataTuple data)

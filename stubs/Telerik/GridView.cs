@@ -389,7 +389,7 @@ namespace Telerik.Windows.Controls.GridView
             object item = e.Row.Item;
             object oldData = column?.GetValue(item);
             GridViewEditAction action = e.EditAction == DataGridEditAction.Commit ? GridViewEditAction.Commit : GridViewEditAction.Cancel;
-            RaiseEditEnded((item, e.Column), () => CellEditEnded?.Invoke(this, new GridViewCellEditEndedEventArgs
+            RaiseEditEnded(e.Row, action, (item, e.Column), () => CellEditEnded?.Invoke(this, new GridViewCellEditEndedEventArgs
             {
                 Cell = CellOf(item, column, oldData),
                 EditAction = action,
@@ -404,15 +404,20 @@ namespace Telerik.Windows.Controls.GridView
             if (e.Cancel) return;
             GridViewEditAction action = e.EditAction == DataGridEditAction.Commit ? GridViewEditAction.Commit : GridViewEditAction.Cancel;
             var row = e.Row as GridViewRow;
-            RaiseEditEnded((row?.Item, editedColumn),
+            RaiseEditEnded(row, action, (row?.Item, editedColumn),
                 () => RowEditEnded?.Invoke(this, new GridViewRowEditEndedEventArgs { EditAction = action, NewData = row?.Item, Row = row }));
         }
 
-        /// <summary>Raises an edit's end once the edit is committed, with the edited cell as the current one.</summary>
-        private void RaiseEditEnded((object Item, DataGridColumn Column) cell, Action raise)
+        /// <summary>
+        /// Raises an edit's end once the edit is committed, with the edited cell as the current one;
+        /// a commit puts the row's pending edits on its item first, as the cell's own commit does in
+        /// Telerik's grid.
+        /// </summary>
+        private void RaiseEditEnded(DataGridRow row, GridViewEditAction action, (object Item, DataGridColumn Column) cell, Action raise)
         {
             Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() =>
             {
+                if (action == GridViewEditAction.Commit) row?.BindingGroup?.UpdateSources();
                 endingCell = cell;
                 try
                 {
