@@ -935,7 +935,7 @@ namespace Telerik.Windows.Controls
             base.OnMouseMove(e);
             var trackBalls = Behaviors.OfType<ChartTrackBallBehavior>().ToList();
             if (trackBalls.Count == 0) return;
-            UpdateRanges();
+            // The axes' ranges are those of the last layout, which runs before input.
             Rect plot = PlotArea();
             Point position = e.GetPosition(this);
             if (!plot.Contains(position)) return;
