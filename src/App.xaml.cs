@@ -38,9 +38,8 @@ namespace Sdmt
             {
                 try
                 {
-                    // Ends the first same-named process found, which may not be this one; any
-                    // failure is swallowed.
-                    Proc[0].Kill();
+                    // Ends this process only; any failure is swallowed.
+                    Process.GetCurrentProcess().Kill();
                 }
                 catch (Exception) { }
             }
