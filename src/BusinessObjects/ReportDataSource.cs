@@ -282,9 +282,9 @@ namespace Sdmt.BusinessObjects
             var t = tests.FirstOrDefault(x => x.FolderName == test.FolderName);
             if (t != null)
             {
-                // The given instance is removed, not the matched one, so a different object with
-                // the same FolderName stays in the list while its folder is deleted.
-                tests.Remove(test);
+                // The matched instance is removed, so a different object with the same FolderName
+                // also removes the stored entry before its folder is deleted.
+                tests.Remove(t);
 
                 string folder = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(SiteFullPath), t.FolderName);
                 if (System.IO.Directory.Exists(folder))
@@ -1192,7 +1192,7 @@ namespace Sdmt.BusinessObjects
                 string path = Path.Combine(Path.GetDirectoryName(SiteFullPath), test.FolderName);
                 retVal = _dataService.LoadElaborazioniTrueInterval(path, waveType);
 
-                Sanificazione(retVal, waveType);
+                Sanificazione(retVal, waveType, path);
             }
 
             return retVal;
@@ -1201,7 +1201,7 @@ namespace Sdmt.BusinessObjects
         public static ListaElaborazioniTrueInterval LoadElabTI(string path, string waveType)
         {
             ListaElaborazioniTrueInterval retVal = _dataService.LoadElaborazioniTrueInterval(path, waveType);
-            Sanificazione(retVal, waveType);
+            Sanificazione(retVal, waveType, path);
 
             return retVal;
         }
@@ -1210,16 +1210,16 @@ namespace Sdmt.BusinessObjects
         /// IsInvalid is a shared static flag set by Validazione; it must be read right after the
         /// call, before any other validation runs.
         /// </summary>
-        private static void Sanificazione(ListaElaborazioniTrueInterval elaborazioni, string waveType)
+        private static void Sanificazione(ListaElaborazioniTrueInterval elaborazioni, string waveType, string path)
         {
             IsInvalid = false;
             elaborazioni = Validazione(elaborazioni);
 
-            // The corrected list is saved only when duplicates were merged, using the current
-            // test's folder rather than the path the list was read from.
+            // The corrected list is saved only when duplicates were merged, back to the folder
+            // it was read from.
             if (IsInvalid)
             {
-                SaveElabTI(elaborazioni, waveType);
+                _dataService.SaveElaborazioniTrueInterval(elaborazioni, waveType, path);
             }
         }
 
