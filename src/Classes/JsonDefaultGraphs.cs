@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace Sdmt.Classes
 {
@@ -87,7 +88,7 @@ namespace Sdmt.Classes
 
                 if (add)
                 {
-                    GraphsName.Insert(0, json.GraphsName[0]);
+                    GraphsName[0] = json.GraphsName[0];
                 }
 
                 var newJsonDefault = JsonConvert.SerializeObject(GraphsName, Formatting.Indented);
@@ -106,10 +107,8 @@ namespace Sdmt.Classes
 
         public List<string> GetGraphs()
         {
-            // Removes the selected-name slot and mutates the stored list, so a second call drops a
-            // real graph name.
-            GraphsName.RemoveAt(0);
-            return GraphsName;
+            // Returns a copy without the selected-name slot; the stored list keeps its slot.
+            return GraphsName.Skip(1).ToList();
         }
 
         internal void Remove(string sel)
