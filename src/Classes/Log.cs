@@ -35,6 +35,7 @@ namespace Sdmt.Classes
         {
             // Ottenere il percorso della cartella "AppData"
             string appDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Sdmt");
+            Directory.CreateDirectory(appDataPath);
             // Creare il nome del file
             string fileName = Path.Combine(appDataPath, "Logs.log");
 
@@ -44,8 +45,8 @@ namespace Sdmt.Classes
                 // Creare il file e inserire l'intestazione se non esiste
                 using (StreamWriter sw = new StreamWriter(fileName))
                 {
-                    // Creation happens outside the try block, so an error here, such as a missing
-                    // Sdmt folder, propagates to the caller instead of being swallowed.
+                    // Creation happens outside the try block, so an error here propagates to the
+                    // caller instead of being swallowed.
                     sw.WriteLine("Data --- Riga ---- Classe ---- Commento");
                 }
             }
