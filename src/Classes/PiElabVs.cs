@@ -350,14 +350,13 @@ namespace Sdmt.Classes
                 Zavg = new List<double>();
                 List<ElabParam> upItemsElabForCalcVsAvg = new List<ElabParam>(upItemsElab);
                 List<ElabParam> loItemsElabForCalcVsAvg = new List<ElabParam>(loItemsElab);
-                // Last() below throws if only one list is empty; the catch then leaves VsAvg
-                // partly filled.
+                // A sensor with no rows gets no closing depth; the other sensor is used alone.
                 if (upItemsElabForCalcVsAvg.Count == 0 && loItemsElabForCalcVsAvg.Count == 0) return;
-                var lastUpItem = upItemsElabForCalcVsAvg.Last();
-                if (this.LastUpZsensor != 0)
+                var lastUpItem = upItemsElabForCalcVsAvg.LastOrDefault();
+                if (lastUpItem != null && this.LastUpZsensor != 0)
                     upItemsElabForCalcVsAvg.Add(new ElabParam() { Z = this.LastUpZsensor, Vs = null });
-                var lastLowItem = loItemsElabForCalcVsAvg.Last();
-                if (this.LastLowZsensor != 0)
+                var lastLowItem = loItemsElabForCalcVsAvg.LastOrDefault();
+                if (lastLowItem != null && this.LastLowZsensor != 0)
                     loItemsElabForCalcVsAvg.Add(new ElabParam() { Z = this.LastLowZsensor, Vs = lastLowItem.Vs });
                 foreach (var item in upItemsElabForCalcVsAvg)
                 {
