@@ -166,6 +166,7 @@ namespace Sdmt
 
             string ss = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 
+            int caret = textBox.CaretIndex;
             // Any character other than digits and dots is stripped, for example "1a2" becomes
             // "12". Setting Text re-raises TextChanged, and that pass decides on marking the work
             // unsaved.
@@ -173,11 +174,13 @@ namespace Sdmt
             {
                 string filteredString = Regex.Replace(res, @"[^0-9.]", "");
                 textBox.Text = filteredString.Replace(".", ss);
+                textBox.CaretIndex = Math.Min(caret, textBox.Text.Length);
                 return;
             }
             // Shows the current culture's separator. For example "1.5" is shown as "1,5" where the
             // separator is a comma.
             textBox.Text = res.Replace(".", ss);
+            textBox.CaretIndex = Math.Min(caret, textBox.Text.Length);
             ViewModel.IsDirty = true;
         }
 
@@ -209,13 +212,16 @@ namespace Sdmt
 
             string ss = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 
+            int caret = textBox.CaretIndex;
             if (!check.IsMatch(res))
             {
                 string filteredString = Regex.Replace(res, @"[^0-9.]", "");
                 textBox.Text = filteredString.Replace(".", ss);
+                textBox.CaretIndex = Math.Min(caret, textBox.Text.Length);
                 return;
             }
             textBox.Text = res.Replace(".", ss);
+            textBox.CaretIndex = Math.Min(caret, textBox.Text.Length);
             ViewModel.IsDirty = true;
         }
 
