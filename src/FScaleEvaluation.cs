@@ -735,12 +735,11 @@ namespace Sdmt
             }
             else
             {
-                // The division by Log10(10) divides by 1, so ret is just log10(fs). The (int) cast
-                // truncates toward zero rather than flooring. Because of that, 0.37 gives exponent
-                // 0 and mantissa 0.37, which is then clamped to 1. 12 gives exponent 1 and
-                // mantissa 1.2 → 2, so the result is 20.
+                // The division by Log10(10) divides by 1, so ret is just log10(fs). The exponent
+                // is floored, so 0.37 gives exponent -1 and mantissa 3.7 → 4, and the result is
+                // 0.4. 12 gives exponent 1 and mantissa 1.2 → 2, so the result is 20.
                 ret = Math.Log10(fs) / Math.Log10(10);
-                ret3 = (int)ret;
+                ret3 = Math.Floor(ret);
                 ret2 = Math.Pow(10, -1 * ret3);
                 ret = fs * ret2;
             }
