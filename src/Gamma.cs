@@ -399,7 +399,7 @@ namespace Sdmt
                 else
                 {
                     double result = 17;
-                    if (gammaExist.Count == 0)
+                    if (!gammaExist.Any(x => x.Gamma > 0))
                     {
                         result = 17;
                     }
