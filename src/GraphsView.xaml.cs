@@ -1685,7 +1685,7 @@ namespace Sdmt
         {
             FScaleEvaluation ReportOptions = new FScaleEvaluation("");
             var test = ReportDataSource.GetTestById(testName);
-            ObservableCollection<GraphTest> oc = new ObservableCollection<GraphTest>();
+            ObservableCollection<GraphTest> oc = new ObservableCollection<GraphTest>() { ViewModel.GraphTest };
             List<double> mins = new List<double>() ;
             List<double> maxs = new List<double>();
             List<double> retMinMax = new List<double>();
@@ -2561,20 +2561,22 @@ namespace Sdmt
                     {
                         if (((ChartTag)c.Tag).GraphType == 0 || ((ChartTag)c.Tag).GraphType == 1)
                         {
-                            if (pageOptions.VerticalZoomRangeStart.HasValue)
+                            bool absZoom = ((ChartTag)c.Tag).AbsAxis;
+                            double? zoomStart = absZoom ? pageOptions.VerticalZoomAbsRangeStart : pageOptions.VerticalZoomRangeStart;
+                            double? zoomEnd = absZoom ? pageOptions.VerticalZoomAbsRangeEnd : pageOptions.VerticalZoomRangeEnd;
+                            if (zoomStart.HasValue)
                             {
-                                if (pageOptions.VerticalZoomRangeEnd.HasValue)
+                                if (zoomEnd.HasValue)
                                 {
                                     NumericalAxis VertAxis = (NumericalAxis)c.VerticalAxis;
                                     // A zero-width range would divide by zero, so no zoom is
                                     // applied.
                                     if (VertAxis.ActualRange.Maximum - VertAxis.ActualRange.Minimum != 0)
                                     {
-                                        // The relative range is applied to every chart of type 0
-                                        // or 1, including the mirrors; VerticalZoomAbsRange is not
-                                        // read here.
-                                        double start = (double)(((double)pageOptions.VerticalZoomRangeStart - VertAxis.ActualRange.Minimum) / (VertAxis.ActualRange.Maximum - VertAxis.ActualRange.Minimum));
-                                        double end = (double)(((double)pageOptions.VerticalZoomRangeEnd - VertAxis.ActualRange.Minimum) / (VertAxis.ActualRange.Maximum - VertAxis.ActualRange.Minimum));
+                                        // The relative range is applied to relative charts and
+                                        // the absolute range to the mirrors.
+                                        double start = (double)(((double)zoomStart - VertAxis.ActualRange.Minimum) / (VertAxis.ActualRange.Maximum - VertAxis.ActualRange.Minimum));
+                                        double end = (double)(((double)zoomEnd - VertAxis.ActualRange.Minimum) / (VertAxis.ActualRange.Maximum - VertAxis.ActualRange.Minimum));
                                         c.VerticalZoomRangeStart = start;
                                         c.VerticalZoomRangeEnd = end;
                                     }
