@@ -20,11 +20,10 @@ namespace Sdmt.Helpers
 
             NumberStyles style = NumberStyles.Float;
 
-            if (double.TryParse(prevText, style, CultureInfo.CurrentCulture, out lFinalResult))
+            if (double.TryParse(prevText, style, CultureInfo.InvariantCulture, out lFinalResult))
             {
-                // Parsed again with the invariant culture so the dot made above is always read as
-                // the decimal point; under a comma culture the TryParse check alone could read it
-                // as a group separator.
+                // Parsed with the invariant culture so the dot made above is always read as
+                // the decimal point, whatever the current culture.
                 lFinalResult = double.Parse(prevText, NumberFormatInfo.InvariantInfo);
                 return lFinalResult;
             }
@@ -66,7 +65,7 @@ namespace Sdmt.Helpers
         internal static bool RoundText(string text, int dec, out string resp)
         {
             double db;
-            if (double.TryParse(text.Trim().Replace(",", "."), out db))
+            if (double.TryParse(text.Trim().Replace(",", "."), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out db))
             {
                 double res = Convert.ToDouble(db);
                 res = Math.Round(res, dec);
