@@ -114,22 +114,15 @@ namespace Sdmt
                     Properties.Settings.Default.Save();
                 }
 
-                // This kills every process named "Sdmt", including this one. The loop ends the app
-                // even if foreground threads or other windows would otherwise keep it alive.
-                foreach (var p in System.Diagnostics.Process.GetProcessesByName("Sdmt"))
+                // This kills the current process only, which ends the app even if foreground
+                // threads or other windows would otherwise keep it alive.
+                try
                 {
-                    try
-                    {
-                        if (!p.HasExited)
-                        {
-                            p.Kill();
-                            p.WaitForExit();
-                        }
-                    }
-                    catch (Exception)
-                    {
-                        // process was terminating or can't be terminated
-                    }
+                    System.Diagnostics.Process.GetCurrentProcess().Kill();
+                }
+                catch (Exception)
+                {
+                    // process was terminating or can't be terminated
                 }
             }
             else
