@@ -58,9 +58,9 @@ namespace Sdmt.Model
             get { return this.DeltaA * ReportDataSource.CurrentOptions.GeneralOptions.PressureBarToInput; }
             set
             {
-                // Converts back to bar and rounds to a whole number. For example, if the factor is
-                // 1, an input of 2.6 is stored as 3. Fractions of a bar are lost.
-                var deltaAConverted = Math.Round(value * ReportDataSource.CurrentOptions.GeneralOptions.PressureInputToBar);
+                // Converts back to bar, keeping fractions of a bar. For example, if the factor is
+                // 1, an input of 2.6 is stored as 2.6.
+                var deltaAConverted = value * ReportDataSource.CurrentOptions.GeneralOptions.PressureInputToBar;
                 if (this.deltaA != deltaAConverted)
                 {
                     // Writes the field directly, so the DeltaA setter's own check and
@@ -92,7 +92,7 @@ namespace Sdmt.Model
             get { return this.DeltaB * ReportDataSource.CurrentOptions.GeneralOptions.PressureBarToInput; }
             set
             {
-                var deltaBConverted = Math.Round(value * ReportDataSource.CurrentOptions.GeneralOptions.PressureInputToBar);
+                var deltaBConverted = value * ReportDataSource.CurrentOptions.GeneralOptions.PressureInputToBar;
                 if (this.deltaB != deltaBConverted)
                 {
                     this.deltaB = deltaBConverted;
