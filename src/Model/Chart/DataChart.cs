@@ -592,8 +592,8 @@ namespace Sdmt.Model.Chart
         public static void ClearTest(string testName)
         {
             DataChart db = new DataChart();
-            // A file of another plot version can leave Tests null; this access then throws.
-            if (db.Data.Tests.Count > 0)
+            // A missing tests list means there is nothing to clear.
+            if (db.Data.Tests != null && db.Data.Tests.Count > 0)
             {
                 var delTest = db.Data.Tests.FirstOrDefault(x => x.Name == testName);
                 if (delTest != null)
