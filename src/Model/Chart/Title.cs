@@ -56,13 +56,10 @@ namespace Sdmt.Model.Chart
                 FontWeight = IsReport ? FontWeights.DemiBold : FontWeights.Bold;
                 FontFamily = new FontFamily("Segoe UI");
 
-                // Text is cleared after styling, so a title without <sub> shows nothing; only the
-                // part before the tag and the subscript run are shown.
-                Text = string.Empty;
                 if (text.Contains("<sub>"))
                 {
-                    // Only the text before the first tag and the first subscript part are kept;
-                    // anything after </sub> is dropped. A title that starts with <sub> leaves only
+                    // Only the text before the first tag, the first subscript part and the text
+                    // following </sub> are kept. A title that starts with <sub> leaves only
                     // the subscript part, so full[1] throws and the error is logged.
                     var full = text.Split(new string[] { "<sub>" }, StringSplitOptions.RemoveEmptyEntries);
                     var sub = full[1].Split(new string[] { "</sub>" }, StringSplitOptions.RemoveEmptyEntries);
@@ -77,6 +74,7 @@ namespace Sdmt.Model.Chart
                     // SubFontSize is never applied.
                     run.FontSize = dFontSize;
                     this.Inlines.Add(run);
+                    if (sub.Length > 1) this.Inlines.Add(new Run(sub[1]));
                 }
             }
             catch(Exception ex)
