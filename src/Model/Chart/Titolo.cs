@@ -164,9 +164,9 @@ namespace Sdmt.Model.Chart
                 }
                 else
                 {
-                    // The combo selection takes precedence over the report's current test whenever
-                    // the two differ.
-                    if (ReportDataSource.CurrentTest != MainViewModel.CurrentComboSelectedTest)
+                    // The combo selection, when there is one, takes precedence over the report's
+                    // current test whenever the two differ.
+                    if (MainViewModel.CurrentComboSelectedTest != null && ReportDataSource.CurrentTest != MainViewModel.CurrentComboSelectedTest)
                     {
                         test = MainViewModel.CurrentComboSelectedTest;
                     }
