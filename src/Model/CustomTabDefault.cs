@@ -88,11 +88,11 @@ namespace Sdmt.Model
                 {
                     var json = File.ReadAllText(jActual);
                     var currUserConfig = JsonConvert.DeserializeObject<UserConfigurations>(json);
-                    // If no saved set has the selected name, listConfig is null and the next
-                    // statement throws. The catch below only logs it, which leaves CustomTabModel
-                    // null for every caller.
+                    // If no saved set has the selected name, listConfig is null and the built-in
+                    // default layout is used instead.
                     var listConfig = currUserConfig.ListConfigurations.FirstOrDefault(x => x.ConfigurationsName == selectedGraph);
-                    CustomTabModel = new CustomTabModel
+                    if (listConfig == null) SetDefaultJson();
+                    else CustomTabModel = new CustomTabModel
                     {
                         JsonVersion = 30,
                         Configurations = listConfig.Configurations
@@ -747,6 +747,8 @@ namespace Sdmt.Model
                     {
                         jCustomPlot = JsonConvert.DeserializeObject<CustomPlot>(r.ReadToEnd());
                     }
+                    if (jCustomPlot == null)
+                        CreateGraphsJson(configuration, currentTest, path, out jCustomPlot);
                     if (jCustomPlot != null)
                     {
                         var jTest = jCustomPlot.Tests.FirstOrDefault(x => x.TestName == currentTest.FolderName);
@@ -1209,7 +1211,7 @@ namespace Sdmt.Model
                     // The test picked in the combo box takes priority when it differs from the
                     // current report test. The same selection rule is repeated in the axis, water
                     // and abs methods below.
-                    if (ReportDataSource.CurrentTest.FolderName != MainViewModel.CurrentComboSelectedTest.FolderName)
+                    if (MainViewModel.CurrentComboSelectedTest != null && ReportDataSource.CurrentTest.FolderName != MainViewModel.CurrentComboSelectedTest.FolderName)
                         test = MainViewModel.CurrentComboSelectedTest;
                     else
                         test = ReportDataSource.CurrentTest;
@@ -1475,7 +1477,8 @@ namespace Sdmt.Model
                 if (jTest.Tabs.Count > 0)
                 {
                     var tabTitle = MainViewModel.SelectTabTitle;
-                    jPlot = jTest.Tabs.FirstOrDefault(x => x.TabTitles == tabTitle).Plots.FirstOrDefault(x => x.PlotParam == par);
+                    var tab = jTest.Tabs.FirstOrDefault(x => x.TabTitles == tabTitle);
+                    if (tab != null) jPlot = tab.Plots.FirstOrDefault(x => x.PlotParam == par);
                 }
             }
             if (jPlot != null)
