@@ -159,10 +159,11 @@ namespace Sdmt.Model
                 catch (System.IO.IOException ex)
                 {
                     Log.WriteLog("135", "DataServixeXML", "Errore importazione test - " + ex.Message);
+                    msg = ex.Message;
                 }
             }
-            // Empty unless a test folder could not be created. Test write I/O errors are not
-            // reported through this value.
+            // Empty unless a test folder could not be created or a test file could not be
+            // written.
             return msg;
         }
         #endregion
