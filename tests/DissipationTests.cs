@@ -41,6 +41,18 @@ namespace Sdmt.Tests
         }
 
         [Fact]
+        public void Elab_LeavesTheStartingReadingAtTimeZeroOutOfTheFit()
+        {
+            var items = Curve();
+            items.Insert(0, new DissAcquisitionItem { T = 0, A = 3, A_kPa = 300 });
+            var dissipation = new Dissipazione();
+
+            Assert.True(dissipation.Elab(items, 15));
+
+            Assert.InRange(dissipation.TFlex, 5, 80);
+        }
+
+        [Fact]
         public void Elab_NeedsFourTimedReadings()
         {
             var items = new ObservableCollection<DissAcquisitionItem>(Curve().Take(3));

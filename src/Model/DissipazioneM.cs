@@ -270,8 +270,8 @@ namespace Sdmt.Model
                 }
 
                 // The regression variable is the raw reading A, with log10(T) as the dependent
-                // value; an item with T of zero or below yields -infinity or NaN here and corrupts
-                // every sum.
+                // value; an item with T of zero or below yields -infinity or NaN here and is left
+                // out of the sums.
                 v[i] = DissItems[i].A;
                 t[i] = Math.Log10(DissItems[i].T);
             }
@@ -298,6 +298,9 @@ namespace Sdmt.Model
             {
                 for (int n = 0; n < DissItems.Count; n++)
                 {
+                    if (DissItems[n].T <= 0)
+                        continue;
+
                     a[k] = a[k] + Math.Pow(v[n], k);
 
                     if (k < mPol)
