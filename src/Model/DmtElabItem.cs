@@ -1101,9 +1101,13 @@ namespace Sdmt.Model
 
             if (CodRead == 100)
                 P1 = Math.Round(dmtB.Value - elabDmt.ZmAB - (deltaRodB- elabDmt.ZmCAL),2);
+            else
+                P1 = null;
 
             if (P1.HasValue && P0.HasValue)
                 DeltaP = Math.Round(P1.Value - P0.Value, 2);
+            else
+                DeltaP = null;
 
             if ((dmtC.HasValue) && (dmtC.Value != 0.0))
             {
@@ -1112,7 +1116,7 @@ namespace Sdmt.Model
 
                 // Ud is computed only below the water table and only when P0 differs from Uo,
                 // which keeps the divisor non-zero.
-                if ((dmtA.HasValue) && (P0 != Uo) && (depth > currenTest.Zw))
+                if ((dmtA.HasValue) && (P0.HasValue) && (P0 != Uo) && (depth > currenTest.Zw))
                     Ud = (P2.Value - Uo) / (P0.Value - Uo);
             }
 
@@ -1147,6 +1151,11 @@ namespace Sdmt.Model
 
                     if (Ed < 0.005) Ed = null;
                 }
+            }
+            else
+            {
+                Id = null;
+                Ed = null;
             }
 
             // Soil is only classified for complete readings with P0 above 0.10. In every other
