@@ -45,10 +45,13 @@ namespace Sdmt.Model
             List<int> stack = new List<int>();
 
             reader.MoveToContent();
+            bool isEmptyRoot = reader.IsEmptyElement;
             reader.ReadStartElement();
-            // The loop stops only at the closing Processings tag. A truncated document makes the
-            // reader hit end of file, which never matches, so the loop does not end on its own.
-            while (!(reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Name == "Processings"))
+            if (isEmptyRoot)
+                return;
+            // The loop stops at the closing Processings tag, or at end of file if the document
+            // is truncated.
+            while (!reader.EOF && !(reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Name == "Processings"))
             {
                 if (reader.NodeType == System.Xml.XmlNodeType.Element)
                 {
@@ -106,6 +109,11 @@ namespace Sdmt.Model
                             tmp = reader.GetAttribute("MarkerTime");
                             if (!String.IsNullOrEmpty(tmp))
                                 sismo.MarkerTime = Double.Parse(tmp, Constants.CultureUS);
+                            if (reader.IsEmptyElement)
+                            {
+                                elabSens.Sismogrammi.Add(sismo);
+                                sismo = new SismogrammaPI();
+                            }
                             reader.Read();
                             break;
 
@@ -125,6 +133,7 @@ namespace Sdmt.Model
                             break;
 
                         default:
+                            reader.Skip();
                             break;
                     }
                 }
@@ -164,7 +173,7 @@ namespace Sdmt.Model
                             break;
                     }
                     // Advances past end tags, text and whitespace. Elements in the default branch
-                    // above are not advanced, because the start-tag branch has no Read there.
+                    // above are skipped whole there.
                     reader.Read();
                 }
             }
