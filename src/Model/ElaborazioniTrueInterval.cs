@@ -32,6 +32,11 @@ namespace Sdmt.Model
             SismogrammaTrueInterval sismo = null;
 
             reader.MoveToContent();
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
             reader.ReadStartElement();
             while (!(reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Name == "Processings"))
             {
