@@ -227,11 +227,10 @@ namespace Sdmt.Model
 										visible = false;
 									break;
 								case GraphConditions.HasPhiPk:
-									// Returns false for the whole list at once, so one test
-									// without PhiPk hides the chart even when others would
-									// qualify.
+									// A test without PhiPk does not count, but other tests
+									// may still qualify.
 									if (!model.DmtItems.Any(x => x.PhiPk.HasValue))
-										return false;
+										visible = false;
 									break;
 								case GraphConditions.HasPhiAx:
 									if (!model.DmtItems.Any(x => x.PhiAx.HasValue))
