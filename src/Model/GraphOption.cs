@@ -289,7 +289,12 @@ namespace Sdmt.Model
         public void ReadXml(XmlReader reader)
         {
             reader.MoveToContent();
+            bool isEmptyElement = reader.IsEmptyElement;
             reader.ReadStartElement();
+            if (isEmptyElement)
+            {
+                return;
+            }
             // Stops at the closing TestOptions tag, or at the closing GraphOption tag when no
             // TestOptions element was written. Any element written after TestOptions would never
             // be read, so WriteXml keeps it last.
