@@ -40,6 +40,11 @@ namespace Sdmt.Model
       loadCycle = new LoadCycle();
 
       reader.MoveToContent();
+      if (reader.IsEmptyElement)
+        {
+        reader.Read();
+        return;
+        }
       reader.ReadStartElement();
       // The loop stops only at the ListaLoadCycles end tag. If the root has another name, the
       // reader runs to end of file without ever meeting it.
