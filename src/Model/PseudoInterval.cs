@@ -604,7 +604,7 @@ namespace Sdmt.Model
                                 var tssd = datazlist.SampleTime;
 
                                 var hs = sismogramma.DistHammer;
-                                var ts = sismogramma.ExternalTrigger.Delay;
+                                var ts = sismogramma.ExternalTrigger?.Delay;
                                 var tss = sismogramma.Samples;
                                 var tsss = sismogramma.SampleTime;
 
@@ -689,7 +689,7 @@ namespace Sdmt.Model
                                 var tssd = datazlist.SampleTime;
 
                                 var hs = sismogramma.DistHammer;
-                                var ts = sismogramma.ExternalTrigger.Delay;
+                                var ts = sismogramma.ExternalTrigger?.Delay;
                                 var tss = sismogramma.Samples;
                                 var tsss = sismogramma.SampleTime;
 
@@ -1044,7 +1044,7 @@ namespace Sdmt.Model
                 ListaSismogrammi = ReportDataSource.LoadVxAcquire(wave.ToUpper(), true, ReportDataSource.CurrentTest.FolderName).FindAll(x => x.ZRef == newZtip && x.TriggerType == 1);
                 var validSismos = ValidSism(ListaSismogrammi, wave.ToUpper());
                 var groupRows = detailsRows.FindAll(x => x.Selectable);
-                if (ListaSismogrammi.Count > 0)
+                if (validSismos.Count > 0)
                 {
                     // The sensor spacing is compared after rounding to 3 decimals on both sides.
                     // This keeps floating-point noise from reporting a false difference.
