@@ -15,6 +15,14 @@ namespace Sdmt.Model {
         public PseudoIntervalProcessing(PseudoIntervalProcessing pseudoIntervalProcessing) {
 
             this.pseudoIntervalProcessing = pseudoIntervalProcessing;
+            if (pseudoIntervalProcessing != null) {
+                Sensor = pseudoIntervalProcessing.Sensor;
+                Tmin = pseudoIntervalProcessing.Tmin;
+                Tmax = pseudoIntervalProcessing.Tmax;
+                ScaleSensor = pseudoIntervalProcessing.ScaleSensor;
+                PIFilter = pseudoIntervalProcessing.PIFilter;
+                ListZData = pseudoIntervalProcessing.ListZData;
+            }
 
         }
 
