@@ -1124,7 +1124,10 @@ namespace Sdmt.Model
             // In pseudo-interval mode only PiSensor is filtered and MaxmVf is left unchanged.
             if(isPsuedoInterval)
             {
-                FilteredStats.Add(new SismoStatistic());
+                for (int i = 0; i < Sensors.Count; i++)
+                {
+                    FilteredStats.Add(new SismoStatistic());
+                }
                 SensorFilterOrderFour(PiSensor);
             }
             else
@@ -1465,15 +1468,21 @@ namespace Sdmt.Model
                     blankVector = true;
                 }
             }
-            // Unlike the Auto path, this does not return. The selection steps still run, and they
-            // need non-empty lists for sensor 0.
+            // Like the Auto path, this returns with the uncut filtered traces, since the selection
+            // steps need non-empty lists.
             if (blankVector)
             {
                 CutSamples = FilteredSamples.ToList();
+                return;
             }
 
             SelectSemiondaCanale1();
             SelectSemiondaCanale2();
+            if (Semionde.Any(x => x.Count == 0))
+            {
+                CutSamples = FilteredSamples.ToList();
+                return;
+            }
             SelectColIndex();
             CreateCutVectors();
             return;
@@ -1740,8 +1749,8 @@ namespace Sdmt.Model
                 // 0.001 per unit. The same scale is used to place the filtered trace in Elab.
                 DeltaT = ndt0Local * Math.Pow(10, 3) + this.Sensors[1].DelaySample * 0.001;
                 // DelayIndex is expressed in recorded samples. For example, an enhanced index of
-                // 50 with a factor of 5 gives 10.
-                DelayIndex = (nEn0 > 0) ? (int)Math.Round((double)idxMaxCC / nEn0) : idxMaxCC;
+                // 50 with nEnhancement 4 (five steps per sample) gives 10.
+                DelayIndex = (nEn0 > 0) ? (int)Math.Round((double)idxMaxCC / (nEn0 + 1)) : idxMaxCC;
             }
             else
             {
