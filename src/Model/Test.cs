@@ -953,6 +953,9 @@ namespace Sdmt.Model
                 // End if reader.NodeType == XmlNodeType.Element
             }
             // End while not EndElement
+
+            // Passo oltre la chiusura di Test
+            reader.ReadEndElement();
         }   // End method ReadXml
 
         /// <summary>
