@@ -38,16 +38,16 @@ namespace Sdmt
                 ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM WIN32_SerialPort"))
 
             {
-                // Each WMI property is read with ToString, so a port whose DeviceID, Description
-                // or Status is null makes this throw.
+                // Each WMI property is read with ToString; a null Description or Status
+                // becomes an empty string.
                 foreach (ManagementObject item in win32Ports.Get().Cast<ManagementObject>().ToList())
 
                 {
                     lWMI.Add(new SerialPortInfo()
                     {
                         DeviceID = item[fieldDeviceID].ToString(),
-                        Description = item["Description"].ToString(),
-                        Status = item["Status"].ToString()
+                        Description = item["Description"]?.ToString() ?? "",
+                        Status = item["Status"]?.ToString() ?? ""
 
                     });
                 }
