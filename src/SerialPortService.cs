@@ -208,7 +208,7 @@ namespace Sdmt
                                 var delayTask = Task.Delay(ReadTimeout);
                                 var completedTask = await Task.WhenAny(readTask, delayTask);
                                 // Only the read task is awaited for data. If the delay wins, the
-                                // read task is left running on the stream.
+                                // port is reopened so the pending read ends with the old stream.
                                 if (completedTask == readTask)
                                 {
                                     int bytesRead = await readTask;
@@ -222,6 +222,8 @@ namespace Sdmt
                                 else
                                 {
                                     // Timeout raggiunto, uscire dal ciclo di lettura
+                                    port.Close();
+                                    port.Open();
                                     return;
                                 }
                             }
@@ -917,24 +919,31 @@ namespace Sdmt
             {
                 foreach (var port in ports)
                 {
-                    SerialPort sp = new SerialPort();
-                    if (sp != null)
+                    try
                     {
-                        if (sp.IsOpen)
+                        SerialPort sp = new SerialPort();
+                        if (sp != null)
                         {
+                            if (sp.IsOpen)
+                            {
+                                sp.DiscardInBuffer();
+                                sp.DiscardOutBuffer();
+                                CloseSerialPort();
+                            }
+                            sp.PortName = port.DeviceID;
+                            sp.BaudRate = 115200;
+                            sp.DataReceived += DataReceivedHandler;
+                            sp.RtsEnable = true;
+                            sp.Open();
                             sp.DiscardInBuffer();
                             sp.DiscardOutBuffer();
-                            CloseSerialPort();
+                            byte[] data = { bT, bU };
+                            sp.Write(data, 0, 2);
                         }
-                        sp.PortName = port.DeviceID;
-                        sp.BaudRate = 115200;
-                        sp.DataReceived += DataReceivedHandler;
-                        sp.RtsEnable = true;
-                        sp.Open();
-                        sp.DiscardInBuffer();
-                        sp.DiscardOutBuffer();
-                        byte[] data = { bT, bU };
-                        sp.Write(data, 0, 2);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Wl("SerialPortService.VerifyPort", ex, false, true);
                     }
                 }
             }
@@ -1864,6 +1873,8 @@ namespace Sdmt
                             {
                                 port.PortName = comPort;
                                 port.BaudRate = 115200;
+                                if (port.ReadTimeout == SerialPort.InfiniteTimeout)
+                                    port.ReadTimeout = 1000;
                                 port.Open();
                             }
                             port.DiscardInBuffer();
