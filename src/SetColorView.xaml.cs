@@ -40,6 +40,7 @@ namespace Sdmt
             this.InitializeComponent();
             this.vm = (SetColorViewModel)this.DataContext;
             this.vm.ModelView = model;
+            TestStyleSelected = model;
             this.vm.Color = model.ColorValue;
             this.vm.Title = model.Title;
             this.vm.DotSize = model.DotSize != 0 ? model.DotSize : 4;
