@@ -109,12 +109,18 @@ namespace Sdmt
             if (!InputValidation.IsMatch(new_input))
             {
                 // Non è valido come numero: torno indietro a prima di aver inserito il carattere
-                new_input = prec;
+                new_input = prec ?? string.Empty;
             }
 
             // Setting Text here raises TextChanged again; the text is already valid then, so the
             // second pass leaves it as it is.
-            aTextBox.Text = new_input.Replace(".", decimalSep);
+            string shown = new_input.Replace(".", decimalSep);
+            if (aTextBox.Text != shown)
+            {
+                int caret = Math.Max(0, aTextBox.CaretIndex - (aTextBox.Text.Length - shown.Length));
+                aTextBox.Text = shown;
+                aTextBox.CaretIndex = Math.Min(caret, shown.Length);
+            }
         }
     }
 }
