@@ -929,7 +929,8 @@ namespace Sdmt
                             if (fs.fsVal > 0)
                             {
                                 ((NumericalAxis)chart.HorizontalAxis).Maximum = fs.fsVal;
-                                ((NumericalAxis)absoluteChart.HorizontalAxis).Maximum = fs.fsVal;
+                                if (absoluteChart != null)
+                                    ((NumericalAxis)absoluteChart.HorizontalAxis).Maximum = fs.fsVal;
                             }
                         }
 
@@ -1085,6 +1086,10 @@ namespace Sdmt
                                                     {
                                                         ValueSelector = x => x.Z
                                                     };
+                                                    plotSeriesAbs.YValueBinding = new GenericDataPointBinding<PIGraphVp, double>()
+                                                    {
+                                                        ValueSelector = x => x.Zabs
+                                                    };
                                                     plotSeries.ItemsSource = piGraphic;
                                                     plotSeriesAbs.ItemsSource = piGraphic;
                                                 }
@@ -1123,8 +1128,10 @@ namespace Sdmt
                                         };
                                         plotSeries.ItemsSource = test.DmtItems;
                                         plotSeriesAbs.ItemsSource = test.DmtItems;
-                                        ((ScatterLineSeries)(ScatterSplineSeries)plotSeries).StrokeShapeStyle = DottedLineStyle;
-                                        ((ScatterLineSeries)(ScatterSplineSeries)plotSeriesAbs).StrokeShapeStyle = DottedLineStyle;
+                                        if (plotSeries is ScatterLineSeries dmtVsLine)
+                                            dmtVsLine.StrokeShapeStyle = DottedLineStyle;
+                                        if (plotSeriesAbs is ScatterLineSeries dmtVsLineAbs)
+                                            dmtVsLineAbs.StrokeShapeStyle = DottedLineStyle;
 
                                         // ADD DOT SERIES
                                         dotSeries.YValueBinding = new GenericDataPointBinding<DmtElabItem, double>()
@@ -1208,9 +1215,9 @@ namespace Sdmt
                                     }
 
                                     // absoluteChart is created only for GraphType 0, but this
-                                    // branch also covers type 1. It relies on type 1 boxes having
-                                    // an absolute chart.
-                                    if (box.GraphType == 0 || box.GraphType == 1)
+                                    // branch also covers type 1. It runs only when an absolute
+                                    // chart exists.
+                                    if ((box.GraphType == 0 || box.GraphType == 1) && absoluteChart != null)
                                     {
                                         plotSeriesAbs.ZIndex = 1000 + f;
                                         absoluteChart.Series.Add(plotSeriesAbs);
@@ -1239,12 +1246,11 @@ namespace Sdmt
 
                             for (int p = 0; p < box.VertFields.Count; ++p)
                             {
-                                var dotSeries = new ScatterPointSeries();
-                                // One point series per vertical field collects every test. Each
-                                // pass replaces the bindings and ItemsSource, so the series ends
-                                // up showing only the last test's G0MKd items.
+                                // Each test gets its own point series for this vertical field, so
+                                // the G0MKd items of every test are shown.
                                 for (int t = 0; t < this.ViewModel.GraphTestList.Count; t++)
                                 {
+                                    var dotSeries = new ScatterPointSeries();
                                     GraphTest test = this.ViewModel.GraphTestList[t];
                                     dotSeries.XValueBinding = new GenericDataPointBinding<G0MKdItem, double>()
                                     {
@@ -1266,9 +1272,9 @@ namespace Sdmt
                                             ((PointTemplateSeries)dotSeries).DefaultVisualStyle = SandPoints;
                                             break;
                                     }
+                                    dotSeries.ZIndex = 1000 + p;
+                                    chart.Series.Add(dotSeries);
                                 }
-                                dotSeries.ZIndex = 1000 + p;
-                                chart.Series.Add(dotSeries);
                             }
                         }
 
