@@ -492,9 +492,9 @@ namespace Sdmt
                 {
                     dynamic selectedObject = e.Cell.DataContext;
                     var newTestName = selectedObject.Name;
-                    // The cell value is used as the previous name to compare against the Name now
-                    // held by the bound Test.
-                    var oldTestName = e.Cell.Value.ToString();
+                    // The value from before the edit is used as the previous name to compare
+                    // against the Name now held by the bound Test.
+                    var oldTestName = Convert.ToString(e.OldData);
 
                     if (newTestName == oldTestName)
                         return;
@@ -513,7 +513,7 @@ namespace Sdmt
                         selectedObject.Name = oldTestName;
                         TestGrid.UpdateLayout();
                     }
-                    else if (PrevTests.FirstOrDefault(x => x.Name == newTestName) != null)
+                    else if (TestGrid.Items.OfType<Test>().FirstOrDefault(x => x.Name == newTestName && !ReferenceEquals(x, (object)selectedObject)) != null)
                     {
                         MessageBox.Show("Test name already exists", Sdmt.Properties.Testi.Error, MessageBoxButton.OK, MessageBoxImage.Error);
                         IsValid = false;

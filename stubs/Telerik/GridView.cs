@@ -379,7 +379,7 @@ namespace Telerik.Windows.Controls.GridView
             SelectionChanged?.Invoke(this, args);
         }
 
-        /// <summary>CellEditEnded follows the commit, with the cell's value before it as the cell's Value.</summary>
+        /// <summary>CellEditEnded follows the commit, with the value before it as OldData.</summary>
         protected override void OnCellEditEnding(DataGridCellEditEndingEventArgs e)
         {
             base.OnCellEditEnding(e);
@@ -391,7 +391,7 @@ namespace Telerik.Windows.Controls.GridView
             GridViewEditAction action = e.EditAction == DataGridEditAction.Commit ? GridViewEditAction.Commit : GridViewEditAction.Cancel;
             RaiseEditEnded(e.Row, action, (item, e.Column), () => CellEditEnded?.Invoke(this, new GridViewCellEditEndedEventArgs
             {
-                Cell = CellOf(item, column, oldData),
+                Cell = CellOf(item, column, null),
                 EditAction = action,
                 NewData = column?.GetValue(item),
                 OldData = oldData,
