@@ -169,11 +169,10 @@ namespace Sdmt
                         if (bTermType == "TI")
                         {
 
-                            // ResetTIVsProc is set true and then false straight away, so its final
-                            // value is false; any effect comes only from the setter running with
-                            // true.
+                            // ResetTIVsProc is set true and ResetPIVsProc is cleared, mirroring
+                            // the P.I. branch below.
                             vm.ResetTIVsProc = true;
-                            vm.ResetTIVsProc = false;
+                            vm.ResetPIVsProc = false;
                             return;
 
 
@@ -191,7 +190,7 @@ namespace Sdmt
                     else
                     {
                         vm.ResetTIVsProc = false;
-                        vm.ResetTIVsProc = false;
+                        vm.ResetPIVsProc = false;
                     }
                 }
             }
@@ -261,10 +260,10 @@ namespace Sdmt
                         if (bTermType == "TI")
                         {
 
-                            // The same true-then-false pair as in the S-wave handler;
-                            // ResetTIVpProc ends false.
+                            // The same pair as in the S-wave handler; ResetTIVpProc is set and
+                            // ResetPIVpProc is cleared.
                             vm.ResetTIVpProc = true;
-                            vm.ResetTIVpProc = false;
+                            vm.ResetPIVpProc = false;
                             return;
 
 
@@ -282,7 +281,7 @@ namespace Sdmt
                     else
                     {
                         vm.ResetTIVpProc = false;
-                        vm.ResetTIVpProc = false;
+                        vm.ResetPIVpProc = false;
                     }
                 }
             }
