@@ -31,6 +31,7 @@ namespace Sdmt
                 }
             });
 
+            _thread.IsBackground = true;
             _thread.Start();
         }
 
