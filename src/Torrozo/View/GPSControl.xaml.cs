@@ -1290,7 +1290,7 @@ namespace Sdmt.View
 
                 decimal num;
                 num = 0;
-                bool isNum = decimal.TryParse(this.txtLongDD.Text, out num);
+                bool isNum = decimal.TryParse(this.txtLongDD.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out num);
                 if (isNum && index == 1) {
                     this.txtLongDD.Text = (-1 * num).ToString(CultureInfo.InvariantCulture);
                 } else if(isNum) {
@@ -1315,7 +1315,7 @@ namespace Sdmt.View
                 comboLatDMS.SelectedIndex = index;
                 decimal num;
                 num = 0;
-                bool isNum = decimal.TryParse(this.txtLatDD.Text, out num);
+                bool isNum = decimal.TryParse(this.txtLatDD.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out num);
                 if (isNum && index == 1)
                 {
                     this.txtLatDD.Text = (-1 * num).ToString(CultureInfo.InvariantCulture);
