@@ -216,7 +216,7 @@ namespace Sdmt.View.Charts
                 Grid grid = this.ChartGrid;
                 grid.Children.Clear();
 
-                int numero = ChartsNumber;
+                int numero = GraphsList.Count;
                 int contRemove = 0;
                 HasWater = false;
                 for (int i = 1; i <= numero; i++)
@@ -1303,11 +1303,16 @@ namespace Sdmt.View.Charts
                             // In overlay mode each enabled test contributes the kind of
                             // measurement it has. The shared GraphsViewModel is reloaded per test
                             // and the test's own plot style is set before each series is added.
+                            bool vsDrawn = false;
                             foreach (var t in ReportDataSource.GetTests())
                             {
                                 if (t.IsVsActive > 0)
                                 {
-                                    Xwave(chart, t, "Vs", out isDMT);
+                                    if (!vsDrawn)
+                                    {
+                                        Xwave(chart, t, "Vs", out isDMT);
+                                        vsDrawn = true;
+                                    }
                                 }
                                 else if (t.IsDmtActive == 1)
                                 {
@@ -1334,11 +1339,16 @@ namespace Sdmt.View.Charts
                         }
                         else
                         {
+                            bool g0Drawn = false;
                             foreach (var t in ReportDataSource.GetTests())
                             {
                                 if (t.IsVsActive > 0)
                                 {
-                                    Xwave(chart, t, "G0", out isDMT);
+                                    if (!g0Drawn)
+                                    {
+                                        Xwave(chart, t, "G0", out isDMT);
+                                        g0Drawn = true;
+                                    }
                                 }
                                 else if (t.IsDmtActive == 1)
                                 {
@@ -3479,13 +3489,13 @@ namespace Sdmt.View.Charts
                 if (lst != null && lst.Count > 0)
                 {
                     // Every chart in the grid is given the vertical zoom of the chart that moved,
-                    // keeping all depth profiles aligned. The loop stops at the SBT chart, so
-                    // charts after it in child order are not synchronised.
+                    // keeping all depth profiles aligned. The loop skips the SBT chart, which is
+                    // not a depth profile.
                     for (int i = 0; i < lst.Count; i++)
                     {
                         if (lst[i].Name == "Chart_SBTChart")
                         {
-                            return;
+                            continue;
                         }
                         var horizontal = lst[i];
                         horizontal.VerticalZoomRangeStart = verticalChart.VerticalZoomRangeStart;
