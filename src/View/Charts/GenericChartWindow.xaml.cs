@@ -285,6 +285,7 @@ namespace Sdmt.View.Charts
             }
             catch (Exception e)
             {
+                Log.WriteLog(nameof(GenericChartWindow), nameof(Plot), e.ToString());
             }
         }
 
