@@ -72,7 +72,7 @@ namespace Sdmt.View.Charts
                 stream.Seek(0, SeekOrigin.Begin);
                 // The PNG is decoded into a System.Drawing.Image because the Windows Forms
                 // clipboard is used.
-                System.Windows.Forms.Clipboard.SetDataObject(System.Drawing.Image.FromStream(stream));
+                System.Windows.Forms.Clipboard.SetDataObject(new System.Drawing.Bitmap(System.Drawing.Image.FromStream(stream)));
 
                 // Clearing the children frees the chart, title and parameter text so another
                 // parent can take them.
