@@ -352,6 +352,7 @@ namespace Sdmt.View.Charts
         {
             try
             {
+                abs = newAbs ?? BusinessObjects.ReportDataSource.LoadGraphOptions().ShowZabs;
                 List<Test> tests;
                 var vsDMT = BusinessObjects.ReportDataSource.CurrentOptions.VsOptions.ShowVsDMT;
                 string overLayeredType;
