@@ -414,7 +414,7 @@ namespace Sdmt.View.Charts
                     // When a step does not start where the previous one ended, a point with no
                     // velocity is inserted at the new start. This breaks the line rather than
                     // joining across the gap.
-                    if (pointOld.ZRef != pointPre.ZRef)
+                    if (Math.Round(pointOld.ZRef, 3) != Math.Round(pointPre.ZRef, 3))
                     {
                         inizio = false;
                         ElabTIMainListItem dpointSpace = new ElabTIMainListItem();
