@@ -103,8 +103,10 @@ namespace Sdmt.View.Charts
                                 {
                                     skip = false;
                                     VxAll.Add(new PIGraphVx() { VxUpper = null, Z = item.Zref, VxLower = null, Zabs = Zabs - item.Zref });
-                                    VxUpperes.Add(new PIGraphVx() { VxUpper = null, Z = item.Zref, VxLower = null, Zabs = Zabs - item.Zref });
-                                    VxLowers.Add(new PIGraphVx() { VxUpper = null, Z = item.Zref, VxLower = null, Zabs = Zabs - item.Zref });
+                                    if (Vx == "VxUpper")
+                                        VxUpperes.Add(new PIGraphVx() { VxUpper = null, Z = item.Zref, VxLower = null, Zabs = Zabs - item.Zref });
+                                    else
+                                        VxLowers.Add(new PIGraphVx() { VxUpper = null, Z = item.Zref, VxLower = null, Zabs = Zabs - item.Zref });
                                 }
                             }
 
@@ -223,13 +225,13 @@ namespace Sdmt.View.Charts
                 // Appends an end depth at the deepest status-0 sensor so the last interval has a
                 // lower bound. The upper side closes with null, and the lower side repeats its
                 // last velocity.
-                if (controlPIupper.Zsensor != 0)
+                if (controlPIupper != null && controlPIupper.Zsensor != 0)
                 {
                     upperValues.Add(new PIGraphVx() { Z = controlPIupper.Zsensor, VxUpper = null });
                 }
 
                 var lastLower = lowerValues.LastOrDefault();
-                if (controlPIlower.Zsensor != 0)
+                if (controlPIlower != null && controlPIlower.Zsensor != 0)
                 {
                     lowerValues.Add(new PIGraphVx() { Z = controlPIlower.Zsensor, VxLower = lastLower?.VxLower });
                 }
