@@ -370,11 +370,11 @@ namespace Sdmt.View.Charts
                 MainDataList = new ObservableCollection<PIGraphVx>();
             }
 
-            var lastPoint = DataListUpFilter.Last();
+            var lastPoint = DataListUpFilter.LastOrDefault();
 
             // The deepest status-0 sensor depth is appended so the last velocity interval has a
             // closing depth in the union of depths.
-            if (ZLower.Zsensor != 0)
+            if (ZLower != null && ZLower.Zsensor != 0)
             {
                 DataListUpFilter.Add(new PIGraphVx()
                 {
@@ -383,14 +383,14 @@ namespace Sdmt.View.Charts
                 });
             }
 
-            lastPoint = DataListDownFilter.Last();
+            lastPoint = DataListDownFilter.LastOrDefault();
 
-            if (ZUpper.Zsensor != 0)
+            if (ZUpper != null && ZUpper.Zsensor != 0)
             {
                 DataListDownFilter.Add(new PIGraphVx()
                 {
                     Z = ZUpper.Zsensor,
-                    VxLower = lastPoint.VxLower,
+                    VxLower = lastPoint?.VxLower,
                 });
             }
 
@@ -533,7 +533,7 @@ namespace Sdmt.View.Charts
                 for (int j = i; j < lenghtMainDataList; j++)
                 {
 
-                    Vs = MainDataList1[i].VsMedia;
+                    Vs = MainDataList1[j].VsMedia;
                     double Z = MainDataList1[j].ZRef;
                     // When abs is true, the Y value is the absolute level (Zabs) instead of the
                     // depth (ZRef). When abs is null or false, ZRef is kept.
@@ -547,7 +547,7 @@ namespace Sdmt.View.Charts
                     }
                     
 
-                    // Vs is taken from index i, the starting point of the current run.
+                    // Vs is taken from index j, the current point.
                     if (Vs != null)
                     {
                         scatterPoints.Add(new Dpoint()
@@ -582,7 +582,7 @@ namespace Sdmt.View.Charts
                         Value = 2D
                     });
 
-                    if (scatterPoints.Count > 0)
+                    if (scatterPoints.Count > 0 && !scatterLineSeriesList.Contains(scatterLineSeries))
                     {
                         scatterLineSeries.ItemsSource = scatterPoints;
                         scatterLineSeries.XValueBinding = new PropertyNameDataPointBinding("XValue");
@@ -612,6 +612,7 @@ namespace Sdmt.View.Charts
                         scatterLineSeriesList.Add(scatterLineSeries);
                     }
                 }
+                scatterLineSeries.Style = styleScatterLineSeries;
             }
             return scatterLineSeriesList;  
 
