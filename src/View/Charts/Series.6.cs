@@ -208,14 +208,14 @@ namespace Sdmt.View.Charts
                 if (listTempRighe.Count == 0 && listTempVels.Count == 0)
                     itemsVxPi = new ObservableCollection<PIGraphVx>();
 
-                // Last throws on an empty list, so both itemsSensUp and itemsSensDw must contain
-                // entries at this point.
-                var ultimoUpper = listTempRighe.Last<PIGraphVx>();
+                // Only one of itemsSensUp and itemsSensDw is filled by the loop above, so either
+                // list may be empty at this point.
+                var ultimoUpper = listTempRighe.LastOrDefault<PIGraphVx>();
                 if (zDataUp.Zsensor != 0)
                     listTempRighe.Add(new PIGraphVx { Z = zDataUp.Zsensor, VxUpper = null });
-                var ultimoDown = listTempVels.Last<PIGraphVx>();
+                var ultimoDown = listTempVels.LastOrDefault<PIGraphVx>();
                 if (zDataDw.Zsensor != 0)
-                    listTempVels.Add(new PIGraphVx { Z = zDataDw.Zsensor, VxLower = ultimoDown.VxLower });
+                    listTempVels.Add(new PIGraphVx { Z = zDataDw.Zsensor, VxLower = ultimoDown?.VxLower });
 
                 List<double> ListZtemp = new List<double>();
                 foreach (var item in listTempRighe)
@@ -249,7 +249,7 @@ namespace Sdmt.View.Charts
                         else
                             if (lastDown != null && lastDown.VxLower != null)
                             velmedia = lastDown.VxLower;
-                        passo2PI.Add(new PIGraphVx() { Z = z, VxUpper = velmedia });
+                        passo2PI.Add(new PIGraphVx() { Z = z, VxUpper = velmedia, Zabs = Zabs - z });
                     }
                 }
 
@@ -393,9 +393,9 @@ namespace Sdmt.View.Charts
                         (style as Style).Setters.Add(new Setter { Property = ScatterLineSeries.StrokeProperty, Value = c });
                         (series as ScatterLineSeries).Style = style;
                         retSeries.Add(series);
-                        // The extra increment, together with the loop's own increment, skips past
-                        // the null point that ended this run.
-                        i++;
+                        // Moving to the null point, together with the loop's own increment, skips
+                        // past the null point that ended this run.
+                        i = ix;
                         break;
                     }
                 }
