@@ -94,7 +94,7 @@ namespace Sdmt.View.Charts
                 MainViewModel.MaxGamma = calc;
             }
 
-            if (min != null && min > MainViewModel.MinGamma)
+            if (min != null && min < MainViewModel.MinGamma)
             {
                 MainViewModel.MinGamma = Math.Floor((double)min / 10) * 10;
             }
@@ -222,7 +222,7 @@ namespace Sdmt.View.Charts
                 min = CasingData.Min(x => x.Gamma);
             }
 
-            // The axis range only ever widens. MaxGamma goes up and MinGamma goes up to a floored
+            // The axis range only ever widens. MaxGamma goes up and MinGamma goes down to a floored
             // multiple of 10, so values left by earlier series stay in place unless this data
             // exceeds them.
             if (max != null && max > MainViewModel.MaxGamma)
@@ -234,7 +234,7 @@ namespace Sdmt.View.Charts
                 if (calc == max) { calc = calc + (calc * (double)0.1); calc = (Math.Ceiling(calc / 10) * 10); }
                 MainViewModel.MaxGamma = calc;
             }
-            if (min != null && min > MainViewModel.MinGamma)
+            if (min != null && min < MainViewModel.MinGamma)
             {
                 // Floor to a multiple of 10, for example 23 becomes 20.
                 MainViewModel.MinGamma = Math.Floor((double)min / 10) * 10;
