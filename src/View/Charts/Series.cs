@@ -126,8 +126,8 @@ namespace Sdmt.View.Charts
                 Zabs = graphsViewModel.MaxAbsZ;
                 MaxDepth = MainViewModel.Zmax;
                 var namedItem = Chart.Name.Split('_')[1];
-                // Unlike the linear constructor, this does not check that PlotColor is set.
-                if (MainViewModel.IsOverlay)
+                // As in the linear constructor, the overlay colour is used only when one is set.
+                if (MainViewModel.IsOverlay && MainViewModel.OverlayPlotStyle.PlotColor != null)
                 {
                     Colore = MainViewModel.OverlayPlotStyle.PlotColor;
                 }
@@ -395,7 +395,7 @@ namespace Sdmt.View.Charts
             {
                 dotSize = graph.DotSize * 2;
             }
-            if (MainViewModel.IsOverlay && MainViewModel.OverlayPlotStyle != null)
+            if (MainViewModel.IsOverlay && MainViewModel.OverlayPlotStyle != null && MainViewModel.OverlayPlotStyle.DotSize != 0)
             {
                 dotSize = MainViewModel.OverlayPlotStyle.DotSize;
             }
