@@ -142,7 +142,7 @@ namespace Sdmt.View
             {
                 sNewZ = parsedZ;
             }
-            if (sNewZ != null)
+            if (sNewZ != null && double.TryParse(tbxZtip.Text, out _))
             {
                 lblError.Visibility = Visibility.Hidden;
 
