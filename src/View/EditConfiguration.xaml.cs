@@ -192,12 +192,15 @@ namespace Sdmt.View {
                 }
 
                 // Salva la configurazione
+                // SaveAll clears IsDirty only once the layout has been written.
+                IsDirty = true;
                 SaveAll( name);
 
                 // Ripristina il cursore del mouse
                 Mouse.OverrideCursor = null;
-                // The success message is shown even if SaveAll logged an exception and wrote
-                // nothing.
+                if (IsDirty)
+                    return;
+                // The success message is shown only when SaveAll has written the layout.
                 string msg = $"Default plots for test measurements '{vm.ConfigurationCode}'\nhave been successfully updated" ;
 
                 MessageBoxCustom _msgBox = new MessageBoxCustom
@@ -232,10 +235,14 @@ namespace Sdmt.View {
                     {
                         // Salva la configurazione
                         Mouse.OverrideCursor = Cursors.Wait;
+                        // SaveAll clears IsDirty only once the layout has been written.
+                        IsDirty = true;
                         SaveAll( name);
 
                         // Ripristina il cursore del mouse
                         Mouse.OverrideCursor = null;
+                        if (IsDirty)
+                            return;
                         string msg = $"Default plots for test measurements '{vm.ConfigurationCode}'\nhave been successfully saved as '{name}'";
 
                         MessageBoxCustom _msgBox = new MessageBoxCustom
@@ -571,7 +578,7 @@ namespace Sdmt.View {
                             }
                         }
                             //Aggiungo le plots al tab correte
-                            DroppedTextDictionary.Add(tabModel.TabTitle, DroppedTextList);
+                            DroppedTextDictionary[tabModel.TabTitle] = DroppedTextList;
                             //Setto questo tab come attivo
                             ConfigurationEditorTabControl.SelectedIndex = i;
                             // Hides the drop hint first; InsertPlotBox shows it again if the tab
@@ -801,8 +808,8 @@ namespace Sdmt.View {
         {
             var selectedTabItem = ConfigurationEditorTabControl.SelectedItem as RadTabItem;
             ConfigurationEditorTabControl.Items.Remove(selectedTabItem);
-            // Selects the first tab. Its dictionary entry stays, keyed by the header text, so a
-            // new tab with the same header would reuse it.
+            // Selects the first tab. Its dictionary entry stays, keyed by the header text, so
+            // that header is not given to a new tab.
             ConfigurationEditorTabControl.SelectedIndex = 0;
             IsDirty = true;
         }
@@ -812,7 +819,10 @@ namespace Sdmt.View {
             int nTab = ConfigurationEditorTabControl.Items.Count;
             RadTabItem newTabItem = new RadTabItem();
             newTabItem.Tag = "tabItem_" + nTab.ToString();
-            newTabItem.Header = NewTab("Tab" + nTab.ToString());
+            int nName = nTab;
+            while (DroppedTextDictionary.ContainsKey("Tab" + nName.ToString()) || ConfigurationEditorTabControl.Items.OfType<RadTabItem>().Any(x => ((x.Header as StackPanel).Children[0] as TextBlock).Text == "Tab" + nName.ToString()))
+                nName++;
+            newTabItem.Header = NewTab("Tab" + nName.ToString());
             
             // BoxGrid titles the tab options "Tab " + count, with a space, while the header here
             // is "Tab" + count without one.
@@ -1028,10 +1038,12 @@ namespace Sdmt.View {
                             DropAreaToggle(false);//Tolgo la nuvoletta 
                             InsertPlotBox();
                             SetInfo(null);
+                            IsDirty = true;
                         }
                         else
                         {
                             int prevIndex = -1;
+                            DroppedText moved = null;
                             if (isMove)
                             {
                                 //Tolgo il plot dalla posizione di provenienza
@@ -1040,6 +1052,7 @@ namespace Sdmt.View {
                                 // The moved entry is found by name and its current column; it is
                                 // taken out of the list before the drop position is worked out.
                                 prevIndex = DroppedTextList.IndexOf(DroppedTextList.FirstOrDefault(x => x.PlotText == buttonText && x.col == int.Parse(tag[1])));
+                                moved = DroppedTextList[prevIndex];
                                 DroppedTextList.RemoveAt(prevIndex);
                             }
                             //Controllo la posizione e aggiungo al giusto posto
@@ -1082,6 +1095,15 @@ namespace Sdmt.View {
                                     // one shorter after the removal; a new plot goes to k + 1.
                                     pos = isMove ? k : k + 1;
                                     DroppedTextList.Insert(pos, new DroppedText { col = pos, PlotText = buttonText, isSelected = true });
+                                }
+                            }
+                            if (moved != null)
+                            {
+                                int ni = DroppedTextList.FindIndex(x => x.isSelected);
+                                if (ni >= 0)
+                                {
+                                    moved.isSelected = true;
+                                    DroppedTextList[ni] = moved;
                                 }
                             }
                             InsertPlotBox();
