@@ -1054,6 +1054,7 @@ namespace Sdmt.View
                         {
 
                             int togliereDaQui = -1;
+                            DroppedText movedText = null;
                             if (isSERelative)
                             {
                                 string[] a = buttonText.Split(new string[] { "|**|" }, StringSplitOptions.None);
@@ -1063,6 +1064,8 @@ namespace Sdmt.View
                                 // position is known before anything is inserted.
                                 togliereDaQui = DroppedTextList.IndexOf(DroppedTextList.FirstOrDefault(x => x.PlotText == buttonText && x.col == int.Parse(a[1])));
 
+                                movedText = DroppedTextList[togliereDaQui];
+                                movedText.isSelected = true;
                                 DroppedTextList.RemoveAt(togliereDaQui);
                             }
 
@@ -1080,7 +1083,7 @@ namespace Sdmt.View
                                     if (dropPosition.X < start.X)
                                     {
                                         pos = i;
-                                        DroppedTextList.Insert(i, new DroppedText() { col = i, PlotText = buttonText, isSelected = true, DotSize = TestCurrent.DotSize > 0 ? TestCurrent.DotSize : 4, LineThickness = TestCurrent.LineTickness > 0 ? TestCurrent.LineTickness : 2, PlotType = TestCurrent.PlotType > 0 ? TestCurrent.PlotType : 1 });
+                                        DroppedTextList.Insert(i, movedText ?? new DroppedText() { col = i, PlotText = buttonText, isSelected = true, DotSize = TestCurrent.DotSize > 0 ? TestCurrent.DotSize : 4, LineThickness = TestCurrent.LineTickness > 0 ? TestCurrent.LineTickness : 2, PlotType = TestCurrent.PlotType > 0 ? TestCurrent.PlotType : 1 });
                                         break;
                                     }
                                     else
@@ -1102,7 +1105,7 @@ namespace Sdmt.View
                                                 pos = i + 1;
                                             }
 
-                                            DroppedTextList.Insert(pos, new DroppedText() { col = pos, PlotText = buttonText, isSelected = true, DotSize = TestCurrent.DotSize > 0 ? TestCurrent.DotSize : 4, LineThickness = TestCurrent.LineTickness > 0 ? TestCurrent.LineTickness : 2, PlotType = TestCurrent.PlotType > 0 ? TestCurrent.PlotType : 1 });
+                                            DroppedTextList.Insert(pos, movedText ?? new DroppedText() { col = pos, PlotText = buttonText, isSelected = true, DotSize = TestCurrent.DotSize > 0 ? TestCurrent.DotSize : 4, LineThickness = TestCurrent.LineTickness > 0 ? TestCurrent.LineTickness : 2, PlotType = TestCurrent.PlotType > 0 ? TestCurrent.PlotType : 1 });
                                            
                                             break;
                                         }
@@ -1114,11 +1117,11 @@ namespace Sdmt.View
                                     // it. A moved plot goes at i, because the list has already
                                     // lost one entry.
                                     if (dropPosition.X < start.X)
-                                        DroppedTextList.Insert(i, new DroppedText() { col = i, PlotText = buttonText, isSelected = true, DotSize = TestCurrent.DotSize > 0 ? TestCurrent.DotSize : 4, LineThickness = TestCurrent.LineTickness > 0 ? TestCurrent.LineTickness : 2, PlotType = TestCurrent.PlotType > 0 ? TestCurrent.PlotType : 1 });
+                                        DroppedTextList.Insert(i, movedText ?? new DroppedText() { col = i, PlotText = buttonText, isSelected = true, DotSize = TestCurrent.DotSize > 0 ? TestCurrent.DotSize : 4, LineThickness = TestCurrent.LineTickness > 0 ? TestCurrent.LineTickness : 2, PlotType = TestCurrent.PlotType > 0 ? TestCurrent.PlotType : 1 });
                                     else
                                     {
                                         pos = isSERelative ? i : i + 1;
-                                        DroppedTextList.Insert(pos, new DroppedText() { col = pos, PlotText = buttonText, isSelected = true, DotSize = TestCurrent.DotSize > 0 ? TestCurrent.DotSize : 4, LineThickness = TestCurrent.LineTickness > 0 ? TestCurrent.LineTickness : 2, PlotType = TestCurrent.PlotType > 0 ? TestCurrent.PlotType : 1 });
+                                        DroppedTextList.Insert(pos, movedText ?? new DroppedText() { col = pos, PlotText = buttonText, isSelected = true, DotSize = TestCurrent.DotSize > 0 ? TestCurrent.DotSize : 4, LineThickness = TestCurrent.LineTickness > 0 ? TestCurrent.LineTickness : 2, PlotType = TestCurrent.PlotType > 0 ? TestCurrent.PlotType : 1 });
                                     }
 
                                 }
@@ -1682,6 +1685,7 @@ namespace Sdmt.View
                     }
                 }
                 Model.CustomTabDefault.SaveGraphsJson(graphsJson);
+                TabTitle = tabTitle;
                 SetDirty(false);
                 IsOnlyMemoryModified = false;
                 IsModified = true;
@@ -1720,6 +1724,12 @@ namespace Sdmt.View
             CustomPlot graphsJson = Model.CustomTabDefault.GetCustomPlot(Configuration, TestCurrent);
             JsonTab tab = graphsJson.Tests.FirstOrDefault(x => x.TestName == TestCurrent.FolderName).Tabs.FirstOrDefault(x => x.TabTitles == TabTitle);
             Model.Tab tabTemp = Configuration.Tabs.FirstOrDefault(x => x.TabTitle == TabTitle);
+            if (tabTemp == null)
+            {
+                MessageBoxCustom msgboxNoDefault = new MessageBoxCustom(Window.GetWindow(this), "No default plots are available for this tab.", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                msgboxNoDefault.ShowDialog();
+                return;
+            }
             foreach (JsonTest item in graphsJson.Tests)
             {
                 if (item.ConfigurationName == Configuration.ConfigurationName)
