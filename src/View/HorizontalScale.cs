@@ -25,7 +25,7 @@ namespace Sdmt.View
             // Horizontal Scale
             int w = (int)this.Width;
             // Pixels per millisecond of trace. SeismLength of zero gives infinity, and a negative
-            // value gives a negative spacing, so nothing but the zero tick is drawn.
+            // value gives a negative spacing, so no tick is drawn.
             double dis = Width / SeismLength;
             int textscale = 50;
             if (SeismLength < 100)
@@ -36,10 +36,10 @@ namespace Sdmt.View
             // 1000 gives 0.5 px/ms, times 50 gives a tick every 25 px.
             dis *= textscale;
 
-            // The bound compares the tick index with the pixel spacing, not with the tick count.
-            // Example: length 1000 and width 500 give dis 25, so 26 ticks (0 to 1250 ms) are
-            // drawn, of which only ticks up to 500 px fall inside the canvas.
-            for (int i = 0; i <= dis; i++)
+            // The bound compares each tick's time with the trace length.
+            // Example: length 1000 and width 500 give dis 25, so 21 ticks (0 to 1000 ms) are
+            // drawn, spanning 0 to 500 px of the canvas.
+            for (int i = 0; !double.IsInfinity(dis) && i * textscale <= SeismLength; i++)
             {
                 //Draw Scale Line
                 Line scaleLine = new Line();
