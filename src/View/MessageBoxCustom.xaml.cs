@@ -114,11 +114,10 @@ namespace Sdmt.View
                     ImageInfo.Visibility = Visibility.Visible;
                     break;
                 default:
-                    // An unlisted image value, including None, shows all three icons stacked in
-                    // the same grid cell.
-                    ImageError.Visibility = Visibility.Visible;
-                    ImageInfo.Visibility = Visibility.Visible;
-                    ImageWarning.Visibility = Visibility.Visible;
+                    // An unlisted image value, including None, shows no icon.
+                    ImageError.Visibility = Visibility.Collapsed;
+                    ImageInfo.Visibility = Visibility.Collapsed;
+                    ImageWarning.Visibility = Visibility.Collapsed;
                     break;
             }
         }
@@ -151,7 +150,7 @@ namespace Sdmt.View
                 // formatting in the source does not reach the dialog.
                 var tmp_Inline = new System.Windows.Documents.Run()
                 {
-                    Text = inline.ContentStart.GetTextInRun(LogicalDirection.Forward),
+                    Text = new System.Windows.Documents.TextRange(inline.ContentStart, inline.ContentEnd).Text,
                     FontSize = inline.FontSize,
                     BaselineAlignment = inline.BaselineAlignment
                 };
