@@ -269,17 +269,23 @@ namespace Sdmt.View
                 } 
                 Log.W(0, "Caricato Test", "AggiornaDati");
 
-                // When this sensor has no unsaved edits, all four lists are reloaded from storage
-                // for the current wave type, both upper and lower. When it does have edits, the
-                // in-memory lists are kept so the redraw shows them.
+                // When this sensor has no unsaved edits, the lists of each sensor without unsaved
+                // edits are reloaded from storage for the current wave type. When it does have
+                // edits, the in-memory lists are kept so the redraw shows them.
                 IsDirty = (sensorType == "u") ? IsDirtyUp : IsDirtyLow;
                 if (IsDirty == false)
                 {
                     Log.W(0, "Recupero status e marker time", "AggiornaDati");
-                    statusListUpper = PseudoInterval.GetStatus(this.ViewModel.MainViewModel, "u", null, this.ViewModel.WaveType);
-                    statusListLower = PseudoInterval.GetStatus(this.ViewModel.MainViewModel, "l", null, this.ViewModel.WaveType);
-                    markerTimeListUpper = PseudoInterval.GetMarkerTime(this.ViewModel.MainViewModel, "u", null, this.ViewModel.WaveType);
-                    markerTimeListLower = PseudoInterval.GetMarkerTime(this.ViewModel.MainViewModel, "l", null, this.ViewModel.WaveType);
+                    if (!IsDirtyUp)
+                    {
+                        statusListUpper = PseudoInterval.GetStatus(this.ViewModel.MainViewModel, "u", null, this.ViewModel.WaveType);
+                        markerTimeListUpper = PseudoInterval.GetMarkerTime(this.ViewModel.MainViewModel, "u", null, this.ViewModel.WaveType);
+                    }
+                    if (!IsDirtyLow)
+                    {
+                        statusListLower = PseudoInterval.GetStatus(this.ViewModel.MainViewModel, "l", null, this.ViewModel.WaveType);
+                        markerTimeListLower = PseudoInterval.GetMarkerTime(this.ViewModel.MainViewModel, "l", null, this.ViewModel.WaveType);
+                    }
                 }
                 var statusList = (sensorType == "u") ? statusListUpper : statusListLower;
                 var markerTime = (sensorType == "u") ? markerTimeListUpper : markerTimeListLower;
@@ -770,8 +776,8 @@ namespace Sdmt.View
 
         /// <summary>
         /// Rebuilds one sensor's waterfall from the traces left after invalid ones are removed. The
-        /// status lists are reloaded from storage, but the marker lists are the ones already in
-        /// memory.
+        /// status lists are reloaded from storage only for sensors without unsaved edits, and the
+        /// marker lists are the ones already in memory.
         /// </summary>
         private void CreoGraficoPilaSismo(String wave, String sensor, double minHeight)
         {
@@ -783,14 +789,21 @@ namespace Sdmt.View
                     return;
                 }
                 this.ViewModel.ListaCampioni = null;
-                // Keeps calling LoadTest, with no limit, until ListaCampioni is set.
-                while (viewModel.ListaCampioni == null)
+                // Calls LoadTest up to 1000 times and stops at the first call that fills
+                // ListaCampioni.
+                for (int i = 0; viewModel.ListaCampioni == null && i < 1000; i++)
                 {
                     viewModel.LoadTest(sensor);
                 }
+                if (viewModel.ListaCampioni == null)
+                {
+                    return;
+                }
                 Mouse.OverrideCursor = Cursors.Wait;
-                statusListUpper = PseudoInterval.GetStatus(this.ViewModel.MainViewModel, "u", null, wave);
-                statusListLower = PseudoInterval.GetStatus(this.ViewModel.MainViewModel, "l", null, wave);
+                if (!IsDirtyUp)
+                    statusListUpper = PseudoInterval.GetStatus(this.ViewModel.MainViewModel, "u", null, wave);
+                if (!IsDirtyLow)
+                    statusListLower = PseudoInterval.GetStatus(this.ViewModel.MainViewModel, "l", null, wave);
 
                 var statusList = (sensor == "u") ? statusListUpper : statusListLower;
                 var markerTime = (sensor == "u") ? markerTimeListUpper : markerTimeListLower;
