@@ -138,8 +138,8 @@ namespace Sdmt.View
 
         /// <summary>
         /// Rebuilds one sensor's traces and summary table. While that sensor has no unsaved edits,
-        /// statuses and marker times for both sensors are reloaded from storage, which drops any
-        /// in-memory edits on the other side. While it has unsaved edits, the in-memory lists are
+        /// statuses and marker times are reloaded from storage for each sensor without unsaved
+        /// edits. While it has unsaved edits, the in-memory lists are
         /// kept so a rebuild does not lose them.
         /// </summary>
         private void AggiornaDati(string waveType)
@@ -164,11 +164,16 @@ namespace Sdmt.View
 
             if (!IsDirty)
             {
-                statusListUpper = PseudoInterval.GetStatus(this.ViewModel.MainViewModel, "u", null, "S");
-                statusListLower = PseudoInterval.GetStatus(this.ViewModel.MainViewModel, "l", null, "S");
-
-                markerTimeListUpper = PseudoInterval.GetMarkerTime(this.ViewModel.MainViewModel, "u", null, "S");
-                markerTimeListLower = PseudoInterval.GetMarkerTime(this.ViewModel.MainViewModel, "l", null, "S");
+                if (!IsDirtyUp)
+                {
+                    statusListUpper = PseudoInterval.GetStatus(this.ViewModel.MainViewModel, "u", null, "S");
+                    markerTimeListUpper = PseudoInterval.GetMarkerTime(this.ViewModel.MainViewModel, "u", null, "S");
+                }
+                if (!IsDirtyLow)
+                {
+                    statusListLower = PseudoInterval.GetStatus(this.ViewModel.MainViewModel, "l", null, "S");
+                    markerTimeListLower = PseudoInterval.GetMarkerTime(this.ViewModel.MainViewModel, "l", null, "S");
+                }
             }
 
             List<StatusSismo> statusList = waveType == "u" ? statusListUpper : statusListLower;
@@ -271,7 +276,7 @@ namespace Sdmt.View
 
         /// <summary>
         /// Undo clears the dirty flag before rebuilding, so AggiornaDati reloads the stored values.
-        /// That reload also replaces the lower sensor's lists.
+        /// That reload also replaces the lower sensor's lists when they have no unsaved edits.
         /// </summary>
         private void Undo_Click(object sender, RoutedEventArgs e)
         {
@@ -410,7 +415,8 @@ namespace Sdmt.View
         }
 
         /// <summary>
-        /// Mirrors Undo_Click for the lower sensor, and it reloads the upper lists as well.
+        /// Mirrors Undo_Click for the lower sensor, and it reloads the upper lists as well when
+        /// they have no unsaved edits.
         /// </summary>
         private void UndoLow_Click(object sender, RoutedEventArgs e)
         {
@@ -472,9 +478,8 @@ namespace Sdmt.View
             {
                 SaveFilter(wff);
 
-                // This clears the upper flag while the rebuild below is for the lower side. So
-                // whether the stored lists are reloaded depends on IsDirtyLow.
-                IsDirtyUp = false;
+                // This clears the lower flag so the rebuild below reloads the stored lower lists.
+                IsDirtyLow = false;
                 AggiornaDati("l");
             }
 
