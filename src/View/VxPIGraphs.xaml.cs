@@ -225,8 +225,8 @@ namespace Sdmt.View
                         verticalAxis.Maximum =  maxy + maxy * 0.1;
                         verticalAxis.Minimum =  -maxy - maxy * 0.1;
                         // The marker line sits on the horizontal axis at the stored marker time,
-                        // without the seconds scaling applied to the data points.
-                        VerticalLine.Value = tm;
+                        // converted from milliseconds to the seconds used by the data points.
+                        VerticalLine.Value = tm / 1000;
                         stop = false;
                         DetailsTrace.IsEnabled = true;
                         option1.IsEnabled = true;
@@ -266,11 +266,6 @@ namespace Sdmt.View
                         GroupBoxChart.Height = 50;
                     }
 
-                    // The chart Tag is overwritten here with the caller's counter, so the status
-                    // values assigned just above (0, 1, 2) do not survive the constructor; the
-                    // left-click handler, which only moves the marker when the Tag is 0, therefore
-                    // reacts only for the panel built with cont 0.
-                    VAddSims.Tag = cont;
 
 
                 }
