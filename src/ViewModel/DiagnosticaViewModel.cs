@@ -273,10 +273,10 @@ namespace Sdmt.ViewModel
                                 bgWorker.ReportProgress(1, $"{tmpCurrentToProbe / 10:f1}");
                                 Log.Wl($"{tmpCurrentToProbe / 10:f1}", null, false, false);
 
-                                // Thresholds apply to the raw readings, not the scaled display
-                                // values, e.g. raw current 8 or raw voltage 12 stops the run as
-                                // having no probe connection.
-                                if ((tmpCurrentToProbe < 10) || (tmpVoltage < 15))
+                                // Current thresholds apply to the raw reading and voltage
+                                // thresholds to the value in volts, e.g. raw current 8 or 12 V
+                                // stops the run as having no probe connection.
+                                if ((tmpCurrentToProbe < 10) || (tmpVoltage / 1000 < 15))
                                 {
                                     bgWorker.ReportProgress(0, Testi.NoProbeConnection);
                                     Log.Wl(Testi.NoProbeConnection, null, false, false);
@@ -286,7 +286,7 @@ namespace Sdmt.ViewModel
                                     _serialPortService.CloseSerialPort();
                                     return;
                                 }
-                                else if (tmpCurrentToProbe > 10 && tmpCurrentToProbe < 16.5 && tmpVoltage > 18)
+                                else if (tmpCurrentToProbe > 10 && tmpCurrentToProbe < 16.5 && tmpVoltage / 1000 > 18)
                                 {
                                     bgWorker.ReportProgress(0, Testi.VoltageToProbe);
                                     Log.Wl(Testi.VoltageToProbe, null, false, false);
@@ -308,6 +308,11 @@ namespace Sdmt.ViewModel
                                 {
                                     bgWorker.ReportProgress(1, Testi.KO);
                                     Log.Wl(Testi.KO, null, false, false);
+                                    bgWorker.ReportProgress(0, "----------------------------");
+                                    bgWorker.ReportProgress(0, Testi.SdmtProbeTestUnsuccessful.ToUpper());
+                                    Log.Wl(Testi.SdmtProbeTestUnsuccessful.ToUpper(), null, false, false);
+                                    _serialPortService.CloseSerialPort();
+                                    return;
                                 }
                                 else
                                 {
