@@ -520,8 +520,8 @@ namespace Sdmt.ViewModel
 
         public void LoadElabDmt()
         {
-            // LoadElabDmt dereferences CurrentTest after the null branch, on Gamma and IsVsActive.
-            // The else branch only avoids the reading loop.
+            // After the null branch, Gamma and IsVsActive are read from CurrentTest only when it
+            // exists. The else branch also avoids the reading loop.
             Test CurrentTest = ReportDataSource.CurrentTest;
 
             // Registered each time the view loads. A repeated load registers the same handler on
@@ -573,11 +573,11 @@ namespace Sdmt.ViewModel
             }
             InputPressureUM = "kPa";
             // Gamma must exist before GammaTop is read, because GammaTop depends on IsGammaAuto.
-            this.Gamma = new Gamma(CurrentTest.Gamma, ElabDmt.GammaTop);
+            this.Gamma = CurrentTest == null ? null : new Gamma(CurrentTest.Gamma, ElabDmt.GammaTop);
             GammaTop = IsGammaAuto ? (double?)ElabDmt.GammaTop : null;
             ShowC = ElabDmt.DmtList.Exists(x => x.C != null);
             ShowSigma = ReportDataSource.CurrentOptions.DmtOptions.ShowSigma;
-            ShowVsDmt = ReportDataSource.CurrentOptions.VsOptions.ShowVsDMT && (CurrentTest.IsVsActive == 0 || !CurrentTest.HasVs);
+            ShowVsDmt = ReportDataSource.CurrentOptions.VsOptions.ShowVsDMT && CurrentTest != null && (CurrentTest.IsVsActive == 0 || !CurrentTest.HasVs);
 
             // Runs the first computation before subscribing to ElabDmt.PropertyChanged. Changes
             // raised during load therefore do not recompute again.
@@ -675,6 +675,7 @@ namespace Sdmt.ViewModel
             if(!SaveDeltaFlag && !ElabDmt.DmtList.Any(x => x.DeltaA != null || x.DeltaB != null))
             {
                 DeltaB = DeltaA = null;
+                ElabDmt.DeltaB = ElabDmt.DeltaA = null;
             }
             else
             {
