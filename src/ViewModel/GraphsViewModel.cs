@@ -321,8 +321,8 @@ namespace Sdmt.ViewModel
                     GraphTest.InitColor(test);
 
                     // This reads GammaTop from the ElabDmt that the new GraphTest starts with,
-                    // before LoadDmt replaces it. The value passed to CalcG0Rho therefore does not
-                    // come from the loaded DMT data.
+                    // before LoadDmt replaces it. When DMT is active it is read again from the
+                    // loaded DMT data.
                     GammaTop = GraphTest.ElabDmt.GammaTop;
 
                     // Controllo se la prova dmt è attiva
@@ -330,6 +330,7 @@ namespace Sdmt.ViewModel
                     {
                         //Carico la prova DMT: Dati + parametri elaborati
                         GraphTest.ElabDmt = ReportDataSource.LoadDmt(test);
+                        GammaTop = GraphTest.ElabDmt.GammaTop;
                         if (GraphTest.ElabDmt.DmtList.Any())
                         {
                             //Max dmt depth
