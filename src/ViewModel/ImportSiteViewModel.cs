@@ -116,6 +116,7 @@ namespace Sdmt.ViewModel
                 if (!string.IsNullOrEmpty(exception))
                 {
                     Mouse.OverrideCursor = null;
+                    MainViewModel.IsLegacyImport = false;
                     MainViewModel.DialogBox(exception, Testi.Error, MessageBoxImage.Error);
                     return;
                 }
@@ -143,6 +144,7 @@ namespace Sdmt.ViewModel
             }
             else
             {
+                MainViewModel.IsLegacyImport = false;
                 MessageBox.Show(Testi.ImportError, Testi.TitleImportError, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
