@@ -1239,7 +1239,7 @@ namespace Sdmt.ViewModel
         private void InclSampleReceived(int[] inclReading)
         {
             Inclinazione newIncl = null;
-            if (inclReading != null && inclReading.Length >= 3)
+            if (inclReading != null && inclReading.Length >= 3 && DeviceConfiguration != null)
             {
                 // Post-increment stores at the current slot and then advances, so bufferIndex can
                 // reach BufferSize here. The wrap check at the end must run before the next sample
@@ -1247,8 +1247,8 @@ namespace Sdmt.ViewModel
                 InclBuffer[bufferIndex++] =new Inclinazione { IX = inclReading[0], IY = inclReading[1], IZ = inclReading[2] };
                 // Example with BufferSize 75 after three samples with IX of 10, 11 and 13: the
                 // null slots are skipped, the average is 11.33 and IX becomes 11.
-                // DeviceConfiguration is read here without a null check, so acquisition relies on
-                // StartAcquisition having loaded it.
+                // Samples are skipped while DeviceConfiguration is null, because its zeros and
+                // version are needed here.
                 newIncl = new Inclinazione()
                 {
                     IX = (int)Math.Round(InclBuffer.Where(x => x != null).Average(x => x.IX)),
@@ -1271,7 +1271,7 @@ namespace Sdmt.ViewModel
                 // Wraps the ring so the next sample overwrites slot 0. Changing BufferSize during
                 // acquisition does not resize InclBuffer, because only StartAcquisition allocates
                 // it.
-                if (bufferIndex >= BufferSize)
+                if (bufferIndex >= InclBuffer.Length)
                     bufferIndex = 0;
             }
         }
