@@ -292,8 +292,7 @@ namespace Sdmt.ViewModel
 
         /// <summary>
         /// For each depth in the PI elab, averages sample by sample the selected traces of that
-        /// depth. elabVs must contain every selected IdFile, otherwise dati is null and the sensor
-        /// lookup throws.
+        /// depth. Selected IdFiles not found in elabVs are skipped.
         /// </summary>
         private ListaCampioni SismoAverage(List<SeismicData> elabVs, string waveType)
         {
@@ -343,6 +342,7 @@ namespace Sdmt.ViewModel
                     {
                         var idFile = sism.IdFile;
                         SeismicData dati = elabVs.Find(x => x.ID == idFile);
+                        if (dati == null) continue;
                         // Delay and sample time are overwritten by each selected trace, so the
                         // last selected one wins.
                         delay = waveType == "u" ? dati.Sensors[0].DelaySample : dati.Sensors[1].DelaySample;
