@@ -125,9 +125,10 @@ namespace Sdmt.ViewModel
 
         public void LoadGraphData()
         {
-            MinAbsZ = 0;
+            MinAbsZ = double.MaxValue;
             // MaxAbsZ starts far below any expected elevation so the first Math.Max takes the
-            // first DMT test's Zabs. MinAbsZ starts at 0, so the minimum can never rise above 0.
+            // first DMT test's Zabs. MinAbsZ starts at the largest double so the first Math.Min
+            // takes the lowest DMT Zabs; it goes back to 0 if no DMT reading is found.
             MaxAbsZ = -1000.0;
             MaxDepth = 0.0;
 
@@ -360,6 +361,9 @@ namespace Sdmt.ViewModel
             {
                 GraphDefinition graphDefinition = BoxDefinitions.GraphDefinitions.FirstOrDefault(x => x.Id == item.codeGraph);
             }
+
+            if (MinAbsZ == double.MaxValue)
+                MinAbsZ = 0;
 
             // The absolute depth range is forced to span at least 1. For example, a range from 0
             // to 0.4 becomes 0 to 1, so the chart axis never collapses.
