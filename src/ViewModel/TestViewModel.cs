@@ -1127,7 +1127,7 @@ namespace Sdmt.ViewModel
 
             // Built with a backslash separator.
             string saveFile = path + "\\PI.dat";
-            // Stays empty if building fails, and is still serialized below.
+            // Filled with both sensor entries once building succeeds.
             List<PseudoIntervalProcessing> pilist = new List<PseudoIntervalProcessing>();
             XmlSerializer mySerializer;
             XmlSerializerNamespaces ns;
@@ -1334,14 +1334,14 @@ namespace Sdmt.ViewModel
             }
             catch (Exception ex)
             {
-                // The catch swallows the error and writing continues with what was built.
+                // The error is logged and nothing is written, so the next save tries again.
                 Log.Wl("TestViewModel.SetVsPI()", ex); /* Log and keep silent */
+                return;
             }
 
-            // Serialization runs even when building the lists threw. In that case pilist is empty,
-            // or is missing the entries not yet added, and PI.dat is still written.
+            // Serialization runs only when building the lists succeeded.
             mySerializer = new XmlSerializer(typeof(List<PseudoIntervalProcessing>));
-            // Created even when building failed.
+            // Created once building succeeded.
             ns = new XmlSerializerNamespaces();
             // Registering the empty prefix suppresses the default xsi and xsd namespace
             // declarations on the root element.
@@ -2013,11 +2013,14 @@ namespace Sdmt.ViewModel
                     else
                     {
                         // For a legacy file folder in pseudo interval mode, the site data is
-                        // cleared and saved, even when nothing was read.
-                        ReportDataSource.ClearVx(sitePath, WAVE_TYPE, "all");
-                        ReportDataSource.SaveVxAcquire(vxAcquire, WAVE_TYPE, sitePath);
-                        // Builds PI.dat from the acquisitions just saved.
-                        this.SetVxPI(test, "S");
+                        // cleared and saved only when the legacy folder produced seismograms.
+                        if (vxAcquire != null && vxAcquire.Count > 0)
+                        {
+                            ReportDataSource.ClearVx(sitePath, WAVE_TYPE, "all");
+                            ReportDataSource.SaveVxAcquire(vxAcquire, WAVE_TYPE, sitePath);
+                            // Builds PI.dat from the acquisitions just saved.
+                            this.SetVxPI(test, "S");
+                        }
                     }
 
                     // Done.
@@ -2134,7 +2137,7 @@ namespace Sdmt.ViewModel
                 
                 ImportView dialog = new ImportView(vm);
                 // The interval type that drives ImportVp is taken from Test.IsVpActive before the
-                // dialog opens. Setting IsVpActive after a confirmed dialog does not update it.
+                // dialog opens, and again when a confirmed dialog switches VP on.
                 this.IntervalType = this.Test.IsVpActive;
                 bool? rs = dialog.ShowDialog();
                 if (rs == true)
@@ -2147,6 +2150,7 @@ namespace Sdmt.ViewModel
                     if (Test.IsVpActive == 0)
                     {
                         Test.IsVpActive = 1;
+                        this.IntervalType = this.Test.IsVpActive;
                         // Raised so the check box refreshes.
                         this.RaisePropertyChanged("Test");
                     }
@@ -2310,9 +2314,14 @@ namespace Sdmt.ViewModel
         /// </summary>
         private void ElabPIFromNewTest(List<SeismicData> vxAcquire, string waveType, string source, string saveFolder, List<SeismicData> esclusi = null)
         {
-            // A PI.dat found directly in the source folder is copied over and then rebuilt with
-            // rewriting enabled, so the copy is merged and reordered rather than kept verbatim.
+            // A PI.dat found in the source folder, or in its VP subfolder, is copied over and then
+            // rebuilt with rewriting enabled, so the copy is merged and reordered rather than kept
+            // verbatim.
             string piFile = Path.Combine(source, "PI.dat");
+            if (!File.Exists(piFile))
+            {
+                piFile = Path.Combine(source, "VP", "PI.dat");
+            }
             // Overwrites any existing PI.dat of the test.
             string dest = Path.Combine(saveFolder, "VP", "PI.dat");
             if (File.Exists(piFile))
@@ -2610,11 +2619,11 @@ namespace Sdmt.ViewModel
                                     Select = true,
                                     IdFile = int.Parse(item)
                                 };
-                                // Each selected ID must exist among the imported seismograms. The
-                                // found record decides selectability: anything other than trigger
-                                // type 1 becomes unselectable.
+                                // A selected ID missing from the imported seismograms becomes
+                                // unselectable. Otherwise the found record decides selectability:
+                                // anything other than trigger type 1 becomes unselectable.
                                 SeismicData data = vxAcquire.Find(x => x.ID == int.Parse(item));
-                                if (data.TriggerType != 1)
+                                if (data == null || data.TriggerType != 1)
                                 {
                                     seismFile.Selectable = false;
                                 }
@@ -2668,23 +2677,23 @@ namespace Sdmt.ViewModel
                 // Skips the sensor 2 header line.
                 num++;
                 split = lines[num].Split('=');
-                // Sensor 2 parameters are parsed as integers with the current culture, while
-                // sensor 1 uses doubles with the invariant culture.
-                pi2.Tmin = int.Parse(split[1].Trim());
+                // Sensor 2 parameters are parsed in the same way as sensor 1, with the invariant
+                // culture.
+                pi2.Tmin = double.Parse(split[1].Trim(), CultureInfo.InvariantCulture);
                 num++;
                 split = lines[num].Split('=');
-                pi2.Tmax = int.Parse(split[1].Trim());
+                pi2.Tmax = double.Parse(split[1].Trim(), CultureInfo.InvariantCulture);
                 // Each parameter is on its own line.
                 num++;
                 split = lines[num].Split('=');
-                pi2.ScaleSensor = int.Parse(split[1].Trim());
+                pi2.ScaleSensor = double.Parse(split[1].Trim(), CultureInfo.InvariantCulture);
                 PIFilter filter2 = new PIFilter();
                 num++;
                 split = lines[num].Split('=');
-                filter2.FilterCode = int.Parse(split[1].Trim());
+                filter2.FilterCode = int.Parse(split[1].Trim(), CultureInfo.InvariantCulture);
                 num++;
                 split = lines[num].Split('=');
-                filter2.CutFrequency = int.Parse(split[1].Trim());
+                filter2.CutFrequency = int.Parse(split[1].Trim(), CultureInfo.InvariantCulture);
                 pi2.PIFilter = filter2;
                 // Filters read from legacy files start enabled.
                 pi2.PIFilter.Enabled = true;
@@ -2873,10 +2882,9 @@ namespace Sdmt.ViewModel
             // Filled by both builders and always serialized.
             List<PseudoIntervalProcessing> pilist = new List<PseudoIntervalProcessing>();
             PseudoIntervalProcessing pi1 = new PseudoIntervalProcessing { Sensor = 1, PIFilter = filt, ListZData = new List<Zdata>() };
-            // pi1 and pi2 are built on the same PIFilter instance `filt`. Any filter value set
-            // through pi1.PIFilter below also appears on pi2.PIFilter, and the reverse, so the
-            // last assignment wins for both sensors.
-            PseudoIntervalProcessing pi2 = new PseudoIntervalProcessing { Sensor = 2, PIFilter = filt, ListZData = new List<Zdata>() };
+            // pi2 gets its own PIFilter with the same starting values as `filt`, so each sensor
+            // keeps its own filter settings below.
+            PseudoIntervalProcessing pi2 = new PseudoIntervalProcessing { Sensor = 2, PIFilter = new PIFilter { FilterCode = filtCode, CutFrequency = filtFreq, Enabled = false }, ListZData = new List<Zdata>() };
             // Acquisitions are read from the site.
             List<SeismicData> sismos = ReportDataSource.LoadVxAcquire(Path.Combine(siteFolder, testFolder), onda, false);
             // An empty list still produces a PI.dat with no rows.
