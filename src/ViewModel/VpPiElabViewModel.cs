@@ -468,15 +468,15 @@ namespace Sdmt.ViewModel
                 var listElabUpVp = new List<List<double>>();
 
 
-                double passo = (int)ReportDataSource.CurrentOptions.VpOptions.Step;
+                double passo = WaveType == "P" ? ReportDataSource.CurrentOptions.VpOptions.Step : ReportDataSource.CurrentOptions.VsOptions.Step;
                 var listGroupped = filter.ListZData.OrderBy(z => z.Zsensor).ToList();
 
                 int count = listGroupped.Count;
                 for (int i = 0; i < count; i++)
                 {
                     Zdata elem = listGroupped[i];
-                    // The step is truncated to an integer first, so a step of 0.75 gives 0 and the
-                    // last depth's Znext equals its own Zsensor.
+                    // The last depth has no following depth, so its Znext is its own Zsensor plus
+                    // the step.
                     double ZNext = elem.Zsensor + passo;
                     int next = i + 1;
                     if (next < count)
@@ -501,11 +501,10 @@ namespace Sdmt.ViewModel
                             continue;
                         int id = item.IdFile;
                         var sismo = elabVp.Find(x => x.ID == id);
-                        // The first selected file with no matching trace in elabVp ends the scan
-                        // for this depth. Traces already collected are still averaged, and the
-                        // remaining files of the depth are not read.
+                        // A selected file with no matching trace in elabVp is skipped, and the
+                        // remaining files of the depth are still read.
                         if (sismo == null)
-                            break;
+                            continue;
 
 
                         // When several traces are averaged, the delay, sample time and sample
