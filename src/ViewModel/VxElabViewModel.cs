@@ -41,14 +41,14 @@ namespace Sdmt.ViewModel
         private Model.Dmt elabDmt;
         private double gammaTop;
         /// <summary>
-        /// These fields are static, so the strike lists and processings are shared by every
-        /// instance of this view model, including the P-wave and S-wave instances.
+        /// These fields hold the strike lists and processings of this instance, so the P-wave and
+        /// S-wave instances each keep their own.
         /// </summary>
-        private static List<SeismicData> vsAcquire;
+        private List<SeismicData> vsAcquire;
         private double sensorDistB;
-        private static ListaElaborazioniTrueInterval tiElab;
-        private static ObservableCollection<ElabTIListItem> tiElabList;
-        private static ObservableCollection<ElabTIMainListItem> tiElabMainList;
+        private ListaElaborazioniTrueInterval tiElab;
+        private ObservableCollection<ElabTIListItem> tiElabList;
+        private ObservableCollection<ElabTIMainListItem> tiElabMainList;
         private string strWave;
 
         public Model.SeismicData CurrSismogramma;
@@ -333,6 +333,10 @@ namespace Sdmt.ViewModel
                     }
                     cutWindowType = value;
                     RaisePropertyChanged("CutWindowType");
+                    if (!isLoading)
+                    {
+                        IsDirty = true;
+                    }
                 }
             }
         }
@@ -664,10 +668,10 @@ namespace Sdmt.ViewModel
                     ButtonSensorsDistanceEnable = true;
                 }
 
-                // S waves find their processing by reference depth. P waves find it by searching
+                // S waves find their processing by the strike depth Zs. P waves find it by searching
                 // every processing for the file number, since depth is not used as the key for
                 // them.
-                ElaborazioneTrueInterval elabTI = strWave == "S" ? TiElab.Processings.FirstOrDefault(x => x.Z == CurrSismogramma.ZRef) : GetItemWaveP(TiElab, CurrSismogramma);
+                ElaborazioneTrueInterval elabTI = CurrSismogramma == null ? null : strWave == "S" ? TiElab.Processings.FirstOrDefault(x => x.Z == CurrSismogramma.Zs) : GetItemWaveP(TiElab, CurrSismogramma);
 
                 if (elabTI != null)
                 {
@@ -1121,7 +1125,7 @@ namespace Sdmt.ViewModel
                     IsDirty = false;
                     CurrSismogramma = ReportDataSource.LoadSismogramma(CurrentRow.ID, strWave, false);
 
-                    // The processing is looked up by Zs here, while SelectStrike uses ZRef. The
+                    // The processing is looked up by Zs here, as SelectStrike does for S waves. The
                     // selection is read only when a current processing already exists, so with
                     // none it stays empty and the cut window is editable.
                     ElaborazioneTrueInterval eti = TiElab.Processings.FirstOrDefault(x => x.Z == CurrSismogramma.Zs);
