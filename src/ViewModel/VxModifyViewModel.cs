@@ -449,8 +449,8 @@ namespace Sdmt.ViewModel
                 FilterType = SeismicData.ElabParams.Filter.Code;
                 CutFrequency = SeismicData.ElabParams.Filter.P1.Value;
                 CutWindowType = SeismicData.ElabParams.Window.Code;
-                CutParamMin = SeismicData.ElabParams.Window.P1.Value;
-                CutParamMax = SeismicData.ElabParams.Window.P2.Value;
+                CutParamMin = SeismicData.ElabParams.Window.P1;
+                CutParamMax = SeismicData.ElabParams.Window.P2;
                 RephaseType = SeismicData.ElabParams.Rephase.Code;
                 DeltaT = SeismicData.ElabParams.Rephase.P1.GetValueOrDefault();
                 // This call runs with isLoading still true, so its write-back of window values
@@ -460,6 +460,7 @@ namespace Sdmt.ViewModel
             }
             catch (Exception)
             {
+                isLoading = false;
             }
         }
         private RelayCommand<object> windowModeCommand;
