@@ -465,7 +465,7 @@ namespace Sdmt
                 e.Context.DataPointInfos.RemoveRange(1, e.Context.DataPointInfos.Count - 1);
 
             // A null reference anywhere in the block drops that tick's window update without an
-            // error. This also covers a missing ViewModel and a CutParam with no value.
+            // error. This also covers a missing ViewModel.
             try
             {
                 if (ViewModel.ShowWindowing)
@@ -485,9 +485,9 @@ namespace Sdmt
                             // time inside moves whichever bound is closer. With min 10 and max 20,
                             // a cursor at 12 sets min to 12 and one at 18 sets max to 18. At 15
                             // the distances tie (5 and 5), so the strict "<" sends it to max.
-                            if (currentTime <= ViewModel.CutParamMin)
+                            if (!ViewModel.CutParamMin.HasValue || currentTime <= ViewModel.CutParamMin)
                                 ViewModel.CutParamMin = currentTime;
-                            else if (currentTime >= ViewModel.CutParamMax)
+                            else if (!ViewModel.CutParamMax.HasValue || currentTime >= ViewModel.CutParamMax)
                                 ViewModel.CutParamMax = currentTime;
                             else if (Math.Abs(currentTime - ViewModel.CutParamMin.Value) < Math.Abs(ViewModel.CutParamMax.Value - currentTime))
                                 ViewModel.CutParamMin = currentTime;
