@@ -78,7 +78,7 @@ namespace Sdmt.Classes
             try
             {
                 // The file is re-read before it is deleted, so with add true the selected name
-                // kept on disk is put back at index 0.
+                // kept on disk is written to index 0.
                 var json = new JsonDefaultGraphs();
 
                 if (File.Exists(JsonPath))
