@@ -1053,6 +1053,7 @@ namespace Sdmt.View {
                                 // taken out of the list before the drop position is worked out.
                                 prevIndex = DroppedTextList.IndexOf(DroppedTextList.FirstOrDefault(x => x.PlotText == buttonText && x.col == int.Parse(tag[1])));
                                 moved = DroppedTextList[prevIndex];
+                                moved.isSelected = true;
                                 DroppedTextList.RemoveAt(prevIndex);
                             }
                             //Controllo la posizione e aggiungo al giusto posto
@@ -1069,7 +1070,7 @@ namespace Sdmt.View {
                                     if (dropPosition.X < boxPosition.X)
                                     {
                                         pos = k;
-                                        DroppedTextList.Insert(k, new DroppedText { col = k, PlotText = buttonText, isSelected = true });
+                                        DroppedTextList.Insert(k, moved ?? new DroppedText { col = k, PlotText = buttonText, isSelected = true });
                                         break;
                                     }
                                     if (!(dropPosition.X < nextPosition.X))
@@ -1080,30 +1081,21 @@ namespace Sdmt.View {
                                     // one.
                                     if (isMove && prevIndex < k)
                                         pos = k;
-                                    DroppedTextList.Insert(pos, new DroppedText { col = pos, PlotText = buttonText, isSelected = true });
+                                    DroppedTextList.Insert(pos, moved ?? new DroppedText { col = pos, PlotText = buttonText, isSelected = true });
                                     break;
                                 }
                                 // This path is reached only for the last box, since earlier
                                 // iterations either break or continue.
                                 if (dropPosition.X < boxPosition.X)
                                 {
-                                    DroppedTextList.Insert(k, new DroppedText { col = k, PlotText = buttonText, isSelected = true });
+                                    DroppedTextList.Insert(k, moved ?? new DroppedText { col = k, PlotText = buttonText, isSelected = true });
                                 }
                                 else
                                 {
                                     // After the last box, a move goes to k, because the list is
                                     // one shorter after the removal; a new plot goes to k + 1.
                                     pos = isMove ? k : k + 1;
-                                    DroppedTextList.Insert(pos, new DroppedText { col = pos, PlotText = buttonText, isSelected = true });
-                                }
-                            }
-                            if (moved != null)
-                            {
-                                int ni = DroppedTextList.FindIndex(x => x.isSelected);
-                                if (ni >= 0)
-                                {
-                                    moved.isSelected = true;
-                                    DroppedTextList[ni] = moved;
+                                    DroppedTextList.Insert(pos, moved ?? new DroppedText { col = pos, PlotText = buttonText, isSelected = true });
                                 }
                             }
                             InsertPlotBox();
