@@ -866,7 +866,7 @@ namespace Sdmt.ViewModel
                     bool answer = await MainViewModel.DialogBox(string.Format(Properties.Testi.UpdateConfirm, Version, version), Properties.Testi.Update, Properties.Testi.OK, Properties.Testi.Cancel);
                     if (answer == true)
                     {
-                        System.Diagnostics.Process.Start("msiexec.exe", String.Format(@"/i {0}", "http://www.downloads.example/software/SDMT%20Pro/SDMT%20Pro.msi"));
+                        System.Diagnostics.Process.Start("msiexec.exe", String.Format(@"/i {0}", "https://www.downloads.example/software/SDMT%20Pro/SDMT%20Pro.msi"));
                         Application.Current.Shutdown();
                     }
                 }
@@ -958,7 +958,7 @@ namespace Sdmt.ViewModel
             try
             {
                 string localfile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "SDMT Pro.msi");
-                Uri uri = new Uri(@"http://www.downloads.example/software/SDMT%20Pro/SDMT%20Pro.msi");
+                Uri uri = new Uri(@"https://www.downloads.example/software/SDMT%20Pro/SDMT%20Pro.msi");
 
                 using (HttpClient client = new HttpClient())
                 {
