@@ -143,8 +143,9 @@ namespace Sdmt
             string valTextbox = (sender as TextBox).Text;
             // Both separators are read as a point, so "1,5" and "1.5" both parse as 1.5.
             valTextbox = valTextbox.Replace(',', '.');
-            // Throws FormatException on an empty box or on text that is only "-".
-            var conv = Convert.ToDouble(valTextbox, CultureInfo.InvariantCulture);
+            // An empty box, or one holding only "-", leaves the value as it was.
+            if (!double.TryParse(valTextbox, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double conv))
+                return;
             var model = ((ViewModel.ChangeAxisViewModel)this.DataContext);
             model.MinValue = conv;
         }
