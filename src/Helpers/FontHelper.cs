@@ -123,18 +123,18 @@ namespace Sdmt.Helpers
                               });
                           }
                       }
+                  }
 
-                      // ora para tutti i grafici nella collezione di chart
-                      CustomChart chartLayout = new CustomChart(graphsViewModel, isOverlay, graphList, "titleSize", actualWidth, actualHeight);
+                  // ora para tutti i grafici nella collezione di chart
+                  CustomChart chartLayout = new CustomChart(graphsViewModel, isOverlay, graphList, "titleSize", actualWidth, actualHeight);
 
-                      chartLayout.Measure(new Size(actualWidth, actualHeight));
-                      chartLayout.Arrange(new Rect(0, 0, actualWidth, actualHeight));
-                      chartLayout.UpdateLayout();
+                  chartLayout.Measure(new Size(actualWidth, actualHeight));
+                  chartLayout.Arrange(new Rect(0, 0, actualWidth, actualHeight));
+                  chartLayout.UpdateLayout();
 
-                      foreach (Telerik.Windows.Controls.RadCartesianChart item in chartLayout.ChildrenOfType<Telerik.Windows.Controls.RadCartesianChart>().ToList())
-                      {
-                          dimensions.Add(item.ActualWidth);
-                      }
+                  foreach (Telerik.Windows.Controls.RadCartesianChart item in chartLayout.ChildrenOfType<Telerik.Windows.Controls.RadCartesianChart>().ToList())
+                  {
+                      dimensions.Add(item.ActualWidth);
                   }
                 }
             }
