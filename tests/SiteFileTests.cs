@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Xml;
 using Sdmt.Model;
 using Xunit;
 
@@ -27,6 +30,19 @@ namespace Sdmt.Tests
         public void AMissingSiteFile_GivesNoSite()
         {
             Assert.Null(new DataServiceXML().LoadSite(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sdmt")));
+        }
+
+        [Fact]
+        public void AGraphPage_IsReadFromIndentedXml()
+        {
+            string xml = "<PageOptions>\n  <GraphPageOption PageId=\"Tab 1\">\n    <BoxOptions>\n      <GraphBoxOption BoxId=\"Kd\" />\n    </BoxOptions>\n  </GraphPageOption>\n</PageOptions>";
+            var reader = XmlReader.Create(new StringReader(xml));
+            reader.ReadToDescendant("GraphPageOption");
+            var page = new GraphPageOption();
+
+            Assert.True(Task.Run(() => page.ReadXml(reader)).Wait(TimeSpan.FromSeconds(5)));
+            Assert.Equal("Tab 1", page.PageId);
+            Assert.Equal("Kd", page.BoxOptions.Single().BoxId);
         }
     }
 }

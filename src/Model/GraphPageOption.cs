@@ -150,9 +150,9 @@ namespace Sdmt.Model
                             BoxOptions.Add(boxOption);
                             break;
                     }
-                    // Advances only after an element has been handled.
-                    reader.Read();
                 }
+                // Every node is stepped past, so whitespace and other end tags don't stop the read.
+                reader.Read();
             }
         }
 
