@@ -938,7 +938,7 @@ namespace Sdmt.View.Charts
 
                         if (boolLeftGraph | boolPointGraph)
                         {
-                            MainSeries = VsDMT(newAbs);
+                            MainSeries = RhoDMT(newAbs);
                             listToPoint = MainSeries.FindAll(x => x.DataPoints.Count == 1);
                             SinglePointsSerie = SinglePoints(listToPoint);
                         }
@@ -946,7 +946,7 @@ namespace Sdmt.View.Charts
                         if ((valueMainPlot == 2) | (boolPointGraph))
                         {
 
-                            MainPointSeries = PointSeries(PlotParameter.VsDMT.ToString(), newAbs);
+                            MainPointSeries = PointSeries(PropertyType.RhoDMT.ToString(), newAbs);
                         }
 
                         if (SinglePointsSerie != null) SinglePointsSerie.ZIndex = 2999;

@@ -474,6 +474,10 @@ namespace Sdmt.View.Charts
                 {
                     valueX = dmtItem.DmtVs;
                 }
+                if (value == "RhoDMT")
+                {
+                    valueX = dmtItem.Rho;
+                }
                 if (value == "SigmaTotH")
                 {
                     valueX = dmtItem.SigmaTotalH;
