@@ -74,10 +74,16 @@ namespace Sdmt.Model
                             {
                                 int P1;
                                 // If P1 is not an integer it is skipped, and Filter.P1 keeps its
-                                // previous value instead of throwing. Filter P2 is written but
-                                // never read back.
+                                // previous value instead of throwing. P2 is read the same way.
                                 if (Int32.TryParse(tmp, out P1))
                                     sismo.ElabParams.Filter.P1 = P1;
+                            }
+                            tmp = reader.GetAttribute("P2");
+                            if (!String.IsNullOrEmpty(tmp))
+                            {
+                                int P2;
+                                if (Int32.TryParse(tmp, out P2))
+                                    sismo.ElabParams.Filter.P2 = P2;
                             }
                             reader.Read();
                             break;
