@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Serialization;
 using Sdmt.Model;
 using Xunit;
 
@@ -27,6 +28,24 @@ namespace Sdmt.Tests
             Assert.Equal(cycles.TimeStart, read.TimeStart);
             Assert.Equal(new int?[] { 320, 710, 330, 310, 690, null }, read.LoadCycleList.SelectMany(x => new[] { x.A, x.B, x.C }));
             Assert.Equal(new double?[] { 0.5, 1.2, 2.0, 4.0, 4.6, null }, read.LoadCycleList.SelectMany(x => new[] { x.TA, x.TB, x.TC }));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void TheSingleLoadCyclesFile_KeepsEachCyclesEndTime()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "sdmt-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            var cycles = new ListaLoadCycles();
+            cycles.LoadCycles.Add(new LoadCycle { ZLC = 3.2, TimeStart = new DateTime(2026, 3, 2, 8, 15, 0), EndTime = new DateTime(2026, 3, 2, 8, 21, 30) });
+            using (var writer = new StreamWriter(Path.Combine(folder, "LOADCYCLES.dat")))
+            {
+                new XmlSerializer(typeof(ListaLoadCycles)).Serialize(writer, cycles);
+            }
+
+            ListaLoadCycles read = new DataServiceXML().LoadLoadCycles(folder);
+
+            Assert.Equal(cycles.LoadCycles[0].EndTime, read.LoadCycles.Single().EndTime);
             Directory.Delete(folder, true);
         }
     }

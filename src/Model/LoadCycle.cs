@@ -87,6 +87,10 @@ namespace Sdmt.Model
               loadCycle.TimeStart = DateTime.Parse(reader.ReadElementContentAsString(), cultureUS);
               break;
 
+            case "EndTime":
+              loadCycle.EndTime = DateTime.Parse(reader.ReadElementContentAsString(), cultureUS);
+              break;
+
             case "DeltaA":
               loadCycle.DeltaA = int.Parse(reader.ReadElementContentAsString(), cultureUS);
               break;
@@ -206,6 +210,13 @@ namespace Sdmt.Model
           {
           writer.WriteStartElement("TimeStart");
           writer.WriteValue(lc.TimeStart);
+          writer.WriteEndElement();
+          }
+
+        if (lc.EndTime != null)
+          {
+          writer.WriteStartElement("EndTime");
+          writer.WriteValue(lc.EndTime);
           writer.WriteEndElement();
           }
 
