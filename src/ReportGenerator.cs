@@ -1181,7 +1181,7 @@ namespace Sdmt
                                 pageImage++;
                                 // Once the page is full, the top scale goes in the next slot and
                                 // the page is exported. A fresh view is then started with
-                                // pageImage reset to 0.
+                                // its bottom scale in slot 0, as the first page.
                                 if (pageImage >= ReportDataSource.CurrentOptions.ReportOptions.GraphsPIPerPage)
                                 {
                                     imageView.AddScale(pageImage, "top", ms);
@@ -1209,7 +1209,8 @@ namespace Sdmt
                                             hSpace, vSpace,
                                             ReportDataSource.CurrentOptions.ReportOptions.GraphsPIPerPage, "pi", j, "p");
                                         imageView.Size(hSpace, vSpace);
-                                        pageImage = 0;
+                                        imageView.AddScale(0, "bottom", ms);
+                                        pageImage = 1;
                                         rightLimit = true;
                                         first = false;
                                         pageIncrem++;
