@@ -521,10 +521,11 @@ namespace Sdmt
                         }
                     }
 
-                    // On cancel the flag is left set here, unlike in ReadSerialData, so later
-                    // calls exit at once until someone clears it.
+                    // On cancel the flag is reset, as in ReadSerialData, so later commands are
+                    // not cancelled as well.
                     if (cancelRequest)
                     {
+                        cancelRequest = false;
                         if (port.IsOpen)
                         {
                             port.DiscardInBuffer();
@@ -980,6 +981,11 @@ namespace Sdmt
             catch (Exception ex)
             {
                 Log.Wl("SerialPortService.DataReceivedHandler", ex, false, true);
+            }
+            finally
+            {
+                // A port that replies anything else, or too slowly, is freed as well.
+                ((SerialPort)sender).Close();
             }
         }
 
