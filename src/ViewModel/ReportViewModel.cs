@@ -891,9 +891,9 @@ namespace Sdmt.ViewModel
                 graphTest.MaxAbsZ = graphTest.Zabs;
                 if (graphTest.MaxAbsZ - graphTest.MinAbsZ < 1) { graphTest.MinAbsZ = Math.Floor(graphTest.MaxAbsZ - 1); }
 
-                // The site top is reset to this test's elevation, so after all tests it is the
-                // last test's value. At least 1 m of span is kept above MinAbsZ.
-                MaxAbsZ = graphTest.Zabs;
+                // The site top is the highest ground elevation of the tests loaded. At least 1 m
+                // of span is kept above MinAbsZ.
+                MaxAbsZ = Math.Max(MaxAbsZ, graphTest.Zabs);
                 if (MaxAbsZ - MinAbsZ < 1) { MaxAbsZ = MinAbsZ + 1; }
 
             }
