@@ -609,12 +609,12 @@ namespace Sdmt.ViewModel
                 if (((Telerik.Windows.Controls.SelectionChangeEventArgs)e).AddedItems.Count > 0)
                 {
                     // Before moving to the new strike, pending edits to the old one are written
-                    // back and saved, but only when its velocity is within 30..2500. Otherwise the
+                    // back and saved, but only when its velocity is within Vmin..Vmax. Otherwise the
                     // edits are dropped without notice.
                     if (IsDirty)
                     {
                         currElabTI = TiElab.FindById(CurrentRow.ID);
-                        if (currElabTI != null && CurrentRow != null && Vs != null && Vs >= 30 && Vs <= 2500)
+                        if (currElabTI != null && CurrentRow != null && Vs != null && Vs >= Vmin && Vs <= Vmax)
                         {
                             CurrentRow.Vs = Vs;
                             currElabTI.DeltaS = CurrSismogramma.DeltaS;
@@ -772,7 +772,7 @@ namespace Sdmt.ViewModel
                 if (Vs != null)
                 {
                     currElabTI = TiElab.FindById(CurrentRow.ID);
-                    if (currElabTI != null && CurrentRow != null && Vs != null && Vs >= 30 && Vs <= 2500)
+                    if (currElabTI != null && CurrentRow != null && Vs != null && Vs >= Vmin && Vs <= Vmax)
                     {
                         CurrentRow.Vs = Vs;
 
@@ -851,7 +851,7 @@ namespace Sdmt.ViewModel
 
         /// <summary>
         /// The velocity bounds depend on the wave type, with P set to 50..5000 and S to 30..3000;
-        /// only DisplayRow reads them, and the other paths check 30..2500.
+        /// every path that keeps a strike's velocity checks them.
         /// </summary>
         public VxElabViewModel(string waveType)
         {
@@ -1068,9 +1068,9 @@ namespace Sdmt.ViewModel
                         }
 
                         // Stores the computed velocity only when the strike has a positive depth
-                        // and the velocity lies between 30 and 2500; otherwise Vs is cleared,
+                        // and the velocity lies within Vmin..Vmax; otherwise Vs is cleared,
                         // which also disables the button bound to ButtonEnabled.
-                        if (CurrSismogramma.Zs > 0 && CurrSismogramma.V >= 30 && CurrSismogramma.V <= 2500)
+                        if (CurrSismogramma.Zs > 0 && CurrSismogramma.V >= Vmin && CurrSismogramma.V <= Vmax)
                         {
                             Vs = CurrSismogramma.V;
                         }
@@ -1482,9 +1482,9 @@ namespace Sdmt.ViewModel
 
                 strike.Vs = (currElabTI.DeltaT != null && currElabTI.Selection.Substring(0, 1) == "g") ?
                             Math.Round(currElabTI.DeltaS * 1000 / currElabTI.DeltaT.Value) : (double?)null;
-                // A velocity outside 30..2500 is stored as null. A null Vs also fails both
+                // A velocity outside Vmin..Vmax is stored as null. A null Vs also fails both
                 // comparisons and stays null.
-                if (strike.Vs < 30 || strike.Vs > 2500)
+                if (strike.Vs < Vmin || strike.Vs > Vmax)
                 {
                     strike.Vs = null;
                 }
@@ -1524,7 +1524,7 @@ namespace Sdmt.ViewModel
                 if (CurrentRow.Vs == null)
                 {
                     ElabSeismogram();
-                    if (Vs != null && Vs >= 30 && Vs <= 2500)
+                    if (Vs != null && Vs >= Vmin && Vs <= Vmax)
                     {
                         CurrentRow.Vs = Vs;
                     }
@@ -1578,7 +1578,7 @@ namespace Sdmt.ViewModel
             if (CurrentRow != null && CurrentRow.Vs == null)
             {
                 ElabSeismogram();
-                if (Vs != null && Vs >= 30 && Vs <= 2500)
+                if (Vs != null && Vs >= Vmin && Vs <= Vmax)
                 {
                     CurrentRow.Vs = Vs;
                 }
@@ -1717,7 +1717,7 @@ namespace Sdmt.ViewModel
                             {
                                 CurrentRow.Vs = (double)CurrSismogramma.V;
 
-                                if (CurrentRow.Vs < 30 || CurrentRow.Vs > 2500)
+                                if (CurrentRow.Vs < Vmin || CurrentRow.Vs > Vmax)
                                 {
                                     CurrentRow.Vs = null;
                                 }
@@ -1844,7 +1844,7 @@ namespace Sdmt.ViewModel
                             {
                                 CurrentRow.Vs = (double)CurrSismogramma.V;
 
-                                if (CurrentRow.Vs < 30 || CurrentRow.Vs > 2500)
+                                if (CurrentRow.Vs < Vmin || CurrentRow.Vs > Vmax)
                                 {
                                     CurrentRow.Vs = null;
                                 }
@@ -2037,7 +2037,7 @@ namespace Sdmt.ViewModel
             {
                 CurrentRow.Vs = (double)CurrSismogramma.V;
 
-                if (CurrentRow.Vs < 30 || CurrentRow.Vs > 2500)
+                if (CurrentRow.Vs < Vmin || CurrentRow.Vs > Vmax)
                 {
                     CurrentRow.Vs = null;
                 }
@@ -2096,7 +2096,7 @@ namespace Sdmt.ViewModel
                         {
                             CurrentRow.Vs = (double)CurrSismogramma.V;
 
-                            if (CurrentRow.Vs < 30 || CurrentRow.Vs > 2500)
+                            if (CurrentRow.Vs < Vmin || CurrentRow.Vs > Vmax)
                             {
                                 CurrentRow.Vs = null;
                             }
