@@ -1032,8 +1032,10 @@ namespace Sdmt.ViewModel
             }
             catch (Exception ex)
             {
-                // Import failures are logged only; the user gets no message from here.
-                Log.Wl("TestViewModel.SaveTest() --> 2. Errore in salvataggio test - Importazioni", ex); /* Log and keep silent */
+                // Import failures are logged and shown, and the dialog stays open.
+                Log.Wl("TestViewModel.SaveTest() --> 2. Errore in salvataggio test - Importazioni", ex);
+                MessageBox.Show(Properties.Testi.ErrorSaveTest, Properties.Testi.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                ret = ex.Message;
             }
 
             return ret;
